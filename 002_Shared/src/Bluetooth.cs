@@ -1,0 +1,9 @@
+namespace Shared
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class Bluetooth
+    {
+    }
+}
