@@ -1452,7 +1452,7 @@ namespace BrareVia
             // The part before the first '.' is the device ID. An .enc item "ID.003" and the .fm
             // file "ID" therefore share the same ID.
             ECRID = ((string)cbECRID.SelectedItem).Split('.')[0];
-            LoadData(DEVICES_FOLDER + "\\" + cbECRID.SelectedItem + ".enc", DEVICES_FOLDER + "\\" + ECRID + ".fm");
+            LoadData(Path.Combine(DEVICES_FOLDER, cbECRID.SelectedItem + ".enc"), Path.Combine(DEVICES_FOLDER, ECRID + ".fm"));
             tbSearch.Focus();
             btVerify.Visible = IsEJ();
             btSave.Visible = true;
@@ -1634,9 +1634,9 @@ namespace BrareVia
                                 count++;
                             }
 
-                            string s = "Strona " + pagenum++;
-                            int wid = FindColumnWidth(ev.Graphics, printFont, new string[] { s });
-                            ev.Graphics.DrawString(s, printFont, Brushes.Black, (pageWid - wid) / 2, 70 + pageHgt, new StringFormat());
+                            string footer = "Strona " + pagenum++;
+                            int wid = FindColumnWidth(ev.Graphics, printFont, new string[] { footer });
+                            ev.Graphics.DrawString(footer, printFont, Brushes.Black, (pageWid - wid) / 2, 70 + pageHgt, new StringFormat());
 
                             if (index < lines.Length)
                                 ev.HasMorePages = true;
@@ -1996,7 +1996,7 @@ namespace BrareVia
             if (!string.IsNullOrEmpty(pktls))
                 sb.AppendLine(pktls);
             IncProgress("Zakończono pobieranie. Dane zapisano w pliku: " + filename);
-            File.WriteAllText(folder + "\\" + filename, sb.ToString());
+            File.WriteAllText(Path.Combine(folder, filename), sb.ToString());
         }
 
         String DownloadLogo(Shared.Fiscal fiscal, int index)
@@ -2118,7 +2118,7 @@ namespace BrareVia
             fm.AddRange(DownloadFMArray(fiscal, FMRecordType.Receipt, 40, 1830000, true));
             string filename = ecrid + ".fm";
             IncProgress("Zakończono pobieranie. Dane zapisano w pliku: " + filename);
-            File.WriteAllBytes(DEVICES_FOLDER + "\\" + filename, fm.ToArray());
+            File.WriteAllBytes(Path.Combine(DEVICES_FOLDER, filename), fm.ToArray());
         }
 
         /// <summary>
@@ -2494,7 +2494,7 @@ namespace BrareVia
         {
             // Verifies with keys from the saved .fm file of the current device, without connecting
             // to it.
-            var fmrecs = new FiscalMemory(File.ReadAllBytes(DEVICES_FOLDER + "\\" + ECRID + ".fm"));
+            var fmrecs = new FiscalMemory(File.ReadAllBytes(Path.Combine(DEVICES_FOLDER, ECRID + ".fm")));
             VerifyData(fmrecs);
         }
 

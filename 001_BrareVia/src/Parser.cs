@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
-using CashRegister;
+using static BrareVia.CashRegister;
 using Shared;
 
 namespace BrareVia

@@ -84,4 +84,12 @@ namespace Shared
         /// <summary>Error code</summary>
         public int errorCode {get; private set; }
     }
+
+    /// <summary>
+    /// What the magnetic head read: TracksRead is the mask of the tracks read, as emsrGetReadTracks gives it.
+    /// </summary>
+    public class MagneticTracks
+    {
+        public int TracksRead;
+    }
 }

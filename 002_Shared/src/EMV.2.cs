@@ -106,6 +106,15 @@ namespace Shared {
     /// </summary>
     public enum HsOutput { Handshake = 2, Gate = 3, Online = 1, None = 0 };
 
+    /// <summary>
+    /// Win32's DCB numbers: NativeSerialPortNoOverlap hands the value to the port as it is.
+    /// </summary>
+    public enum Parity { None = 0, Odd = 1, Even = 2, Mark = 3, Space = 4 };
+
+    public enum StopBits { None = 0, One = 1, Two = 2, OnePointFive = 3 };
+
+    public delegate void ProgressEventHandler(string stage, int percent);
+
     public interface EMVDevice {
         event EMV.EMVEventHandler onEMVEvent;
         byte[] emvCommand(byte[] inData, int inLength);		

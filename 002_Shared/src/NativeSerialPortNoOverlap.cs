@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using PInvokeSerialPort;
 using PInvokeSerialPort.Win32PInvoke;
+using Win32PInvoke = PInvokeSerialPort.Win32PInvoke;
 using System.Management;
 using System.ComponentModel;
 

@@ -6,6 +6,11 @@ using System.Windows.Forms;
 
 namespace Shared
 {
+    /// <summary>
+    /// Index into Server's address list: the production and test servers, each by name and by address.
+    /// </summary>
+    public enum ServerType { Production = 0, ProductionIP = 1, Test = 2, TestIP = 3 };
+
     public class Server
     {
         private string uid;

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Net.Sockets;
 using System.Management;
+using PInvokeSerialPort;
 
 namespace Shared {
     public class TCPSerialPortClient : SafeSerialPort {

@@ -53,7 +53,8 @@ namespace Shared
         public enum PrinterPacketFormat : int
         {
             Old = 0,
-            New = 1
+            New = 1,
+            Sybedor_WithSize = New
         }
 
         public Fiscal(SafeSerialPort port, PrinterPacketFormat format, int encoding)
@@ -100,9 +101,9 @@ namespace Shared
         {
             com.NewLine = "\r\n";
             com.BaudRate = speed;
-            com.StopBits = System.IO.Ports.StopBits.One;
-            com.Parity = System.IO.Ports.Parity.None;
-            com.Handshake = System.IO.Ports.Handshake.None;
+            com.StopBits = StopBits.One;
+            com.Parity = Parity.None;
+            com.Handshake = Handshake.None;
             com.WriteTimeout = 1000;
             com.ReadTimeout = timeout;
         }
