@@ -2336,8 +2336,7 @@ namespace BrareVia
                 // certificate. The rest is ignored.
                 byte[] der = new byte[p.KeyLength];
                 Array.Copy(p.Key, der, der.Length);
-                var pubkey = new System.Security.Cryptography.X509Certificates.X509Certificate2();
-                pubkey.Import(der);
+                var pubkey = new System.Security.Cryptography.X509Certificates.X509Certificate2(der);
                 // Keys are kept in fiscal-memory order, because documents refer to them by a
                 // 1-based SignatureKeyID.
                 System.Security.Cryptography.RSACryptoServiceProvider pk = (System.Security.Cryptography.RSACryptoServiceProvider)pubkey.PublicKey.Key;

@@ -57,10 +57,11 @@ namespace Shared {
             tcpclnt.Connect ( remoteAddress, port );
             io = tcpclnt.GetStream ( );
 
+            // The receive thread runs while the port is open, so the port is marked open first.
+            this.IsOpen = true;
+
             Thread rxThread = new Thread ( RxThreadFunc );
             rxThread.Start ( );
-
-            this.IsOpen = true;
         }
 
         public override void Close ( ) {

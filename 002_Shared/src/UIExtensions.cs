@@ -9,10 +9,15 @@ namespace Shared
     /// </summary>
     public static class UIExtensions
     {
+        /// <summary>
+        /// Asks the control's form, whose handle the UI thread made, since a control that has no
+        /// handle yet would make one on the calling thread.
+        /// </summary>
         static void UIInvoke(Control control, MethodInvoker action)
         {
-            if (control.InvokeRequired)
-                control.Invoke(action);
+            Control owner = control.FindForm() ?? control;
+            if (owner.InvokeRequired)
+                owner.Invoke(action);
             else
                 action();
         }
