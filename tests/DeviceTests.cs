@@ -13,6 +13,7 @@ namespace Tests
 
         static void Clear()
         {
+            Directory.CreateDirectory("Devices");
             foreach (var file in Directory.GetFiles("Devices"))
                 File.Delete(file);
         }
