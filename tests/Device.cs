@@ -46,6 +46,11 @@ namespace Tests
     {
         public readonly FormMain Form;
         public readonly List<string> Messages = new List<string>();
+        /// <summary>Where a save dialog saves; with none, it is cancelled.</summary>
+        public string SaveAs;
+        public int Saved;
+        /// <summary>Whether a print dialog prints, to the default printer; else it is cancelled.</summary>
+        public bool Print;
         readonly Timer closer = new Timer { Interval = 50 };
 
         public Window()
@@ -57,6 +62,20 @@ namespace Tests
             {
                 foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.Visible).ToList())
                 {
+                    if (dialog.Text == "Print" && Print)
+                    {
+                        All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                        continue;
+                    }
+                    var save = All(dialog).OfType<Button>().FirstOrDefault(b => b.Text == "Save");
+                    if (save != null && SaveAs != null)
+                    {
+                        // The file name box of Mono's save dialog is its empty combo box.
+                        All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = SaveAs;
+                        save.PerformClick();
+                        Saved++;
+                        continue;
+                    }
                     Messages.Add(string.Join(" ", Texts(dialog)));
                     dialog.Close();
                 }
@@ -64,6 +83,14 @@ namespace Tests
             closer.Start();
             Form.Show();
             Pump(() => true);
+        }
+
+        static IEnumerable<Control> All(Control control)
+        {
+            yield return control;
+            foreach (Control child in control.Controls)
+                foreach (var c in All(child))
+                    yield return c;
         }
 
         static IEnumerable<string> Texts(Control control)
@@ -124,6 +151,35 @@ namespace Tests
         {
             StartDownload(address, memory);
             Pump(() => !Downloading);
+        }
+
+        /// <summary>Downloads the memory from a new stand-in and opens the device under "Kasa".</summary>
+        public static Window Opened(int memory)
+        {
+            var window = new Window();
+            using (var device = new Device())
+                window.Download(device.Address, memory);
+            window.Get<ComboBox>("cbECRID").SelectedIndex = 0;
+            window.Pump(() => true);
+            return window;
+        }
+
+        /// <summary>The lines of the result list.</summary>
+        public string[] Results { get { return Get<ListBox>("lbResult").Items.Cast<string>().ToArray(); } }
+
+        /// <summary>Chooses a search type of "Dokumenty" by its name.</summary>
+        public string[] Search(string type)
+        {
+            var types = Get<ComboBox>("cbSearchType");
+            types.SelectedIndex = types.Items.IndexOf(type);
+            Pump(() => true);
+            return Results;
+        }
+
+        public void Check(string box, bool value = true)
+        {
+            Get<CheckBox>(box).Checked = value;
+            Pump(() => true);
         }
 
         public void Dispose()

@@ -1597,6 +1597,11 @@ namespace BrareVia
 
                             RectangleF marginBounds = ev.MarginBounds;
                             RectangleF printableArea = ev.PageSettings.PrintableArea;
+                            // Mono leaves the printable area empty, and draws a printed page in points
+                            // while it gives the page's bounds in hundredths of an inch: the whole page,
+                            // in points, stands in for the area there.
+                            if (printableArea.IsEmpty)
+                                printableArea = new RectangleF(0, 0, ev.PageBounds.Width * 0.72f, ev.PageBounds.Height * 0.72f);
                             // With OriginAtMargins the margin box is used. Otherwise the printable
                             // area is used, with width and height swapped for landscape.
                             int pageWid =(int)Math.Floor(

@@ -1,0 +1,169 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using BrareVia;
+using Xunit;
+
+namespace Tests
+{
+    public class BrowseTests
+    {
+        [Fact]
+        public void OpeningProtectedMemoryFillsContentsAndRanges()
+        {
+            using (var window = Window.Opened(0))
+            {
+                Assert.Equal("3", window.Get<TextBox>("tbInfoTotalReports").Text);
+                Assert.Equal("0001", window.Get<TextBox>("tbInfoFromNumber").Text);
+                Assert.Equal("0002", window.Get<TextBox>("tbInfolToNumber").Text);
+                Assert.Equal("02-11-2026", window.Get<TextBox>("tbInfoDateFrom").Text);
+                Assert.Equal("04-11-2026", window.Get<TextBox>("tbInfoDateTo").Text);
+                Assert.Equal(new[] { "0001", "0002", "0003" }, window.Get<ComboBox>("cbReportTo").Items.Cast<string>());
+                Assert.Equal(new[] { "2026.11" }, window.Get<ComboBox>("cbMonth").Items.Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void OpeningFiscalMemoryShowsItsSummary()
+        {
+            using (var window = Window.Opened(1))
+            {
+                Assert.Equal("0002", window.Get<TextBox>("tbInfolToNumber").Text);
+                Assert.Contains("Dane z kasy o numerze unikatowym: ABC1234567890", window.Info);
+                Assert.Contains("NIP użytkownika kasy: 5250001009", window.Info);
+            }
+        }
+
+        [Fact]
+        public void EachSearchTypeListsItsDocuments()
+        {
+            using (var window = Window.Opened(0))
+            {
+                Assert.Equal(4, window.Search("Paragony").Length);
+                Assert.Equal(new[] { "02-11-2026 10:30 0000002/0001" }, window.Search("Paragony anulowane"));
+                Assert.Single(window.Search("Wydruki niefiskalne"));
+                Assert.Equal(new[] { "02-11-2026 21:00 0001", "03-11-2026 21:00 0002" }, window.Search("Raporty Dobowe"));
+                Assert.Equal(3, window.Search("Zdarzenia").Length);
+                window.Check("cbEventSelect");
+                var types = window.Get<PresentationControls.CheckBoxComboBox>("cbEventType");
+                types.CheckBoxItems[types.Items.IndexOf("Zanik zasilania") + 1].Checked = true;
+                window.Pump(() => true);
+                Assert.Equal(new[] { "02-11-2026 14:00 0000005" }, window.Results);
+                Assert.Equal(17, window.Search("Wszystkie").Length);
+                window.Search("Wydruk o numerze");
+                window.Get<TextBox>("tbSearch").Text = "8";
+                window.Pump(() => true);
+                Assert.Equal(new[] { "03-11-2026 09:00 0000008/0002" }, window.Results);
+                Assert.Equal(new[] { "02-11-2026 12:00 0000003/0001" }, window.Search("Paragony z NIP NABYWCY"));
+            }
+        }
+
+        [Fact]
+        public void FiltersNarrowTheReceipts()
+        {
+            using (var window = Window.Opened(0))
+            {
+                window.Search("Paragony");
+                window.Get<TextBox>("tbSearch").Text = "bul";
+                window.Pump(() => true);
+                Assert.Equal(2, window.Results.Length);
+                window.Check("cbFilterFullMatch");
+                Assert.Empty(window.Results);
+                window.Get<TextBox>("tbSearch").Text = "KAWA";
+                window.Pump(() => true);
+                Assert.Equal(2, window.Results.Length);
+                window.Check("cbFilterFullMatch", false);
+                window.Get<TextBox>("tbSearch").Text = "";
+                window.Check("cbFilterVAT");
+                window.Get<ComboBox>("cbVATGroup").SelectedItem = "C";
+                window.Pump(() => true);
+                Assert.Equal(new[] { "02-11-2026 09:15 0000001/0001" }, window.Results);
+                window.Check("cbFilterVAT", false);
+                window.Get<TextBox>("tbUpToAmount").Text = "10";
+                window.Check("cbUpToAmount");
+                Assert.Equal(2, window.Results.Length);
+                window.Check("cbUpToAmount", false);
+                window.Check("cbFilterReportNumber");
+                window.Get<ComboBox>("cbReportFrom").SelectedItem = "0002";
+                window.Get<ComboBox>("cbReportTo").SelectedItem = "0002";
+                window.Pump(() => true);
+                Assert.Equal(new[] { "03-11-2026 09:00 0000008/0002" }, window.Results);
+                window.Check("cbFilterReportNumber", false);
+                window.Check("cbFilterPeriod");
+                window.Get<DateTimePicker>("dtDateFrom").Value = new DateTime(2026, 11, 4);
+                window.Pump(() => true);
+                Assert.Equal(new[] { "04-11-2026 08:30 0000011/0003" }, window.Results);
+                window.Check("cbFilterPeriod", false);
+                window.Check("cbFilterMonth");
+                Assert.Equal(4, window.Results.Length);
+            }
+        }
+
+        [Fact]
+        public void ChoosingALineShowsItsPrintoutAndLogo()
+        {
+            using (var window = Window.Opened(0))
+            {
+                window.Search("Paragony");
+                window.Get<ListBox>("lbResult").SelectedIndex = 0;
+                window.Pump(() => true);
+                Assert.Contains("MLEKO 2%", window.Info);
+                Assert.Contains(" S U M A   PLN", window.Info);
+                Assert.NotNull(window.Get<PictureBox>("pbLogo").Image);
+            }
+        }
+
+        [Fact]
+        public void SummaryListsEachItemWithTotalsPerCurrency()
+        {
+            using (var window = Window.Opened(0))
+            {
+                window.Search("Paragony");
+                window.Get<RadioButton>("rbItemsShowSummary").Checked = true;
+                window.Get<TextBox>("tbSearch").Text = "BULKA";
+                window.Pump(() => true);
+                var lines = window.Info.Split('\n').Where(l => l.Contains("BULKA") && l.Contains(" x ")).ToArray();
+                Assert.Equal(2, lines.Length);
+                Assert.Contains("POZ.: 2", window.Info);
+                Assert.Contains("KWOTA: 4.80", window.Info);
+            }
+        }
+
+        [Fact]
+        public void ReportsGiveEachDailyReportAndThePeriodSummary()
+        {
+            using (var window = Window.Opened(0))
+            {
+                window.Get<RadioButton>("rbListReports").Checked = true;
+                window.Pump(() => true);
+                string full = window.Info;
+                window.Get<RadioButton>("rbReportsShowShort").Checked = true;
+                window.Pump(() => true);
+                string summary = window.Info;
+                Assert.Contains("NUMER RAPORTU                         0002", full);
+                Assert.Contains("ŁĄCZNY RAPORT OKRESOWY", full);
+                Assert.Contains("SKRÓCONY RAPORT OKRESOWY", summary);
+                Assert.Contains("ŁĄCZNA NALEŻNOŚĆ                 37.26 PLN", summary);
+                Assert.DoesNotContain("NUMER RAPORTU", summary);
+                window.Check("cbFilterReportNumber");
+                window.Get<ComboBox>("cbReportFrom").SelectedItem = "0002";
+                window.Pump(() => true);
+                Assert.Contains("ŁĄCZNA NALEŻNOŚĆ                  7.18 PLN", window.Info);
+            }
+        }
+
+        [Fact]
+        public void FiscalMemoryDocumentsAreListed()
+        {
+            using (var window = Window.Opened(1))
+            {
+                var all = window.Search("Wszystkie");
+                Assert.Contains(all, l => l.EndsWith("Fiskalizacja"));
+                Assert.Contains(all, l => l.EndsWith("Stawki PTU"));
+                Assert.Equal(2, window.Search("Raporty Dobowe").Length);
+                Assert.Equal(4, window.Search("Paragony").Length);
+                Assert.Equal(1, window.Search("Paragony anulowane").Length);
+            }
+        }
+    }
+}
