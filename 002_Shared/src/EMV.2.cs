@@ -123,6 +123,15 @@ namespace Shared {
     public interface EMSRDevice {
         byte[] emsrWrite(int headType, byte[] inData, int inLength);
     }
+    /// <summary>The link an RC663 reader runs over: writes frames, and hands on what it receives.</summary>
+    public interface RFDevice {
+        event RF.RFDataEventHandler onRFData;
+        void _rfWrite(byte[] data);
+    }
+    /// <summary>The link an OmniKey reader runs over: a CCID block out, its answer back.</summary>
+    public interface OmniKeyDevice {
+        byte[] _omniKeyWrite(byte[] data);
+    }
     public interface BarcodeDevice {
         void barEngineHold(bool on);
         void barChangeBaud(int baud);

@@ -125,9 +125,9 @@ namespace Shared
         {
             com.NewLine = "\r\n";
             com.BaudRate = speed;
-            com.StopBits = System.IO.Ports.StopBits.Two;
-            com.Parity = System.IO.Ports.Parity.None;
-            com.Handshake = System.IO.Ports.Handshake.None;
+            com.StopBits = StopBits.Two;
+            com.Parity = Parity.None;
+            com.Handshake = Handshake.None;
             com.WriteTimeout = 1000;
             com.ReadTimeout = timeout;
         }

@@ -17,6 +17,21 @@ namespace Shared
     }
 
 
+    /// <summary>
+    /// The reader's channel: its byte on the RC663 link, and the index of an OmniKey card slot.
+    /// </summary>
+    public enum RF_CHANNEL { MAIN = 0, ISO1443A = 1, ISO1443B = 2, ISO15693 = 3, FELICA = 4, LFC = 5 };
+
+    /// <summary>
+    /// In the order of RFCard's CARD_NAMES, which typeStr indexes by the value.
+    /// </summary>
+    public enum RF_CARD
+    {
+        UNKNOWN, MIFARE_MINI, MIFARE_CLASSIC_1K, MIFARE_CLASSIC_4K, MIFARE_ULTRALIGHT, MIFARE_ULTRALIGHT_C,
+        ISO14443A, MIFARE_PLUS, ISO15693, MIFARE_DESFIRE, ISO14443B, FELICA, ST_SRI, PAYMENT,
+        PICOPASS_15693, PICOPASS_14443B, LFC
+    };
+
     public abstract class RFCard
     {
         protected RF rf;

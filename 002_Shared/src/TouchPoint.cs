@@ -1,5 +1,7 @@
 namespace Shared
 {
+    public enum TouchEvent { Down, Move, Up };
+
     /// <summary>
     /// One touch-screen input sample with its event kind.
     /// </summary>
