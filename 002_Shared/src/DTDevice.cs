@@ -150,5 +150,94 @@ namespace Shared
             if (port != null) port.Close();
             port = null;
         }
+
+        protected const int DEFAULT_TIMEOUT = 3000;
+        private const int HDR_SIZE = 6;
+
+        /// <summary>
+        /// Frames are those of the maker's pinpad drivers: a 6-byte header (0x02 for a command or
+        /// reply, 0x00 for an event; command; sub-command; status, 0 in a command; payload length,
+        /// big-endian), the payload and an XOR LRC of all that comes before it. A reply with a
+        /// non-zero status fails with PinpadException carrying that status; events that arrive
+        /// meanwhile go to OnEvent.
+        /// </summary>
+        protected byte[] sendCommand(int command, int subCommand, byte[] data, int length)
+        {
+            return sendCommand(command, subCommand, data, length, DEFAULT_TIMEOUT);
+        }
+
+        /// <summary>
+        /// Sends a command and waits for its reply. A subCommand of -1 is a command without
+        /// sub-commands, sent as 0.
+        /// </summary>
+        protected byte[] sendCommand(int command, int subCommand, byte[] data, int length, int timeout)
+        {
+            lock (cmdLock)
+            {
+                byte[] frame = new byte[HDR_SIZE + length + 1];
+                int pos = 0;
+                frame[pos++] = 0x02;
+                frame[pos++] = (byte)command;
+                frame[pos++] = (byte)(subCommand == -1 ? 0 : subCommand);
+                frame[pos++] = 0x00;
+                frame[pos++] = (byte)(length >> 8);
+                frame[pos++] = (byte)length;
+                if (length > 0)
+                    Array.Copy(data, 0, frame, pos, length);
+                pos += length;
+                frame[pos] = Lrc(frame, pos);
+                com.Write(frame, 0, frame.Length);
+
+                int oldTimeout = com.ReadTimeout;
+                com.ReadTimeout = timeout;
+                try
+                {
+                    while (true)
+                    {
+                        byte[] header = new byte[HDR_SIZE];
+                        // Bytes that start no frame are dropped until one does.
+                        do
+                            header[0] = (byte)com.ReadByte();
+                        while (header[0] != 0x02 && header[0] != 0x00);
+                        for (int i = 1; i < HDR_SIZE; i++)
+                            header[i] = (byte)com.ReadByte();
+                        byte[] payload = new byte[(header[4] << 8) | header[5]];
+                        for (int i = 0; i < payload.Length; i++)
+                            payload[i] = (byte)com.ReadByte();
+                        byte lrc = (byte)com.ReadByte();
+                        byte[] whole = new byte[HDR_SIZE + payload.Length];
+                        Array.Copy(header, whole, HDR_SIZE);
+                        Array.Copy(payload, 0, whole, HDR_SIZE, payload.Length);
+                        if (lrc != Lrc(whole, whole.Length))
+                            throw new System.IO.IOException("Invalid pinpad frame checksum");
+                        if (header[0] == 0x00)
+                        {
+                            OnEvent(header[1], header[3], payload);
+                            continue;
+                        }
+                        if (header[3] != 0)
+                            throw new PinpadException(header[3]);
+                        return payload;
+                    }
+                }
+                finally
+                {
+                    com.ReadTimeout = oldTimeout;
+                }
+            }
+        }
+
+        static byte Lrc(byte[] data, int length)
+        {
+            byte lrc = 0;
+            for (int i = 0; i < length; i++)
+                lrc ^= data[i];
+            return lrc;
+        }
+
+        /// <summary>An event the device sent while a command waited for its reply.</summary>
+        protected virtual void OnEvent(int command, int status, byte[] data)
+        {
+        }
     }
 }

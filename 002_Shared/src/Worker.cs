@@ -400,7 +400,7 @@ namespace Shared
             }
             if (derive.Equals("norvitia")) {
                 if (pinpad.connected)
-                    ksn = dukpt.ksnNorviTia(pinpad.serial, true, false, 0xFF);
+                    ksn = dukpt.ksnMyPinpad(pinpad.serial, true, false, 0xFF);
             }
 
             return ksn;
@@ -799,7 +799,7 @@ namespace Shared
                         XmlNode ksnNode = keyNode.SelectSingleNode("KSN");
                         derivation = ksnNode.SelectSingleNode("Algorithm").InnerText.ToLower();
                         if (derivation.Equals("calranix"))
-                            ksn = dukpt.ksnHighpoint(cpuserial, int.Parse(ksnNode.SelectSingleNode("BDKIndex").InnerText));
+                            ksn = dukpt.ksnSolrivex(cpuserial, int.Parse(ksnNode.SelectSingleNode("BDKIndex").InnerText));
                         if (derivation.Equals("generic"))
                             ksn = dukpt.ksnGeneric((int)varInfo.version, cpuid);
                         if (derivation.Equals("generic12"))
@@ -838,7 +838,7 @@ namespace Shared
                             ksn = dukpt.ksnMasked(ksnNode.SelectSingleNode("Mask").InnerText, (int)pinpad.serial, settings.TerminalID);
                         }
                         if (derivation.Equals("norvitia")) {
-                            ksn = dukpt.ksnNorviTia(pinpad.serial, CheckBool(ksnNode.SelectSingleNode("Development").InnerText), CheckBool(ksnNode.SelectSingleNode("Factory").InnerText), 0xff);
+                            ksn = dukpt.ksnMyPinpad(pinpad.serial, CheckBool(ksnNode.SelectSingleNode("Development").InnerText), CheckBool(ksnNode.SelectSingleNode("Factory").InnerText), 0xff);
                         }
                         // Any unrecognised algorithm stops the task here instead of loading a key
                         // without a serial number.
