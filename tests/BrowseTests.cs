@@ -163,6 +163,8 @@ namespace Tests
                 Assert.Equal(2, window.Search("Raporty Dobowe").Length);
                 Assert.Equal(4, window.Search("Paragony").Length);
                 Assert.Equal(1, window.Search("Paragony anulowane").Length);
+                var events = window.Search("Zdarzenia");
+                Assert.Equal(4, events.Length);
             }
         }
     }

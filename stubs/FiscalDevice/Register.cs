@@ -191,7 +191,8 @@ namespace FiscalDevice
                 doc.Lines.Add(Formatter.BuildTax("", i, values[i], true));
             var record = Blank<CR.tagRCMDEventChangeVAT>();
             record.valVat = values;
-            Event(doc, CR.tagSubClassEvent.CHANGE_VAT_RATES, record);
+            // Fiscal memory keeps the rates in their own area, which the event is read from there.
+            Event(doc, CR.tagSubClassEvent.CHANGE_VAT_RATES, record, false);
         }
 
         Document NewDocument(DateTime date, int type)
@@ -336,13 +337,14 @@ namespace FiscalDevice
             var doc = NewDocument(date, 8);
             doc.Lines.Add(Formatter.CenterString("ZDARZENIE"));
             doc.Lines.Add(Formatter.BuildSplitString("TYP", type.ToString()));
-            Event(doc, type, Blank<CR.tagRCMDEvent>());
+            Event(doc, type, Blank<CR.tagRCMDEvent>(), true);
         }
 
         /// <summary>
-        /// Ends an event document with its EVENT_REC record, and keeps the event in fiscal memory.
+        /// Ends an event document with its EVENT_REC record, and keeps the event in fiscal memory's
+        /// event area where fiscalMemory is set.
         /// </summary>
-        void Event<T>(Document doc, CR.tagSubClassEvent type, T record) where T : struct
+        void Event<T>(Document doc, CR.tagSubClassEvent type, T record, bool fiscalMemory) where T : struct
         {
             object boxed = record;
             typeof(T).GetField("type").SetValue(boxed, CR.tagRClass.EVENT_REC);
@@ -353,6 +355,8 @@ namespace FiscalDevice
             doc.Records.Add(bytes);
             doc.Lines.Add(Formatter.BuildSplitString("#001 KASJER", doc.Date.ToString("dd-MM-yyyy HH:mm")));
             Sign(doc);
+            if (!fiscalMemory)
+                return;
 
             var fm = Blank<FMEvent>();
             fm.Date = FMDate(doc.Date); fm.NumZReports = (ushort)z; fm.Type = (byte)type;
