@@ -359,7 +359,7 @@ namespace FiscalDevice
                 return;
 
             var fm = Blank<FMEvent>();
-            fm.Date = FMDate(doc.Date); fm.NumZReports = (ushort)z; fm.Type = (byte)type;
+            fm.Date = FMDate(doc.Date); fm.NumZReports = (ushort)doc.ZNumber; fm.Type = (byte)type;
             Array.Copy(bytes, 16, fm.Data, 0, Math.Min(128, bytes.Length - 16));
             Write(FMRecordType.Event, 144, fm);
         }
