@@ -139,12 +139,15 @@ namespace Tests
         public bool Downloading { get { return typeof(FormMain).GetField("downloadThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form) != null; } }
 
         /// <summary>Chooses the memory and the TCP port, and presses "Pobierz dane z pamięci".</summary>
-        public void StartDownload(string address, int memory)
+        public void StartDownload(string address, int memory, bool pump = true)
         {
             Get<ComboBox>("cbMemoryType").SelectedIndex = memory;
             Get<ComboBox>("cbPortType").SelectedIndex = 1;
             Get<TextBox>("tbTCPAddress").Text = address;
-            Click("btDownload");
+            if (pump)
+                Click("btDownload");
+            else
+                Get<Button>("btDownload").PerformClick();
         }
 
         public void Download(string address, int memory)

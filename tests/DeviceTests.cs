@@ -58,7 +58,7 @@ namespace Tests
             using (var device = new Device())
             using (var window = new Window())
             {
-                window.StartDownload(device.Address, 1);
+                window.StartDownload(device.Address, 1, false);
                 Assert.Equal("Przerwij pobieranie", window.Get<Button>("btDownload").Text);
                 window.Click("btDownload");
                 window.Pump(() => !window.Downloading);
