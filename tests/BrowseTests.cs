@@ -165,6 +165,11 @@ namespace Tests
                 Assert.Equal(1, window.Search("Paragony anulowane").Length);
                 var events = window.Search("Zdarzenia");
                 Assert.Equal(4, events.Length);
+
+                window.Get<RadioButton>("rbListReports").Checked = true;
+                window.Get<RadioButton>("rbReportsShowShort").Checked = true;
+                window.Pump(() => true);
+                Assert.Contains("ŁĄCZNA NALEŻNOŚĆ                 37.26 PLN", window.Info);
             }
         }
     }

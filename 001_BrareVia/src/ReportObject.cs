@@ -269,7 +269,7 @@ namespace BrareVia
             // entirely, and 20000 is printed as exempt sales.
             for(int i = 0; i <=6; i++)
                 if (_vat.Vat[i] != 10000)
-                    sb.AppendLine(Formatter.BuildTax("(–Ґ–Х–†–Х–Ю–°)", i, (ulong)_vat.Vat[i], true));
+                    sb.AppendLine(Formatter.BuildTax("", i, (ulong)_vat.Vat[i], true));
             sb.AppendLine(separator);
             ulong ValueOplata = 0;
             for (int i = 0; i <= 6; i++)
