@@ -18,8 +18,7 @@ namespace PresentationControls
     /// </summary>
     public class CheckBoxComboBox : ComboBox
     {
-        private readonly List<CheckBox> checkBoxItems = new List<CheckBox>();
-        private readonly FlowLayoutPanel panel = new FlowLayoutPanel();
+        private readonly List<ToolStripMenuItem> checkBoxItems = new List<ToolStripMenuItem>();
         private readonly ToolStripDropDown popup = new ToolStripDropDown();
 
         public CheckBoxProperties CheckBoxProperties { get; set; }
@@ -29,13 +28,13 @@ namespace PresentationControls
         public CheckBoxComboBox()
         {
             CheckBoxProperties = new CheckBoxProperties { ForeColor = SystemColors.ControlText };
-            panel.FlowDirection = FlowDirection.TopDown;
-            panel.WrapContents = false;
-            panel.AutoSize = true;
-            popup.Items.Add(new ToolStripControlHost(panel));
+            // The plain list is not shown: the check boxes open in its place, and stay open while
+            // they are ticked.
+            DropDownHeight = 1;
+            popup.Closing += (s, e) => e.Cancel = e.CloseReason == ToolStripDropDownCloseReason.ItemClicked;
         }
 
-        public List<CheckBox> CheckBoxItems
+        public List<ToolStripMenuItem> CheckBoxItems
         {
             get
             {
@@ -56,21 +55,18 @@ namespace PresentationControls
 
         private void Build()
         {
-            panel.Controls.Clear();
+            popup.Items.Clear();
             checkBoxItems.Clear();
-            checkBoxItems.Add(new CheckBox());
+            checkBoxItems.Add(new ToolStripMenuItem());
             foreach (var item in Items)
             {
-                var box = new CheckBox { Text = item.ToString(), AutoSize = true, ForeColor = CheckBoxProperties.ForeColor };
+                var box = new ToolStripMenuItem(item.ToString()) { CheckOnClick = true, ForeColor = CheckBoxProperties.ForeColor };
                 box.CheckedChanged += delegate { CheckBoxCheckedChanged?.Invoke(this, EventArgs.Empty); };
                 checkBoxItems.Add(box);
-                panel.Controls.Add(box);
+                popup.Items.Add(box);
             }
         }
 
-        /// <summary>
-        /// The list of check boxes opens in place of the plain list.
-        /// </summary>
         protected override void OnDropDown(EventArgs e)
         {
             base.OnDropDown(e);
