@@ -72,7 +72,7 @@ namespace FiscalDevice
                 var f = raw.Split('|');
                 switch (f[0])
                 {
-                    case "register": Register_(f); break;
+                    case "register": Identity(f); break;
                     case "header": Header(f); break;
                     case "rates": Rates(Date(f[1]), f.Skip(2).Select(ushort.Parse).ToArray()); break;
                     case "logo": Logos[int.Parse(f[1])] = Logo(); break;
@@ -107,7 +107,7 @@ namespace FiscalDevice
             return fmCount.TryGetValue(area, out n) ? n : 0;
         }
 
-        void Register_(string[] f)
+        void Identity(string[] f)
         {
             ID = f[1]; UniqueNumber = f[2]; NIP = f[3]; Currency = f[4]; RegistrationNumber = f[5];
         }
