@@ -93,16 +93,19 @@ namespace Tests
                     yield return c;
         }
 
+        /// <summary>
+        /// The texts of a control and of all inside it; Mono's message box draws its text itself
+        /// and keeps it in a field.
+        /// </summary>
         static IEnumerable<string> Texts(Control control)
         {
-            yield return control.Text;
-            // Mono's message box draws its text itself and keeps it in a field.
-            var message = control.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (message != null)
-                yield return (string)message.GetValue(control);
-            foreach (Control child in control.Controls)
-                foreach (var text in Texts(child))
-                    yield return text;
+            foreach (var c in All(control))
+            {
+                yield return c.Text;
+                var message = c.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (message != null)
+                    yield return (string)message.GetValue(c);
+            }
         }
 
         public T Get<T>(string name)

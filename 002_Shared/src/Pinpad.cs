@@ -205,7 +205,8 @@ namespace Shared
             return ToUInt(sendCommand(CMD_KEYS, KEYS_LOAD_CERTIFICATE, data.ToArray(), data.Count, 10000));
         }
 
-        static void AddBlock(List<byte> data, byte[] block)
+        /// <summary>Appends a block with its length in front (two bytes, big-endian).</summary>
+        protected static void AddBlock(List<byte> data, byte[] block)
         {
             int length = block != null ? block.Length : 0;
             data.Add((byte)(length >> 8));

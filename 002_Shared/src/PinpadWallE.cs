@@ -54,11 +54,7 @@ namespace Shared
         {
             var data = new System.Collections.Generic.List<byte>();
             foreach (var block in new[] { caModulus, certificateF, fModulus })
-            {
-                data.Add((byte)(block.Length >> 8));
-                data.Add((byte)block.Length);
-                data.AddRange(block);
-            }
+                AddBlock(data, block);
             sendCommand(CMD_WALLET, WALLET_LOAD_DATA, data.ToArray(), data.Count, 10000);
         }
     }
