@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using BrareVia;
@@ -119,7 +120,17 @@ namespace Tests
             using (var window = Window.Opened(0))
             {
                 window.Search("Paragony");
-                window.Get<RadioButton>("rbItemsShowSummary").Checked = true;
+                // Names with Polish letters are found by a part of them, as the others are.
+                window.Get<TextBox>("tbSearch").Text = "JAB";
+                window.Pump(() => true);
+                Assert.Equal(new[] { "03-11-2026 09:00 0000008/0002" }, window.Results);
+                // A click at the middle of the summary button lands on the front visible control there.
+                var summary = window.Get<RadioButton>("rbItemsShowSummary");
+                var middle = new Point(summary.Left + summary.Width / 2, summary.Top + summary.Height / 2);
+                Assert.Same(summary, window.Get<GroupBox>("gbSearchFilter").GetChildAtPoint(middle, GetChildAtPointSkip.Invisible));
+                summary.Checked = true;
+                window.Pump(() => true);
+                Assert.Contains(window.Info.Split('\n'), l => l.Contains("SOK JABŁKOWY") && l.Contains(" x "));
                 window.Get<TextBox>("tbSearch").Text = "BULKA";
                 window.Pump(() => true);
                 var lines = window.Info.Split('\n').Where(l => l.Contains("BULKA") && l.Contains(" x ")).ToArray();

@@ -83,8 +83,10 @@ namespace BrareVia
 
 		/// <summary>
 		/// With the default Ansi CharSet, each char[] ByValArray is marshalled as one byte per
-		/// character, so SizeConst is a byte count. Field order is the wire order, so fields must
-		/// not be reordered.
+		/// character, so SizeConst is a byte count. Text that a user types into the register (the
+		/// sold item's name, the address) is byte[] instead, decoded as code page 1250 by
+		/// CashGetString, since Mono reads Ansi text as UTF-8. Field order is the wire order, so
+		/// fields must not be reordered.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Pack = 8)]
 		public struct tagRCMDbottle
@@ -581,7 +583,7 @@ namespace BrareVia
 		{
 			public tagSubClassHeaderType type;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 100)]
-			public char[] headerData;
+			public byte[] headerData;
 		}
 
 		[StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -853,7 +855,7 @@ namespace BrareVia
 			public Int32        qty;       // [3]= 1000 => qty =0.001 kg. ( 4 bytes) 
 			public UInt16       vatPerc;   // Тип данни  RVatPercent      ( 2 bytes)
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_PLU_NAME)]
-			public char[]       name;       // Тип данных RString[45]       Err
+			public byte[]       name;       // Тип данных RString[45]       Err
 			public byte         dep;         // Value : [0..30]  Тип данни  RDepartNo ( 1 bytes)
 			public byte         grp;         // Value : [0..30]
 			public byte         priceType; // Тип данни  RFlPriceChangeType ( 1 bytes)

@@ -1487,7 +1487,7 @@ namespace BrareVia
                 tbInfo.Width = tbWidth + (tbLeft - lbLeft);
             }
 
-            rbReportsShowShort.Visible = rbReportsShowFull.Visible = rbListReports.Checked;
+            panel2.Visible = rbReportsShowShort.Visible = rbReportsShowFull.Visible = rbListReports.Checked;
             rbItemsShowSummary.Visible = rbItemsShowFull.Visible = rbListItems.Checked;
             if (IsFM())
                 rbItemsShowSummary.Visible = rbItemsShowFull.Visible = false;
