@@ -14,7 +14,7 @@ namespace Tests
         {
             using (var window = Window.Opened(0))
             {
-                Assert.Equal("3", window.Get<TextBox>("tbInfoTotalReports").Text);
+                Assert.Equal("2", window.Get<TextBox>("tbInfoTotalReports").Text);
                 Assert.Equal("0001", window.Get<TextBox>("tbInfoFromNumber").Text);
                 Assert.Equal("0002", window.Get<TextBox>("tbInfolToNumber").Text);
                 Assert.Equal("02-11-2026", window.Get<TextBox>("tbInfoDateFrom").Text);
@@ -137,6 +137,61 @@ namespace Tests
                 Assert.Equal(2, lines.Length);
                 Assert.Contains("POZ.: 2", window.Info);
                 Assert.Contains("KWOTA: 4.80", window.Info);
+                // The second coffee was sold with a discount, and is counted at its lower value.
+                window.Get<TextBox>("tbSearch").Text = "KAWA";
+                window.Pump(() => true);
+                Assert.Contains("POZ.: 2", window.Info);
+                Assert.Contains("KWOTA: 48.98", window.Info);
+            }
+        }
+
+        [Fact]
+        public void NegativeAmountsAndQuantitiesKeepTheirSign()
+        {
+            Assert.Equal("-1.50", BrareVia.DataObject.GetString(-150));
+            Assert.Equal("-0.05", BrareVia.DataObject.GetString(-5));
+            Assert.Equal("-2.250", BrareVia.DataObject.GetQuantity(-2250));
+            Assert.Equal("-0.500", BrareVia.DataObject.GetQuantity(-500));
+        }
+
+        [Fact]
+        public void PrintedReceiptGivesItsTotalBuyerAndNumbers()
+        {
+            var sale = new SaleObject();
+            Assert.True(sale.Parse(new[] {
+                "              SKLEP TESTOWY",
+                "             NIP: 5250001009",
+                "0000003",
+                "     PARAGON FISKALNY",
+                "KAWA                 1.000x24.99 24.99 A",
+                "",
+                " -----------------------------------------",
+                " S U M A   PLN                      24.99",
+                "NIP NABYWCY:                   1234563218",
+                "",
+                "00003/0001 #001 KASJER 02-11-2026 12:00",
+            }, "02-11-26 12:00:00 DST"));
+            Assert.Equal("KAWA", sale.Items.Single().Name);
+            Assert.Equal("PLN", sale.TotalCashCurrency);
+            Assert.Equal("24.99", sale.TotalCash);
+            Assert.Equal("1234563218", sale.NIP);
+            Assert.Equal(3, sale.SaleNum);
+            Assert.Equal(1, sale.ZReportNum);
+        }
+
+        [Fact]
+        public void ReportRangeChosenBeforeLoadingLeavesTheFiltersWorking()
+        {
+            using (var window = new Window())
+            {
+                window.Check("cbFilterReportNumber");
+                window.Get<ComboBox>("cbReportFrom").SelectedIndex = 2;
+                window.Pump(() => true);
+                using (var device = new Device())
+                    window.Download(device.Address, 0);
+                window.Get<ComboBox>("cbECRID").SelectedIndex = 0;
+                window.Pump(() => true);
+                Assert.Equal(4, window.Search("Paragony").Length);
             }
         }
 
@@ -173,6 +228,10 @@ namespace Tests
                 Assert.Contains(all, l => l.EndsWith("Stawki PTU"));
                 Assert.Equal(2, window.Search("Raporty Dobowe").Length);
                 Assert.Equal(4, window.Search("Paragony").Length);
+                window.Get<TextBox>("tbUpToAmount").Text = "10";
+                window.Check("cbUpToAmount");
+                Assert.Equal(2, window.Results.Length);
+                window.Check("cbUpToAmount", false);
                 Assert.Equal(1, window.Search("Paragony anulowane").Length);
                 var events = window.Search("Zdarzenia");
                 Assert.Equal(4, events.Length);

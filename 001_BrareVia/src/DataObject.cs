@@ -126,12 +126,12 @@ namespace BrareVia
 
         public static string GetQuantity(int i)
         {
-            return (i / 1000).ToString() + "." + (i % 1000).ToString("D3");
+            return (i < 0 ? "-" : "") + Math.Abs(i / 1000).ToString() + "." + Math.Abs(i % 1000).ToString("D3");
         }
 
         public static string GetString(int i)
         {
-            return (i / 100).ToString() + "." + (i % 100).ToString("D2");
+            return (i < 0 ? "-" : "") + Math.Abs(i / 100).ToString() + "." + Math.Abs(i % 100).ToString("D2");
         }
 
         protected void FindPrintedDate()

@@ -199,7 +199,7 @@ namespace BrareVia
             // falls back to today when nothing has a date.
             GetDateInfo(Parser.Objects, out minDate, out maxDate, null);
 
-            tbInfoTotalReports.Text = cbReportFrom.Items.Count.ToString();
+            tbInfoTotalReports.Text = (cbReportFrom.Items.Count - 1).ToString();
             tbInfoFromNumber.Text = initReport.ToString("D4");
             tbInfolToNumber.Text = lastReport.ToString("D4");
             tbInfoDateFrom.Text = minDate.Date.ToString("dd-MM-yyyy");
@@ -283,12 +283,13 @@ namespace BrareVia
             var objects = new List<DataObject>();
 
             int fromReport = -1;
-            if (cbFilterReportNumber.Checked && cbReportFrom.SelectedIndex != -1)
-                fromReport = int.Parse((string)cbReportFrom.SelectedItem);
+            // Until a device is loaded the combos hold letters, which set no bound.
+            if (cbFilterReportNumber.Checked && cbReportFrom.SelectedIndex != -1 && !int.TryParse((string)cbReportFrom.SelectedItem, out fromReport))
+                fromReport = -1;
 
             int toReport = -1;
-            if (cbFilterReportNumber.Checked && cbReportTo.SelectedIndex != -1)
-                toReport = int.Parse((string)cbReportTo.SelectedItem);
+            if (cbFilterReportNumber.Checked && cbReportTo.SelectedIndex != -1 && !int.TryParse((string)cbReportTo.SelectedItem, out toReport))
+                toReport = -1;
 
             // An empty month string means no month filter.
             var month = "";
@@ -688,9 +689,10 @@ namespace BrareVia
                 tbInfo.Text += "\r\n";
 
             string nip = "";
-            if (ret.Count > 0)
+            DataObject firstReport = objects.Find(o => o is ReportObject);
+            if (firstReport != null)
             {
-                nip = ret[0].NIP;
+                nip = firstReport.NIP;
             }
 
             StringBuilder monthlyHeader = new StringBuilder();

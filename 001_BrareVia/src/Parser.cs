@@ -231,9 +231,9 @@ namespace BrareVia
                 sb.AppendLine(separator);
                 sb.AppendLine(BuildSplitString("DATA", ejClose[i].Date));
                 sb.AppendLine("NUMER OSTATNIEGO PARAGONU W MOMENCIE");
-                sb.AppendLine(BuildSplitString("OTWARCIA", ejClose[i].LastReceiptNumber.ToString("D7")));
+                sb.AppendLine(BuildSplitString("ZAMKNIĘCIA", ejClose[i].LastReceiptNumber.ToString("D7")));
                 sb.AppendLine("NR OSTANIEGO RAPORTU DOBOWEGO W MOMENCIE");
-                sb.AppendLine(BuildSplitString("OTWARCIA", ejClose[i].LastZReport.ToString("D4")));
+                sb.AppendLine(BuildSplitString("ZAMKNIĘCIA", ejClose[i].LastZReport.ToString("D4")));
                 // Any nonzero flag prints the closed line.
                 if (ejClose[i].FlagLostOrDeffective != 0) sb.AppendLine(BuildSplitString("FLAGA", "ZAMKNIĘTA"));
                 sb.AppendLine(BuildSplitString("NUMER LOGO", ejClose[i].LogoCountNmber));

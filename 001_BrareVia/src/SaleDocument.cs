@@ -52,8 +52,8 @@ namespace BrareVia
         {
             ID = (int)(sale.ReceiptNumber);
             Cancelled = (sale.Cancelled != 0);
-            // Total is in hundredths, so 12345 gives "123.45".
-            TotalCash = (sale.Total / 100).ToString() + "." + (sale.Total % 100).ToString("D2");
+            // Total is kept in hundredths, as the filters compare it: 12345 gives "12345".
+            TotalCash = sale.Total.ToString();
             
             StringBuilder resultString = new StringBuilder();
 
@@ -156,9 +156,9 @@ namespace BrareVia
                         item.Quantity = (int)(obj.CmdSell.qty);
                         item.TotalPrice = (int)(obj.CmdSell.suma);
                         item.Name = CashGetString(obj.CmdSell.name);
-                        // Lines with a markup or discount are dropped and not added to Items.
+                        // A markup or discount on the line is kept with its item.
                         if (obj.CmdSell.sIncDec != 0 || obj.CmdSell.nIncDec != 0)
-                            break;
+                            item.Discount = obj.CmdSell.sIncDec.ToString();
                         Items.Add(item);
                         break;
                     case CashRegister.tagRClass.PAYMENT:
@@ -197,7 +197,7 @@ namespace BrareVia
                 {
                     if (Data[index].Contains("*  A N U L O W A N Y  *")) { Cancelled = true; break; }
 
-                    if (Data[index][0] != ' ' && !Data[index].StartsWith("#"))
+                    if (Data[index].Length > 0 && Data[index][0] != ' ' && !Data[index].StartsWith("#"))
                     {
                         items = Split(Data[index]);
                         // A discount or markup line with at most three fields attaches to the last
@@ -241,8 +241,8 @@ namespace BrareVia
                 {
 
                     // The closing line is recognised by "/" at column 5 and "#" at column 11; a
-                    // line shorter than 12 characters throws here.
-                    if (Data[index][5] == '/' && Data[index][11] == '#')
+                    // line shorter than 12 characters is not it.
+                    if (Data[index].Length > 11 && Data[index][5] == '/' && Data[index][11] == '#')
                     {//Date
                         items = Data[index].Split(new char[] { '/', ' ' });
                         SaleNum = int.Parse(items[0]);
@@ -253,11 +253,15 @@ namespace BrareVia
                     else if (Data[index].Contains("NIP NABYWCY:"))
                     {//NIP
                         NIP = Data[index].Substring(Data[index].IndexOf(':') + 1).Trim();
-                        // Assumes the line starts with "SUMA" once spaces are removed; the next
-                        // three characters are the currency and the rest is the amount.
-                        string total = Data[index].Replace(" ", "").Substring("SUMA".Length);
-                        TotalCashCurrency = total.Substring(0, 3);
-                        TotalCash = total.Substring(3);
+                        // A total is read here only when the line starts with "SUMA" once spaces
+                        // are removed; the next three characters are the currency and the rest is
+                        // the amount.
+                        if (Data[index].Replace(" ", "").StartsWith("SUMA"))
+                        {
+                            string total = Data[index].Replace(" ", "").Substring("SUMA".Length);
+                            TotalCashCurrency = total.Substring(0, 3);
+                            TotalCash = total.Substring(3);
+                        }
                     }
                     if (Data[index].Contains(" S U M A "))
                     {

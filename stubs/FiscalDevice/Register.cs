@@ -77,7 +77,8 @@ namespace FiscalDevice
                     case "rates": Rates(Date(f[1]), f.Skip(2).Select(ushort.Parse).ToArray()); break;
                     case "logo": Logos[int.Parse(f[1])] = Logo(); break;
                     case "receipt": Receipt(Date(f[1]), f.Length > 2 ? f[2] : null); break;
-                    case "item": Item(f[1], decimal.Parse(f[2], CultureInfo.InvariantCulture), decimal.Parse(f[3], CultureInfo.InvariantCulture), f[4][0]); break;
+                    case "item": Item(f[1], decimal.Parse(f[2], CultureInfo.InvariantCulture), decimal.Parse(f[3], CultureInfo.InvariantCulture), f[4][0],
+                        f.Length > 5 ? decimal.Parse(f[5], CultureInfo.InvariantCulture) : 0); break;
                     case "pay": Close(false, f[1]); break;
                     case "void": Close(true, Currency); break;
                     case "nonfiscal": NonFiscal(Date(f[1]), f[2]); break;
@@ -234,7 +235,8 @@ namespace FiscalDevice
             receiptGross = new long[7];
         }
 
-        void Item(string name, decimal quantity, decimal price, char group)
+        /// <summary>A discount is taken off the line's value, which the sale record then carries.</summary>
+        void Item(string name, decimal quantity, decimal price, char group, decimal discount)
         {
             long total = (long)Math.Round(quantity * price * 100);
             string right = quantity.ToString("0.000", CultureInfo.InvariantCulture) + " x " + price.ToString("0.00", CultureInfo.InvariantCulture)
@@ -242,6 +244,13 @@ namespace FiscalDevice
             receipt.Lines.Add(Formatter.BuildSplitString(name, right));
             var sell = Blank<CR.tagRCMDsell>();
             sell.type = CR.tagRClass.PLUSELL;
+            if (discount != 0)
+            {
+                sell.sIncDec = -(long)Math.Round(discount * 100);
+                sell.nIncDec = 1;
+                total += sell.sIncDec;
+                receipt.Lines.Add(Formatter.BuildSplitString("RABAT", "-" + Money(-sell.sIncDec)));
+            }
             sell.vat = (byte)(group - 'A' + 1);
             sell.suma = total;
             sell.qty = (int)(quantity * 1000);
