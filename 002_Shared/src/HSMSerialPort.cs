@@ -35,6 +35,7 @@ namespace Shared
 					Array.Copy(data, 0, rxBuf, rxLen, data.Length);
 					rxLen += data.Length;
 				}
+				NotifyDataReceived();
 			}
 			catch (Exception ex)
 			{

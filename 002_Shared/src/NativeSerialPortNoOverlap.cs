@@ -117,7 +117,8 @@ namespace Shared
                     dcb.StopBits = Win32Com.TWOSTOPBITS;
                     break;
             }
-            if (IsOpen)
+            // _Open applies the settings before it marks the port open, so a valid handle is enough.
+            if (_hPort != IntPtr.Zero && _hPort != (IntPtr)Win32Com.INVALID_HANDLE_VALUE)
                 if (!Win32Com.SetCommState(_hPort, ref dcb))
                 {
                     int ret = Marshal.GetLastWin32Error();
@@ -355,7 +356,7 @@ namespace Shared
             while (true)
             {
                 uint numwritten;
-                int tosend = length - offset;
+                int tosend = length;
                 if (tosend <= 0)
                     break;
                 byte[] tmp = new byte[tosend];
@@ -366,6 +367,7 @@ namespace Shared
 					this.ThrowException( "Failure writing data: " + new Win32Exception( ret ).Message );
 				}
                 offset += (int)numwritten;
+                length -= (int)numwritten;
 			}
 		}
 
@@ -613,6 +615,8 @@ namespace Shared
                     uint numread;
                     if (!Win32Com.ReadFile(_hPort, localBuf, (uint)localBuf.Length, out numread, IntPtr.Zero))
                     {
+                        int ret = Marshal.GetLastWin32Error();
+                        this.ThrowException("Failure reading data: " + new Win32Exception(ret).Message);
                     }
                     else
                     {
@@ -635,8 +639,10 @@ namespace Shared
 			catch ( TimeoutException )
 			{
 			}
-            catch (Exception)
+            catch (Exception e)
 			{
+				this.IsOpen = false;
+				OnRxException(e);
 			}
 			finally
 			{

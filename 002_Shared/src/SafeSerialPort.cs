@@ -411,7 +411,7 @@ namespace Shared
       StopRXThread();
 
       rxThread = new Thread(start);
-      rxThreadShouldStop = true;
+      rxThreadShouldStop = false;
       rxThreadRunning = false;
       rxThread.Start();
 
@@ -661,7 +661,11 @@ namespace Shared
             return i - pos + 1;
         }
         else
+        {
+          // The match may start at any byte after the failed start, this one included.
+          i -= pos;
           pos = 0;
+        }
       }
       return -1;
     }

@@ -82,10 +82,10 @@ namespace Shared
         // The server name must match the name on the server certificate. 
         System.Security.Authentication.SslProtocols SslProtocols  = System.Security.Authentication.SslProtocols.Tls12;          
 
-        // TLS 1.2 only, with address as the expected certificate name and no revocation check. On
-        // failure both objects are closed and nulled before rethrowing, so a later Close does
-        // nothing.
-        sslStream.AuthenticateAsClient(address, null, SslProtocols, false);
+        // TLS 1.2 only, with serverName (or address when none is given) as the expected certificate
+        // name and no revocation check. On failure both objects are closed and nulled before
+        // rethrowing, so a later Close does nothing.
+        sslStream.AuthenticateAsClient(String.IsNullOrEmpty(serverName) ? address : serverName, null, SslProtocols, false);
 
         Thread t = new Thread(ReadThreadFunc);
         t.IsBackground = true;
@@ -109,13 +109,14 @@ namespace Shared
 
     public void Close()
     {
-      if (client != null)
+      // The read thread may close at the same time; only the caller that takes the client closes.
+      TcpClient closing = Interlocked.Exchange(ref client, null);
+      if (closing != null)
       {
         // Close the client connection.
         sslStream.Close();                
-        client.Close();
+        closing.Close();
         sslStream = null;
-        client = null;
         Console.WriteLine("Client closed.");
 
         if (OnSocketClosed != null)
@@ -124,9 +125,9 @@ namespace Shared
     }
 
     /// <summary>
-    /// Loops while client and stream are set. A 60 s read timeout lands in the general catch and
-    /// the loop reads again, so idle connections stay up. ObjectDisposedException ends the thread
-    /// through Close, which raises OnSocketClosed.
+    /// Loops while client and stream are set. A 60 s read timeout is caught and the loop reads
+    /// again, so idle connections stay up. A closed connection, ObjectDisposedException or any
+    /// other I/O error ends the thread through Close, which raises OnSocketClosed.
     /// </summary>
     private void ReadThreadFunc()
     {
@@ -146,14 +147,29 @@ namespace Shared
             Debug.WriteLine("SSLR: " + Utils.HexToString(buffer2048, 0, nBytes));
             OnSocketData(buffer2048.SubArray(0, nBytes));
           }
+          else
+          {
+            // The server closed the connection.
+            Close();
+            return;
+          }
         }
         catch (System.ObjectDisposedException)
         {
           Close();
           return;
         }
-        catch
+        catch (Exception e)
         {
+          // A read timeout (TimedOut, or WouldBlock under Mono) keeps the connection; a reset or
+          // any other I/O failure closes it.
+          Exception cause = e.GetBaseException();
+          SocketException se = cause as SocketException;
+          if (se != null ? se.SocketErrorCode != SocketError.TimedOut && se.SocketErrorCode != SocketError.WouldBlock : cause is System.IO.IOException)
+          {
+            Close();
+            return;
+          }
         }
       }
     }

@@ -22,10 +22,11 @@ namespace Shared {
             System.Threading.Thread.CurrentThread.Name = "RxThreadFunc";
             System.Threading.Thread.CurrentThread.IsBackground = true;
             byte[ ] buf = new byte[ 1024 ];
+            NetworkStream stream = io;
             try {
-                io.ReadTimeout = 120000;
+                stream.ReadTimeout = 120000;
                 while ( IsOpen ) {
-                    int n = io.Read ( buf, 0, buf.Length );
+                    int n = stream.Read ( buf, 0, buf.Length );
 
                     if ( n > 0 ) {
                         lock ( rxBuf ) {
@@ -35,11 +36,17 @@ namespace Shared {
 
                         this.NotifyDataReceived ( );
                     }
+                    else
+                        break;
                 }
             }
             catch {
                 
             }
+            // Timed out or closed by the other side: the port no longer receives, so it no longer
+            // reports open. A stream that Close or a new Open replaced is left alone.
+            if ( stream == io )
+                this.IsOpen = false;
         }
 
         public override void Open ( ) {

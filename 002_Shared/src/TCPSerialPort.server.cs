@@ -22,7 +22,9 @@ namespace Shared {
 
         private void TCPSerialPortServer_OnDataReceived ( int length ) {
             lock ( this.rxBuf ) {
-                io.Write ( rxBuf, 0, rxLen );
+                // With no client connected the data has nowhere to go and is dropped.
+                if ( io != null )
+                    io.Write ( rxBuf, 0, rxLen );
                 rxLen = 0;
             }
         }
@@ -76,6 +78,7 @@ namespace Shared {
                         Utils.Log ( "TCPServer RxServerThreadFunc client exception: " + ex.Message );
                     }
                     Console.WriteLine ( "Control socket: Connection closed" );
+                    io = null;
                     tcpclnt.Close ( );
                     tcpclnt = null;
                     Utils.Log ( "TCPServer RxServerThreadFunc client closed" );

@@ -132,7 +132,8 @@ namespace Shared
             int retry = 0;
             while (retry < MAX_RETRIES)
             {
-                byte[] packet = new byte[MAX_DATA_SIZE];
+                // Framing takes at most 16 bytes beside the payload.
+                byte[] packet = new byte[MAX_DATA_SIZE + 16];
                 int dataIdx = 0;
 
                 byte[] pld = !string.IsNullOrEmpty(payload) ? PrinterEncoding.GetBytes(payload) : new byte[0];
@@ -420,8 +421,8 @@ namespace Shared
                 if (s.Length > 1) throw new FiscalException(int.Parse(s[1]));
                 throw new Exception("Command failed with response: " + rec);
             }
-            // A "P" reply loses its first two characters, the marker and its separator.
-            if (s[0] == "P") return rec.Substring(2);
+            // A "P" reply loses its first two characters, the marker and its separator, if any.
+            if (s[0] == "P") return rec.Substring(Math.Min(2, rec.Length));
             return rec;
         }
 
@@ -436,11 +437,11 @@ namespace Shared
 
         public bool isPresent()
         {
+            int oldTimeout = this.com.ReadTimeout;
             try
             {
                 // Probes with a 500 ms read timeout, making up to two GetStatus calls, each with
-                // CustomCommand's own retries. The old timeout is restored only on success.
-                int oldTimeout = this.com.ReadTimeout;
+                // CustomCommand's own retries. The old timeout is restored either way.
                 this.com.ReadTimeout = 500;
                 connected = true;
                 try
@@ -457,6 +458,7 @@ namespace Shared
             }
             catch(System.Exception)
             {
+                this.com.ReadTimeout = oldTimeout;
                 disconnect();
             }
 
