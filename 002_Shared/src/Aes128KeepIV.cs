@@ -28,6 +28,7 @@ namespace Shared
 			// Padding is off, so the cipher length must be a multiple of 16 or the transform
 			// throws.
 			var result = xfrm.TransformFinalBlock(cipher, 0, cipher.Length);
+			xfrm.Dispose();
 			var newIV = new byte[16];
 			// The next IV is the last ciphertext block received, taken from the input before the
 			// plaintext is returned.
@@ -42,6 +43,7 @@ namespace Shared
 			ICryptoTransform xfrm = aes.CreateEncryptor();
 
 			var result = xfrm.TransformFinalBlock(clear, offset, count);
+			xfrm.Dispose();
 			var newIV = new byte[16];
 			// For encryption the next IV is the last block produced, so a following decrypt or
 			// encrypt continues the chain.

@@ -184,12 +184,13 @@ namespace Shared
 			}
 			
 			// The value is divided by 100 for two decimals. For example, 00 00 04 D2 is shown as
-			// 12.34. Converting through float can lose precision on large values.
-			return string.Format("{0:F2}", (float)result / 100.0);
+			// 12.34.
+			return string.Format("{0:F2}", (decimal)result / 100);
 		}
 
 		public static string decodeHexString(byte[] value)
 		{
+			if (value == null) return "";
 			return decodeHexString(value, 0, value.Length);
 		}
 

@@ -73,17 +73,17 @@ namespace Shared
 							}
 
 							ix = line.IndexOf('=');
-							// A non-blank line without '=' ends the section; the outer loop then
-							// skips following key lines until the next header.
+							// A non-blank line without '=' is skipped and the section goes on.
 							if (ix == -1)
 							{
-								break;
+								i++;
+								continue;
 							}
 
 							INIValue v = new INIValue();
-							// Keys keep any trailing whitespace before '=', and lookups are exact
-							// and case-sensitive, so "a =1" is found only as "a ".
-							v.Name = line.Substring(0, ix);
+							// Keys drop the whitespace before '=', and lookups are exact and
+							// case-sensitive, so "a =1" is found as "a".
+							v.Name = line.Substring(0, ix).TrimEnd();
 							v.Value = line.Substring(ix + 1).TrimStart(new char[] { });
 							
 							vals.Add(v);

@@ -125,7 +125,7 @@ namespace Shared
         #region ADDXML
         private void AddXML(StringBuilder xml, string key, object text)
         {
-            xml.AppendLine("<" + key + ">" + text.ToString() + "</" + key + ">");
+            xml.AppendLine("<" + key + ">" + System.Security.SecurityElement.Escape(text.ToString()) + "</" + key + ">");
         }
 
         private void AddBase(string key, object text)
@@ -165,7 +165,7 @@ namespace Shared
                     Add(prefix + "_tampered", emsrKeysInfo.tampered ? "true" : "false");
                     for (int k = 0; k < emsrKeysInfo.keys.Length; k++)
                     {
-                        Add(prefix + "_key", "type: " + Shared.EMSR.getKeyName(emsrKeysInfo.keys[k].id) + ", version: " + emsrKeysInfo.keys[k].version);
+                        AddSequental(prefix + "_key", "type: " + Shared.EMSR.getKeyName(emsrKeysInfo.keys[k].id) + ", version: " + emsrKeysInfo.keys[k].version);
                     }
                 }
             }
@@ -194,7 +194,7 @@ namespace Shared
                 textWriter.WriteLine("<add_info>");
                 foreach (string k in addData.Keys)
                 {
-                    textWriter.WriteLine("<" + k + ">" + addData[k].ToString() + "</" + k + ">");
+                    textWriter.WriteLine("<" + k + ">" + System.Security.SecurityElement.Escape(addData[k].ToString()) + "</" + k + ">");
                 }
                 textWriter.WriteLine("</add_info>");
                 textWriter.WriteLine("</finfo>");
@@ -221,10 +221,10 @@ namespace Shared
         }
 
         private static string[] Servers = new string[] { 
-                                                "http://finfo.example/post.php", 
-                                                "http://203.0.113.198/finfo/post.php",
-                                                "http://finfo.example/post_test.php",
-                                                "http://203.0.113.198/finfo/post_test.php"};
+                                                "https://finfo.example/post.php", 
+                                                "https://203.0.113.198/finfo/post.php",
+                                                "https://finfo.example/post_test.php",
+                                                "https://203.0.113.198/finfo/post_test.php"};
 
         private static string Hex2String(byte[] data)
         {
@@ -271,10 +271,10 @@ namespace Shared
             StringBuilder xmlStatus = new StringBuilder();
             xmlStatus.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
             xmlStatus.AppendLine("<finfo_state>");
-            xmlStatus.AppendLine("<user>" + user + "</user>");
+            xmlStatus.AppendLine("<user>" + System.Security.SecurityElement.Escape(user) + "</user>");
             xmlStatus.AppendLine("<pass>" + GeneratePassHash(pass) + "</pass>");
             if (!String.IsNullOrEmpty(serial))
-                xmlStatus.AppendLine("<serial>" + serial + "</serial>");
+                xmlStatus.AppendLine("<serial>" + System.Security.SecurityElement.Escape(serial) + "</serial>");
             xmlStatus.AppendLine("</finfo_state>");
 
             Utils.Log("Login send: " + HidePasswords(xmlStatus.ToString()));
@@ -313,7 +313,7 @@ namespace Shared
 
             foreach (string k in addData.Keys)
             {
-                sb.AppendLine("<" + k + ">" + addData[k].ToString() + "</" + k + ">");
+                sb.AppendLine("<" + k + ">" + System.Security.SecurityElement.Escape(addData[k].ToString()) + "</" + k + ">");
             }
             sb.AppendLine("</add_info>");
             sb.AppendLine("</finfo>");
@@ -396,11 +396,11 @@ namespace Shared
         {
             try
             {
-                try { System.IO.File.Delete(file); }
-                catch { }
                 try { System.IO.File.Delete(file + ".bak"); }
                 catch { }
                 try { System.IO.File.Move(file, file + ".bak"); }
+                catch { }
+                try { System.IO.File.Delete(file); }
                 catch { }
 
                 string url = info.url + "&key=" + GenerateKey();

@@ -711,7 +711,7 @@ namespace Shared
                 }
                 if (array[i].tag == 0x00DF8115)
                 {
-                    str.Append(toStringDF8115(array[i], array[i+2]));
+                    str.Append(toStringDF8115(array[i], appid));
                     str.AppendLine();
                 }
                 if (array[i].tag == 0x00FF8105)
@@ -1021,7 +1021,7 @@ namespace Shared
                     String pin = EMVHelper.decodeHexString(decrypt);
                     pin = pin.Substring(2, iLength);
 
-                    str.AppendLine("PIN: " + pin);
+                    str.AppendLine("PIN: " + new String('*', pin.Length));
                 }
                 catch { }
             }

@@ -538,6 +538,8 @@ namespace Shared
             }
             catch (WebException ex)
             {
+                if (ex.Response == null)
+                    throw;
                 string Response = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
                 System.Diagnostics.Debug.WriteLine("Error(" + (ex.Response as HttpWebResponse).StatusCode.ToString() + "): " + Response);
 
@@ -583,6 +585,8 @@ namespace Shared
             }
             catch (WebException ex)
             {
+                if (ex.Response == null)
+                    throw;
                 string Response = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
                 System.Diagnostics.Debug.WriteLine("Error(" + (ex.Response as HttpWebResponse).StatusCode.ToString() + "): " + Response);
 

@@ -188,9 +188,9 @@ namespace Shared
             // Year
             try
             {
-                // YY takes the whole year ("D2" does not shorten it), so it adds four digits, for
-                // example 2024. It runs before Y so that "YY" is not read as two Y tokens.
-                mask = mask.Replace("YY", DateTime.Now.Year.ToString("D2"));
+                // YY takes the last two digits of the year, for example 24 for 2024. It runs
+                // before Y so that "YY" is not read as two Y tokens.
+                mask = mask.Replace("YY", (DateTime.Now.Year % 100).ToString("D2"));
             }
             catch
             {
@@ -198,9 +198,9 @@ namespace Shared
             }
             try
             {
-                // Every Y left over becomes the year without its first digit, for example 2024
-                // gives "024". Any Y in the mask is replaced, even one meant as a plain letter.
-                mask = mask.Replace("Y", DateTime.Now.Year.ToString("D2").Substring(1));
+                // Every Y left over becomes the last digit of the year, for example 2024 gives
+                // "4". Any Y in the mask is replaced, even one meant as a plain letter.
+                mask = mask.Replace("Y", (DateTime.Now.Year % 100).ToString("D2").Substring(1));
             }
             catch
             {
