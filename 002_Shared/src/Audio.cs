@@ -295,9 +295,8 @@ namespace Shared
         {
             log.AppendLine(">> command: " + command.ToString("X2") + ", sub: " + subCommand.ToString("X2") + ", data: " + toString(data, offset, length));
 
-            // Fixed room for 512 payload bytes plus 6 header bytes; a longer payload overflows
-            // this buffer. The two CRC bytes also fit only when length is 510 or less.
-            byte[] cmd = new byte[512 + 6];
+            // Room for the 6 header bytes, the payload and the two CRC bytes.
+            byte[] cmd = new byte[6 + length + 2];
             int p = 0;
             cmd[p++] = PKT_SYN;
             cmd[p++] = PKT_STX;
@@ -343,9 +342,8 @@ namespace Shared
             info.firmwareVersionString = (version/1000).ToString() + '.' + (version%1000).ToString("D3");
             info.serialNumber = getSerial(false);
             byte[] value = sendCommand(CMD_SYSTEM, SYSTEM_GET_VOLTAGE, null, 0, 400);
-            // A reply of exactly 4 bytes still takes the zero-voltage branch, because the test
-            // needs more than 4.
-            if (value.Length > 4)
+            // A reply shorter than 4 bytes, or an empty one, takes the zero-voltage branch.
+            if (value != null && value.Length >= 4)
             {
                 // Voltage is integer volts and tenths in two bytes; 3 and 7 give 3.7. Capacity is
                 // a percentage scaled to 0..1, so 85 gives 0.85.

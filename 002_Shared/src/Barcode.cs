@@ -41,7 +41,7 @@ namespace Shared
             // loop to wait data
             while (true)
             {
-                if (Environment.TickCount > curtime)
+                if (Environment.TickCount - curtime > 0)
                     throw new System.TimeoutException();
 
                 // docking data into single block

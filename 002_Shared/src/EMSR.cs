@@ -110,9 +110,9 @@ namespace Shared
         }
 
         /// <summary>
-        /// Polls every 100 ms until emsrThreadShouldClose is set; any exception ends the loop
-        /// silently and clears emsrThreadActive. onMagneticCardRead is invoked without a null
-        /// check, so a swipe with no subscriber throws and stops polling.
+        /// Polls every 100 ms until emsrThreadShouldClose is set; an exception in one poll or in
+        /// the handler is written to the debug output and polling goes on. A failure to enable
+        /// reading ends the thread and clears emsrThreadActive.
         /// </summary>
         private void emsrThreadFunc()
         {
@@ -127,18 +127,28 @@ namespace Shared
 
                 while (!emsrThreadShouldClose)
                 {
-                    int tracksRead = emsrGetReadTracks();
-                    if (tracksRead != 0) 
+                    try
                     {
-                        MagneticTracks tracks = new MagneticTracks();
-                        tracks.TracksRead = tracksRead;
-                        onMagneticCardRead(tracks);
+                        int tracksRead = emsrGetReadTracks();
+                        if (tracksRead != 0) 
+                        {
+                            MagneticTracks tracks = new MagneticTracks();
+                            tracks.TracksRead = tracksRead;
+                            if (onMagneticCardRead != null) onMagneticCardRead(tracks);
+                        }
+                    }
+                    catch (Exception except)
+                    {
+                        Debug.WriteLine("EMSR poll failed: " + except.Message);
                     }
 
                     Thread.Sleep(100);
                 }                
             }   
-            catch { }
+            catch (Exception except)
+            {
+                Debug.WriteLine("EMSR read thread failed: " + except.Message);
+            }
 
             emsrThreadActive = false;
         }
@@ -149,7 +159,7 @@ namespace Shared
             // Waits at most TIMEOUT_EMSR (1000 ms) for the poll loop to notice the flag, sleeping
             // in steps of KEY_AES128_LOADING (10 ms).
             int endTime = Environment.TickCount + TIMEOUT_EMSR;
-            while (Environment.TickCount < endTime && emsrThreadActive)
+            while (Environment.TickCount - endTime < 0 && emsrThreadActive)
             {
                 Thread.Sleep(KEY_AES128_LOADING);
             }
@@ -166,10 +176,11 @@ namespace Shared
         {
             if (enabled)
             {
-                // A second enable while the loop is still running does not start another thread.
+                // A second enable while the loop is still running does not start another thread;
+                // clearing the flag keeps that loop polling.
+                emsrThreadShouldClose = false;
                 if (!emsrThreadActive)
                 {
-                    emsrThreadShouldClose = false;
                     new Thread(emsrThreadFunc).Start();
                 }
             }
@@ -322,7 +333,7 @@ namespace Shared
         public string emsrGetModel()
         {
             byte[] response = emsrCommand(EMSR_INFO, null);
-            return Encoding.ASCII.GetString(response, 0, 16).Trim();
+            return Encoding.ASCII.GetString(response, 0, 16).Split('\0')[0].Trim();
         }
 
         // Get firmware version as integer number. For example 0107 for 1.07.
@@ -353,7 +364,7 @@ namespace Shared
         {
             // Assumes the image starts with the same 16-byte model field and bytes 16/17 version
             // layout as the info response.
-            return Encoding.ASCII.GetString(firmware, 0, 16).Trim();
+            return Encoding.ASCII.GetString(firmware, 0, 16).Split('\0')[0].Trim();
         }
 
         // Fast version of emsrGetFWVersion that reads from firmware array instead of actual device firmware.

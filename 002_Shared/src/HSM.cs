@@ -511,6 +511,8 @@ namespace Shared
                     // but not any temporary keys
                     if (!tempKeys)
                         keyInfo = keys;
+                    else
+                        return keys;
                 }
             }
 
@@ -877,6 +879,8 @@ namespace Shared
             data[p++] = (byte)keyIndex;
             Array.Copy(ksn, 0, data, p, ksn.Length);
             p += ksn.Length;
+            data[p++] = 0;
+            data[p++] = (byte)keyPos;
 
             byte[] ret = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_TR31, data);
             return ret;

@@ -77,12 +77,19 @@ namespace Shared
 			// Example: bytes 0x12 0x00 0x05 give error 1 and length 0x20005, that is 131077.
 			int length = (b & 0x0F) << 16 | io.ReadByte() << 8 | io.ReadByte();
 			int errCode = b >> 4;
+			// ReadByte returns -1 at end of stream, so a header cut short gives a negative length
+			// and a payload cut short a negative byte; both throw.
+			if (length < 0)
+				throw new EndOfStreamException();
 
 			byte[] buffer = new byte[length];
-			// ReadByte returns -1 at end of stream, which is stored as 0xFF here, so a short
-			// stream yields padding rather than an exception.
 			for (int i = 0; i < length; i++)
-				buffer[i] = (byte)io.ReadByte();
+			{
+				int c = io.ReadByte();
+				if (c < 0)
+					throw new EndOfStreamException();
+				buffer[i] = (byte)c;
+			}
 
 			// The payload is read in full before throwing, so an error frame is consumed
 			// completely and the stream stays aligned on frame boundaries.

@@ -190,8 +190,8 @@ namespace Shared
         {
             // The request header mirrors the reply: channel, command, then a big-endian data
             // length. Writing 3 bytes to CHAN_PRN sends 01 02 00 03 and then the data. A null
-            // payload is sent as length 00 00.
-            byte[] writeBuffer = new byte[512 + 4];
+            // payload is sent as length 00 00. The buffer holds at least 512 data bytes.
+            byte[] writeBuffer = new byte[Math.Max(512, data != null ? data.Length : 0) + 4];
 
             int sentbytes = 0;
             writeBuffer[sentbytes++] = (byte)channel;
@@ -219,7 +219,7 @@ namespace Shared
             // example, 00 05 means five payload bytes follow.
             int length = (writeBuffer[2] << 8) | writeBuffer[3];
 
-            // A reply for another channel, or one longer than this 516-byte buffer, stops the
+            // A reply for another channel, or one longer than this buffer, stops the
             // exchange here before anything is read into a result.
             if ((writeBuffer[0] != (0x80 | channel) || length < 0 || length > writeBuffer.Length))
             {
@@ -257,7 +257,7 @@ namespace Shared
         }
         public byte[] prnRead(int channel, int length, int timeout)
         {
-            return prnRead(channel, length, 0, timeout);
+            return prnRead(channel, length, -1, timeout);
 
         }
         public string prnReadString(int channel, int stop)
@@ -277,7 +277,7 @@ namespace Shared
                 var timeend = Environment.TickCount + timeout;
                 while (true)
                 {
-                    if (Environment.TickCount > timeend)
+                    if (Environment.TickCount - timeend > 0)
                         throw new TimeoutException("Timeout getting data");
 
                     //If stop char is found, set length to it
@@ -360,7 +360,8 @@ namespace Shared
         {
             //ESC-Serial
             prnWrite(new byte[] { 27, 78 });
-            string serialnr = prnReadString(CHAN_PRN, 0);
+            byte[] data = prnRead(CHAN_PRN, 1000, 0, timeout);
+            string serialnr = Encoding.ASCII.GetString(data, 0, data.Length - 1);
             return serialnr;
         }
 
@@ -578,7 +579,7 @@ namespace Shared
                     {
                         // With a zero timeout the read throws once no complete data is available.
                         // The catch below ends the drain.
-                        var recv = prnRead(channel, 512, 0);
+                        var recv = prnRead(channel, 512, 0, 0);
                         if (recv == null)
                             break;
                     }

@@ -266,7 +266,7 @@ namespace Shared
 
               if (control is NumericUpDown)
               {
-                ((NumericUpDown)control).Value = int.Parse(name);
+                ((NumericUpDown)control).Value = decimal.Parse(name);
               }
               if (control is TrackBar)
               {

@@ -30,7 +30,7 @@ namespace Shared
                 int right = location.LastIndexOf(')');
                 if (left == -1)
                 {
-                    if (location[0] == '+')
+                    if (location.StartsWith("+"))
                         return location.Substring(1);
                     return location;
                 }
