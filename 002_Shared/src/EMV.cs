@@ -169,7 +169,7 @@ namespace Shared
 
         private List<byte[]> dataExchange = null;
         private int dataExchangeIndex = 0;
-        private List<TLV> alltags = null;
+        private List<TLV> alltags = new List<TLV>();
        
 
 		public EMV(EMVDevice device)
@@ -211,8 +211,7 @@ namespace Shared
 		/// <summary>
 		/// Merges decoded tags into alltags. The latest value of a tag replaces any earlier one,
 		/// except DF8116, F0 and F1, which pile up so that every UI message and outcome record is
-		/// kept. Undecodable data is ignored silently. alltags must already exist, so
-		/// emvStartTransaction has to run before any event that merges tags.
+		/// kept. Undecodable data is ignored silently. emvStartTransaction starts alltags anew.
 		/// </summary>
 		protected void addTagsAdd(byte[] data, bool duplicate)
 		{
@@ -279,9 +278,8 @@ namespace Shared
             if (id == emv_event_online_authorization_request)
             {
                 addTagsAdd(eventData, false);
-                // This handler and onTransactionFinished are called without a null check, so a
-                // transaction started with no subscriber throws here.
-                onTransactionOnlineProcessing(eventData);
+                if (onTransactionOnlineProcessing != null)
+                    onTransactionOnlineProcessing(eventData);
             }
 
             if (id == emv_event_user_interface)
@@ -334,7 +332,8 @@ namespace Shared
                 addTagsAdd(eventData, false);
                 // The reported data is every tag merged since the transaction started, not just
                 // the payload of this event.
-                onTransactionFinished(status, TLV.encodeTags(alltags.ToArray()));
+                if (onTransactionFinished != null)
+                    onTransactionFinished(status, TLV.encodeTags(alltags.ToArray()));
             }
             if (id == emv_event_outcome_data)
             {

@@ -123,10 +123,11 @@ namespace Shared
             ISO15693Card card = new ISO15693Card(rf);
             card.type = RF_CARD.ISO15693;
 
-			// When these two UID bytes match, AFI, DSFID, block size and block count are left at
-			// their defaults and no system information is requested.
+			// When these two UID bytes match, AFI, DSFID and block count are left at their
+			// defaults, the block size is 4 and no system information is requested.
 			if (UID[UID.Length - 2] == 0x16 && UID[UID.Length - 3] == 0x20) // for BRISAVAN 64KB-4096*4byte
 			{
+				card.blockSize = 4;
 			}
 			else
 			{
@@ -216,9 +217,9 @@ namespace Shared
         {
             int blocksWritten = 0;
 			int bytes = 0;
-            // Integer division, so trailing bytes short of a full block are never counted in
-            // blocksToWrite.
-            int blocksToWrite = data.Length / blockSize;
+            // Rounded up, so trailing bytes short of a full block go out in a last block padded
+            // with zeros.
+            int blocksToWrite = (data.Length + blockSize - 1) / blockSize;
 			byte cmdPrefix = ISO15_LOCK_BLOCK; // ISO 15693 command
 
             while (bytes < data.Length)
@@ -242,7 +243,7 @@ namespace Shared
 				list.Add((byte)(startBlock));
 
                 for (int j = 0; j < n * blockSize; j++)
-                     list.Add(data[bytes + j]);
+                     list.Add(bytes + j < data.Length ? data[bytes + j] : (byte)0);
 
                 // On the first failure the same block is retried once with the options flag; a
                 // second failure is rethrown.
@@ -696,6 +697,8 @@ namespace Shared
             {
                 RFFinancialCard card = new RFFinancialCard(rf);
                 card.type = RF_CARD.PAYMENT;
+                card.UID = UID;
+                card.channel = channel;
                 // If the attribute command fails the card is not reported at all and null is
                 // returned.
                 try

@@ -105,7 +105,7 @@ namespace Shared
             // On ISO14443 channels a leading zero byte is taken as the PCD id and stripped.
             // Example: data 00 30 04 is sent as 30 04.
             if ((channel == RF_CHANNEL.ISO1443A || channel == RF_CHANNEL.ISO1443B) &&
-                length >= 1 && data[0] == 0x00)
+                length >= 1 && data[offset] == 0x00)
             {
                 // Skip PCD_ID for ISO14443
                 offset++;
@@ -135,11 +135,12 @@ namespace Shared
 
             int timeoutTick = Environment.TickCount + timeout;
             // Polls rxBuf, which device_onRFData fills on the receiving thread, until a whole
-            // packet is present or the timeout passes.
+            // reply is present or the timeout passes. Card events are left to device_onRFData.
             while (Environment.TickCount < timeoutTick)
+            lock (rfLock)
             {
                 int packetLength = IsPacketComplete();
-                if (packetLength > 0)
+                if (packetLength > 0 && (rxBuf[0] & RC633_EVENT_BIT) == 0)
                 {
                     byte[] response = null;
                     // The second header byte is the status. A nonzero status becomes negative, no
@@ -292,6 +293,8 @@ namespace Shared
 
         private void device_onRFData(byte[] data)
         {
+            RF_CHANNEL channel = RF_CHANNEL.MAIN;
+            byte[] data2 = null;
             lock (rfLock)
             {
                 // On overflow the buffered bytes are discarded. A chunk larger than the whole
@@ -304,17 +307,20 @@ namespace Shared
                 }
                 Array.Copy(data, 0, rxBuf, rxLen, data.Length);
                 rxLen += data.Length;
+                int packetLength = IsPacketComplete();
+                // The high bit of the first header byte marks a card event. For events the second
+                // header byte holds the channel instead of a status.
+                if (packetLength > 0 && (rxBuf[0] & RC663_EVENT_CARD_DETECTED) != 0 && !resumeInProgess)
+                {
+                    channel = (RF_CHANNEL)rxBuf[1];
+                    data2 = new byte[packetLength - 4];
+                    Array.Copy(rxBuf, 4, data2, 0, data2.Length);
+                    ConsumePacket();
+                }
             }
-            int packetLength = IsPacketComplete();
-            // The high bit of the first header byte marks a card event. For events the second
-            // header byte holds the channel instead of a status.
-            if (packetLength > 0 && (rxBuf[0] & RC663_EVENT_CARD_DETECTED) != 0 && !resumeInProgess)
+            if (data2 != null)
             {
                 Console.Out.WriteLine("RF card detected");
-                RF_CHANNEL channel = (RF_CHANNEL)rxBuf[1];
-                byte[] data2 = new byte[packetLength - 4];
-                Array.Copy(rxBuf, 4, data2, 0, data2.Length);
-                ConsumePacket();
                 RFCard card = InitCard(channel, data2);
                 if (card != null)
                 { /* a card is detected */

@@ -423,29 +423,33 @@ namespace Shared
 
             if (command.Equals("TRANSARMOR_UNTAMPER"))
             {
-                // A random temporary key is generated in slot 0xFFFF and exported in plain form;
-                // bytes 7 to 38 of that block are reused as the 32-byte key for the reader.
-                hsm.hsmGenerateTempKey(0xFFFF, 7);
-                byte[] pinpad = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
-                emsr.activeHead = EMSR.HEAD_REAL;
-                emsr.emsrLoadKeyRaw(pinpad);
+                lock (workerLock) {
+                    // A random temporary key is generated in slot 0xFFFF and exported in plain form;
+                    // bytes 7 to 38 of that block are reused as the 32-byte key for the reader.
+                    hsm.hsmGenerateTempKey(0xFFFF, 7);
+                    byte[] pinpad = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
+                    emsr.activeHead = EMSR.HEAD_REAL;
+                    emsr.emsrLoadKeyRaw(pinpad);
 
-                byte[] bpk = new byte[32];
-                // The 32 bytes are copied from offset 7, so the exported block must be at least 39
-                // bytes long or Array.Copy throws.
-                Array.Copy(pinpad, 7, bpk, 0, bpk.Length);
-                linea.firstDataSetKey(bpk);
+                    byte[] bpk = new byte[32];
+                    // The 32 bytes are copied from offset 7, so the exported block must be at least 39
+                    // bytes long or Array.Copy throws.
+                    Array.Copy(pinpad, 7, bpk, 0, bpk.Length);
+                    linea.firstDataSetKey(bpk);
+                }
             }
 
             if (command.Equals("VOLTAGE_UNTAMPER"))
             {
-                hsm.hsmGenerateTempKey(0xFFFF, 7);
-                byte[] voltageKeyBlock = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
-                emsr.emsrLoadKeyRaw(voltageKeyBlock);
-                byte[] bpk = new byte[32];
-                Array.Copy(voltageKeyBlock, 7, bpk, 0, bpk.Length);
-                linea.voltageSetKey(bpk);
-                linea.rtcUpdateDateTime();
+                lock (workerLock) {
+                    hsm.hsmGenerateTempKey(0xFFFF, 7);
+                    byte[] voltageKeyBlock = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
+                    emsr.emsrLoadKeyRaw(voltageKeyBlock);
+                    byte[] bpk = new byte[32];
+                    Array.Copy(voltageKeyBlock, 7, bpk, 0, bpk.Length);
+                    linea.voltageSetKey(bpk);
+                    linea.rtcUpdateDateTime();
+                }
             }
 
             if (command.Equals("VOLTAGE_LOAD_CONFIG"))
@@ -512,69 +516,73 @@ namespace Shared
             {
                 bool tr31 = command.Equals("EH_LOAD_KEY_TR31");
                 selectHeadType(node);
-                foreach (XmlNode keyNode in node.ChildNodes)
-                {
-                    if (!keyNode.Name.Equals("KEY"))
-                        continue;
-                    hsmKeyInfo keyInfo = getKeyInfo(keyNode, null);
-                    int keyIndex = getKeyIndex(keyNode, null);
-                    int keyPos = toIntDef(keyNode.SelectSingleNode("Position").InnerText, 0);
-                    // The position from the task file is mapped through the HSM by key type; a
-                    // missing or non-numeric Position becomes 0 before this mapping, while a
-                    // missing Position element throws on InnerText.
-                    keyPos = hsm.hsmEHKeyType2KeyPos(getKeyIndex(keyNode, null), keyPos);
-                    byte[] keyBlock = null;
+                // Derived keys go through the HSM's shared temporary slot, so the keys are built
+                // under the shared static lock.
+                lock (workerLock) {
+                    foreach (XmlNode keyNode in node.ChildNodes)
+                    {
+                        if (!keyNode.Name.Equals("KEY"))
+                            continue;
+                        hsmKeyInfo keyInfo = getKeyInfo(keyNode, null);
+                        int keyIndex = getKeyIndex(keyNode, null);
+                        int keyPos = toIntDef(keyNode.SelectSingleNode("Position").InnerText, 0);
+                        // The position from the task file is mapped through the HSM by key type; a
+                        // missing or non-numeric Position becomes 0 before this mapping, while a
+                        // missing Position element throws on InnerText.
+                        keyPos = hsm.hsmEHKeyType2KeyPos(getKeyIndex(keyNode, null), keyPos);
+                        byte[] keyBlock = null;
 
-                    if (dukpt.isDUKPTKey(hsm, keyIndex))
-                    {
-                        byte[] ksn = dukptDeriveKSN(keyNode, (int)keyInfo.version);
-                        // The TR-31 variant always uses the KEK as a type-4 transport key and
-                        // binds the block to the head serial number; the plain variant uses a KEK
-                        // only when one is present in the node.
-                        if (tr31) // EH_LOAD_KEY_TR31 { KEK }
+                        if (dukpt.isDUKPTKey(hsm, keyIndex))
                         {
-                            keyBlock = hsm.hsmEHChangeDUKPTTMK(getKeyIndex(node, "KEK", 4), keyIndex, ksn, emsr.emsrGetSerialNumber());
-                        }
-                        else // EH_LOAD_KEY
-                        {
-                            if (getKeyInfo(node, "KEK") != null)
+                            byte[] ksn = dukptDeriveKSN(keyNode, (int)keyInfo.version);
+                            // The TR-31 variant always uses the KEK as a type-4 transport key and
+                            // binds the block to the head serial number; the plain variant uses a KEK
+                            // only when one is present in the node.
+                            if (tr31) // EH_LOAD_KEY_TR31 { KEK }
                             {
-                                hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
-                                keyBlock = hsm.hsmEHLoadDUKPTKeyEncrypted(getKeyIndex(node, "KEK"), keyIndex, ksn, keyPos);
+                                keyBlock = hsm.hsmEHChangeDUKPTTMK(getKeyIndex(node, "KEK", 4), keyIndex, ksn, emsr.emsrGetSerialNumber());
                             }
-                            else
-                                keyBlock = hsm.hsmEHLoadDUKPTKeyPlain(keyIndex, ksn, keyPos);
-                        }
-                    }
-                    else
-                    {
-                        // Non-DUKPT keys marked Derive are diversified per head: the SHA-256 of
-                        // the head serial number is used as derivation data and the result goes to
-                        // temporary slot 0xFFFF, which replaces keyIndex for the load below.
-                        if (getDerive(keyNode, null) != null)
-                        {
-                            SHA256Managed ssl = new SHA256Managed();
-                            byte[] hash = ssl.ComputeHash(emsr.emsrGetSerialNumber());
-                            hsm.hsmDeriveTempKey(hash, keyIndex, 0xFFFF, 'c');
-                            keyIndex = 0xFFFF;
-                        }
-                        if (tr31)
-                        {
-                            keyBlock = hsm.hsmEHChangeTMK(getKeyIndex(node, "KEK"), keyIndex, emsr.emsrGetSerialNumber());
-                        }
-                        else // EH_LOAD_KEY
-                        {
-                            if (getKeyInfo(node, "KEK") != null)
+                            else // EH_LOAD_KEY
                             {
-                                hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
-                                keyBlock = hsm.hsmEHLoadKeyEncrypted(getKeyIndex(node, "KEK"), keyIndex, keyPos, getDerive(node, "KEK") != null);
+                                if (getKeyInfo(node, "KEK") != null)
+                                {
+                                    hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
+                                    keyBlock = hsm.hsmEHLoadDUKPTKeyEncrypted(getKeyIndex(node, "KEK"), keyIndex, ksn, keyPos);
+                                }
+                                else
+                                    keyBlock = hsm.hsmEHLoadDUKPTKeyPlain(keyIndex, ksn, keyPos);
                             }
-                            else
-                                keyBlock = hsm.hsmEHLoadKeyPlain(keyIndex, keyPos);
                         }
+                        else
+                        {
+                            // Non-DUKPT keys marked Derive are diversified per head: the SHA-256 of
+                            // the head serial number is used as derivation data and the result goes to
+                            // temporary slot 0xFFFF, which replaces keyIndex for the load below.
+                            if (getDerive(keyNode, null) != null)
+                            {
+                                SHA256Managed ssl = new SHA256Managed();
+                                byte[] hash = ssl.ComputeHash(emsr.emsrGetSerialNumber());
+                                hsm.hsmDeriveTempKey(hash, keyIndex, 0xFFFF, 'c');
+                                keyIndex = 0xFFFF;
+                            }
+                            if (tr31)
+                            {
+                                keyBlock = hsm.hsmEHChangeTMK(getKeyIndex(node, "KEK"), keyIndex, emsr.emsrGetSerialNumber());
+                            }
+                            else // EH_LOAD_KEY
+                            {
+                                if (getKeyInfo(node, "KEK") != null)
+                                {
+                                    hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
+                                    keyBlock = hsm.hsmEHLoadKeyEncrypted(getKeyIndex(node, "KEK"), keyIndex, keyPos, getDerive(node, "KEK") != null);
+                                }
+                                else
+                                    keyBlock = hsm.hsmEHLoadKeyPlain(keyIndex, keyPos);
+                            }
+                        }
+                        // Exactly one key block is sent per KEY child, in document order.
+                        emsr.emsrLoadKeyRaw(keyBlock);
                     }
-                    // Exactly one key block is sent per KEY child, in document order.
-                    emsr.emsrLoadKeyRaw(keyBlock);
                 }
             }
 
@@ -662,27 +670,29 @@ namespace Shared
 
             if (command.Equals("AUDIO_LOAD_RSA_AES128_BLOCK"))
             {
-                hsmKeyInfo info = getKeyInfo(node, "KEY", 128);
-                hsmKeyInfo infoEPP = getKeyInfo(node, "KEY", 130);
-                int keyIndex = hsm.hsmFindKey(info);
-                int keyIndexEPP = hsm.hsmFindKey(infoEPP);
-                const int BDKIndex = 0xFFFF;
-                hsm.hsmGenerateTempKey(BDKIndex, 10);
-                byte[] bdkRSACipher = hsm.hsmAudioRSAEncryptKey(keyIndex, keyIndexEPP, BDKIndex);
-                Debug.WriteLine(toCString(bdkRSACipher));
-                byte[] bdk = hsm.hsmEHLoadKeyPlain(BDKIndex, 1);
-                // Layout: 4-byte big-endian key version, then the RSA-encrypted BDK, then the
-                // plain head key block; version 0x00000102 gives the prefix 00 00 01 02.
-                byte[] keyBlock = new byte[4 + bdkRSACipher.Length + bdk.Length];
-                keyBlock[0] = (byte)(info.version >> 24);
-                keyBlock[1] = (byte)(info.version >> 16);
-                keyBlock[2] = (byte)(info.version >> 8);
-                keyBlock[3] = (byte)(info.version);
-                Array.Copy(bdkRSACipher, 0, keyBlock, 4, bdkRSACipher.Length);
-                Array.Copy(bdk, 0, keyBlock, 4 + bdkRSACipher.Length, bdk.Length);
-                // The ident query runs before the block is sent; its result is not used here.
-                audio.getIdent(true);
-                audio.setRSAKeyBlock(keyBlock);
+                lock (workerLock) {
+                    hsmKeyInfo info = getKeyInfo(node, "KEY", 128);
+                    hsmKeyInfo infoEPP = getKeyInfo(node, "KEY", 130);
+                    int keyIndex = hsm.hsmFindKey(info);
+                    int keyIndexEPP = hsm.hsmFindKey(infoEPP);
+                    const int BDKIndex = 0xFFFF;
+                    hsm.hsmGenerateTempKey(BDKIndex, 10);
+                    byte[] bdkRSACipher = hsm.hsmAudioRSAEncryptKey(keyIndex, keyIndexEPP, BDKIndex);
+                    Debug.WriteLine(toCString(bdkRSACipher));
+                    byte[] bdk = hsm.hsmEHLoadKeyPlain(BDKIndex, 1);
+                    // Layout: 4-byte big-endian key version, then the RSA-encrypted BDK, then the
+                    // plain head key block; version 0x00000102 gives the prefix 00 00 01 02.
+                    byte[] keyBlock = new byte[4 + bdkRSACipher.Length + bdk.Length];
+                    keyBlock[0] = (byte)(info.version >> 24);
+                    keyBlock[1] = (byte)(info.version >> 16);
+                    keyBlock[2] = (byte)(info.version >> 8);
+                    keyBlock[3] = (byte)(info.version);
+                    Array.Copy(bdkRSACipher, 0, keyBlock, 4, bdkRSACipher.Length);
+                    Array.Copy(bdk, 0, keyBlock, 4 + bdkRSACipher.Length, bdk.Length);
+                    // The ident query runs before the block is sent; its result is not used here.
+                    audio.getIdent(true);
+                    audio.setRSAKeyBlock(keyBlock);
+                }
             }
 
             if (command.Equals("AUDIO_LOAD_SMARTCARD_KEYS"))
@@ -752,193 +762,197 @@ namespace Shared
                     forceLoad = true;
                 }
 
-                hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
-                int kekIndex = hsm.hsmFindKey(kekInfo);
-                string derive = getDerive(node, "KEK");
-                if (derive != null) {
-                    derive = derive.ToLower();
-                    char ch = 'c';
-                    // Key type 13 defaults to 'e' derivation instead of 'c'; the Derive text can
-                    // override this with c, e, cbc or ecb, and only its first letter is passed.
-                    if (kekInfo.type == 13)
-                        ch = 'e';
-                    if (derive == "c" || derive == "e" || derive == "cbc" || derive == "ecb")
-                        ch = derive[0];
+                // The HSM's temporary key slots and check-value method are shared by every worker,
+                // so the keys are derived and wrapped under the shared static lock.
+                lock (workerLock) {
+                    hsmKeyInfo kekInfo = getKeyInfo(node, "KEK");
+                    int kekIndex = hsm.hsmFindKey(kekInfo);
+                    string derive = getDerive(node, "KEK");
+                    if (derive != null) {
+                        derive = derive.ToLower();
+                        char ch = 'c';
+                        // Key type 13 defaults to 'e' derivation instead of 'c'; the Derive text can
+                        // override this with c, e, cbc or ecb, and only its first letter is passed.
+                        if (kekInfo.type == 13)
+                            ch = 'e';
+                        if (derive == "c" || derive == "e" || derive == "cbc" || derive == "ecb")
+                            ch = derive[0];
 
-                    // 32-byte KEKs are derived from the SHA-256 of the CPU id, so the derivation
-                    // data always has 32 bytes; shorter KEKs use the raw CPU id.
-                    if (kekInfo.keyLen == 32) {
-                        SHA256Managed ssl = new SHA256Managed();
-                        hsm.hsmDeriveTempKey(ssl.ComputeHash(cpuid), kekIndex, 0xFFFF, ch);
+                        // 32-byte KEKs are derived from the SHA-256 of the CPU id, so the derivation
+                        // data always has 32 bytes; shorter KEKs use the raw CPU id.
+                        if (kekInfo.keyLen == 32) {
+                            SHA256Managed ssl = new SHA256Managed();
+                            hsm.hsmDeriveTempKey(ssl.ComputeHash(cpuid), kekIndex, 0xFFFF, ch);
+                        }
+                        else {
+                            hsm.hsmDeriveTempKey(cpuid, kekIndex, 0xFFFF, ch);
+                        }
+                        // From here the KEK is the derived key in temporary slot 0xFFFF, shared by
+                        // every KEY below.
+                        kekIndex = 0xFFFF;
                     }
-                    else {
-                        hsm.hsmDeriveTempKey(cpuid, kekIndex, 0xFFFF, ch);
+
+                    // A missing or invalid KEK/Position leaves 0.
+                    int kekPos = 0;
+                    try {
+                        kekPos = int.Parse(node.SelectSingleNode("KEK/Position").InnerText);
+                    } catch (Exception ex1) {
+                        /* ignore */
                     }
-                    // From here the KEK is the derived key in temporary slot 0xFFFF, shared by
-                    // every KEY below.
-                    kekIndex = 0xFFFF;
-                }
 
-                // A missing or invalid KEK/Position leaves 0.
-                int kekPos = 0;
-                try {
-                    kekPos = int.Parse(node.SelectSingleNode("KEK/Position").InnerText);
-                } catch (Exception ex1) {
-                    /* ignore */
-                }
+                    foreach (XmlNode keyNode in node.ChildNodes) {
+                        if (!keyNode.Name.Equals("KEY"))
+                            continue;
+                        hsmKeyInfo varInfo = getKeyInfo(keyNode, null);
+                        int varIndex = hsm.hsmFindKey(varInfo);
+                        byte[] ksn = null;
+                        string derivation = "";
 
-                foreach (XmlNode keyNode in node.ChildNodes) {
-                    if (!keyNode.Name.Equals("KEY"))
-                        continue;
-                    hsmKeyInfo varInfo = getKeyInfo(keyNode, null);
-                    int varIndex = hsm.hsmFindKey(varInfo);
-                    byte[] ksn = null;
-                    string derivation = "";
-
-                    if (dukpt.isDUKPTKey(varInfo)) {
-                        XmlNode ksnNode = keyNode.SelectSingleNode("KSN");
-                        derivation = ksnNode.SelectSingleNode("Algorithm").InnerText.ToLower();
-                        if (derivation.Equals("calranix"))
-                            ksn = dukpt.ksnSolrivex(cpuserial, int.Parse(ksnNode.SelectSingleNode("BDKIndex").InnerText));
-                        if (derivation.Equals("generic"))
-                            ksn = dukpt.ksnGeneric((int)varInfo.version, cpuid);
-                        if (derivation.Equals("generic12"))
-                            ksn = dukpt.ksnGeneric12((int)varInfo.version, cpuid);
-                        if (derivation.Equals("fixed"))
-                            ksn = dukpt.ksnFixed(ksnNode.SelectSingleNode("KSN").InnerText);
-                        if (derivation.Equals("fixed12"))
-                            ksn = dukpt.ksnFixed12(ksnNode.SelectSingleNode("KSN").InnerText);
-                        // These counter-based derivations reload the settings to read the current
-                        // terminal ID and mark them for increment once the whole task finishes, so
-                        // all keys in one task share one ID.
-                        if (derivation.Equals("melnevik")) {
-                            settings.Load();
-                            ksn = dukpt.ksnMelnevik((int)varInfo.version, settings.TerminalID);
-                            settingsChanged = true;
-                        }
-                        if (derivation.Equals("ansicounter")) {
-                            settings.Load();
-                            ksn = dukpt.ksnAnsiCounter(ksnNode.SelectSingleNode("ID").InnerText, settings.TerminalID);
-                            settingsChanged = true;
-                        }
-                        if (derivation.Equals("calrobex"))
-                            ksn = dukpt.ksnCalrobex(1, cpuid);
-                        if (derivation.Equals("globalpayment"))
-                            ksn = dukpt.ksnGlobalPayment(ksnNode.SelectSingleNode("KSI").InnerText, cpuid);
-                        if (derivation.Equals("ansi"))
-                            ksn = dukpt.ksnANSI(ksnNode.SelectSingleNode("IIN").InnerText, ksnNode.SelectSingleNode("CID").InnerText, ksnNode.SelectSingleNode("GID").InnerText, cpuserial.ToString());
-                        if (derivation.Equals("ansi12"))
-                            ksn = dukpt.ksnANSI12(ksnNode.SelectSingleNode("IIN").InnerText, ksnNode.SelectSingleNode("CID").InnerText, ksnNode.SelectSingleNode("GID").InnerText, cpuserial.ToString());
-                        if (derivation.Equals("quanorio")) {
-                            settings.Load();
-                            ksn = dukpt.ksnQuanorio(settings.TerminalID, ksnNode.SelectSingleNode("bdkID").InnerText, ksnNode.SelectSingleNode("customID").InnerText);
-                            settingsChanged = true;
-                        }
-                        if (derivation.Equals("masked")) {
-                            ksn = dukpt.ksnMasked(ksnNode.SelectSingleNode("Mask").InnerText, (int)pinpad.serial, settings.TerminalID);
-                        }
-                        if (derivation.Equals("norvitia")) {
-                            ksn = dukpt.ksnMyPinpad(pinpad.serial, CheckBool(ksnNode.SelectSingleNode("Development").InnerText), CheckBool(ksnNode.SelectSingleNode("Factory").InnerText), 0xff);
-                        }
-                        // Any unrecognised algorithm stops the task here instead of loading a key
-                        // without a serial number.
-                        if (ksn == null)
-                            throw new ArgumentException("Derive method invalid");
-                        // The DUKPT key is derived with the serial into temporary slot 0xFFFE,
-                        // kept apart from the derived KEK in 0xFFFF.
-                        hsm.hsmDeriveTempKey(ksn, varIndex, 0xFFFE, 'c');
-                        varIndex = 0xFFFE;
-                    }
-                    else {
-                        // For non-DUKPT keys, KeyID is passed through the ksn argument as the
-                        // ASCII key identifier.
-                        XmlNode nodeKeyID = keyNode.SelectSingleNode("KeyID");
-                        if (nodeKeyID != null)
-                            ksn = Encoding.ASCII.GetBytes(nodeKeyID.InnerText);
-                        derive = getDerive(keyNode, null);
-                        if (derive != null) {
-                            derive = derive.ToLower();
-                            char ch = 'c';
-                            // Key types 48 to 50 use derivation mode value 1 instead of a letter.
-                            if (varInfo.type == 48 || varInfo.type == 49 || varInfo.type == 50)
-                                ch = (char)1;
-                            // Non-32-byte keys use the first 16 bytes of the CPU id, so a CPU id
-                            // shorter than 16 bytes throws.
-                            byte[] derivationVariant = new byte[16];
-                            if (varInfo.keyLen == 32) {
-                                SHA256Managed ssl = new SHA256Managed();
-                                derivationVariant = ssl.ComputeHash(cpuid);
+                        if (dukpt.isDUKPTKey(varInfo)) {
+                            XmlNode ksnNode = keyNode.SelectSingleNode("KSN");
+                            derivation = ksnNode.SelectSingleNode("Algorithm").InnerText.ToLower();
+                            if (derivation.Equals("calranix"))
+                                ksn = dukpt.ksnSolrivex(cpuserial, int.Parse(ksnNode.SelectSingleNode("BDKIndex").InnerText));
+                            if (derivation.Equals("generic"))
+                                ksn = dukpt.ksnGeneric((int)varInfo.version, cpuid);
+                            if (derivation.Equals("generic12"))
+                                ksn = dukpt.ksnGeneric12((int)varInfo.version, cpuid);
+                            if (derivation.Equals("fixed"))
+                                ksn = dukpt.ksnFixed(ksnNode.SelectSingleNode("KSN").InnerText);
+                            if (derivation.Equals("fixed12"))
+                                ksn = dukpt.ksnFixed12(ksnNode.SelectSingleNode("KSN").InnerText);
+                            // These counter-based derivations reload the settings to read the current
+                            // terminal ID and mark them for increment once the whole task finishes, so
+                            // all keys in one task share one ID.
+                            if (derivation.Equals("melnevik")) {
+                                settings.Load();
+                                ksn = dukpt.ksnMelnevik((int)varInfo.version, settings.TerminalID);
+                                settingsChanged = true;
                             }
-                            else {
-                                Array.Copy(cpuid, derivationVariant, derivationVariant.Length);
-                                if (derive.Equals("fensazo")) {
-                                    // The serial is padded to 10 digits and only the first 16
-                                    // ASCII characters are kept, so 42 gives "0000000042Evmel".
-                                    string header = cpuserial.ToString("D10") + "Sybedor Ltd.";
-                                    Array.Copy(Encoding.ASCII.GetBytes(header), derivationVariant, derivationVariant.Length);
-                                }
-                                else {
-                                    if (derive == "c" || derive == "e" || derive == "cbc" || derive == "ecb")
-                                        ch = derive[0];
-                                }
+                            if (derivation.Equals("ansicounter")) {
+                                settings.Load();
+                                ksn = dukpt.ksnAnsiCounter(ksnNode.SelectSingleNode("ID").InnerText, settings.TerminalID);
+                                settingsChanged = true;
                             }
-                            hsm.hsmDeriveTempKey(derivationVariant, varIndex, 0xFFFE, ch);
-
+                            if (derivation.Equals("calrobex"))
+                                ksn = dukpt.ksnCalrobex(1, cpuid);
+                            if (derivation.Equals("globalpayment"))
+                                ksn = dukpt.ksnGlobalPayment(ksnNode.SelectSingleNode("KSI").InnerText, cpuid);
+                            if (derivation.Equals("ansi"))
+                                ksn = dukpt.ksnANSI(ksnNode.SelectSingleNode("IIN").InnerText, ksnNode.SelectSingleNode("CID").InnerText, ksnNode.SelectSingleNode("GID").InnerText, cpuserial.ToString());
+                            if (derivation.Equals("ansi12"))
+                                ksn = dukpt.ksnANSI12(ksnNode.SelectSingleNode("IIN").InnerText, ksnNode.SelectSingleNode("CID").InnerText, ksnNode.SelectSingleNode("GID").InnerText, cpuserial.ToString());
+                            if (derivation.Equals("quanorio")) {
+                                settings.Load();
+                                ksn = dukpt.ksnQuanorio(settings.TerminalID, ksnNode.SelectSingleNode("bdkID").InnerText, ksnNode.SelectSingleNode("customID").InnerText);
+                                settingsChanged = true;
+                            }
+                            if (derivation.Equals("masked")) {
+                                ksn = dukpt.ksnMasked(ksnNode.SelectSingleNode("Mask").InnerText, (int)pinpad.serial, settings.TerminalID);
+                            }
+                            if (derivation.Equals("norvitia")) {
+                                ksn = dukpt.ksnMyPinpad(pinpad.serial, CheckBool(ksnNode.SelectSingleNode("Development").InnerText), CheckBool(ksnNode.SelectSingleNode("Factory").InnerText), 0xff);
+                            }
+                            // Any unrecognised algorithm stops the task here instead of loading a key
+                            // without a serial number.
+                            if (ksn == null)
+                                throw new ArgumentException("Derive method invalid");
+                            // The DUKPT key is derived with the serial into temporary slot 0xFFFE,
+                            // kept apart from the derived KEK in 0xFFFF.
+                            hsm.hsmDeriveTempKey(ksn, varIndex, 0xFFFE, 'c');
                             varIndex = 0xFFFE;
                         }
-                    }
+                        else {
+                            // For non-DUKPT keys, KeyID is passed through the ksn argument as the
+                            // ASCII key identifier.
+                            XmlNode nodeKeyID = keyNode.SelectSingleNode("KeyID");
+                            if (nodeKeyID != null)
+                                ksn = Encoding.ASCII.GetBytes(nodeKeyID.InnerText);
+                            derive = getDerive(keyNode, null);
+                            if (derive != null) {
+                                derive = derive.ToLower();
+                                char ch = 'c';
+                                // Key types 48 to 50 use derivation mode value 1 instead of a letter.
+                                if (varInfo.type == 48 || varInfo.type == 49 || varInfo.type == 50)
+                                    ch = (char)1;
+                                // Non-32-byte keys use the first 16 bytes of the CPU id, so a CPU id
+                                // shorter than 16 bytes throws.
+                                byte[] derivationVariant = new byte[16];
+                                if (varInfo.keyLen == 32) {
+                                    SHA256Managed ssl = new SHA256Managed();
+                                    derivationVariant = ssl.ComputeHash(cpuid);
+                                }
+                                else {
+                                    Array.Copy(cpuid, derivationVariant, derivationVariant.Length);
+                                    if (derive.Equals("fensazo")) {
+                                        // The serial is padded to 10 digits and only the first 16
+                                        // ASCII characters are kept, so 42 gives "0000000042Evmel".
+                                        string header = cpuserial.ToString("D10") + "Sybedor Ltd.";
+                                        Array.Copy(Encoding.ASCII.GetBytes(header), derivationVariant, derivationVariant.Length);
+                                    }
+                                    else {
+                                        if (derive == "c" || derive == "e" || derive == "cbc" || derive == "ecb")
+                                            ch = derive[0];
+                                    }
+                                }
+                                hsm.hsmDeriveTempKey(derivationVariant, varIndex, 0xFFFE, ch);
 
-                    int keyPos = 0;
-                    try {
-                        keyPos = int.Parse(keyNode.SelectSingleNode("Position").InnerText);
-                    } catch (Exception ex1) {
-                        throw new Exception("Position is invalid or missing");
-                    }
-
-                    byte[] cs = null;
-                    byte[] cs2 = null;
-
-                    // The block is built twice, once with each check-value method, so the pinpad
-                    // receives both check values; only the first block is kept.
-                    hsm.hsmSetKCVGenerationMethod(0);
-                    byte[] keyblock = hsm.hsmPinpadLoadKeyTR31(kekIndex, varIndex, ksn, out cs);
-                    Debug.WriteLine("TR31: " + Encoding.ASCII.GetString(keyblock));
-
-                    hsm.hsmSetKCVGenerationMethod(1);
-                    hsm.hsmPinpadLoadKeyTR31(kekIndex, varIndex, ksn, out cs2);
-
-                    if (forceLoad) {
-                        File.WriteAllText("TR31_" + varInfo.id + "_" + hexToString(cpuid) + ".txt", Encoding.ASCII.GetString(keyblock));
-                        Debug.WriteLine("TR31: " + Encoding.ASCII.GetString(keyblock));
-                    }
-
-                    // An existing key at the target position is deleted first, except for DUKPT
-                    // keys and when the target is the KEK's own position.
-                    if (!forceLoad && !dukpt.isDUKPTKey(varInfo) && kekPos != keyPos)
-                        pinpad.deleteKey(keyPos);
-                    if (!forceLoad)
-                        pinpad.loadKeyTR31(keyblock, kekPos, keyPos, cs, cs2);
-                    
-                    
-                    if (derivation.Equals("melnevik")) {
-                        melnevik = true;
-                        melneVikLog = melneVikLog + toString(cpuid) + "=" + toString(ksn) + "\r\n";
-                    }
-
-                    if (onKeyLoaded != null) {
-                        string key_info_str = varInfo.ToString();
-                        // The log lists the raw KSN elements and the derived serial number only
-                        // when both exist; otherwise it records whether derivation was used.
-                        if (ksn != null && keyNode.SelectSingleNode("KSN") != null) {
-                            foreach (XmlNode xn in keyNode.SelectSingleNode("KSN").ChildNodes) {
-                                key_info_str += ", ksn" + xn.Name + ": " + xn.InnerText;
+                                varIndex = 0xFFFE;
                             }
-                            key_info_str += ", ksn: " + hexToString(ksn);
-                        } else {
-                            key_info_str = key_info_str + ", derive: " + (getDerive(keyNode, null) != null ? "true" : "false");
                         }
-                        Log = Log + "- key loaded: " + key_info_str + ", position: " + keyPos.ToString() + "\r\n";
-                        onKeyLoaded(key_info_str + ", position: " + keyPos.ToString());
+
+                        int keyPos = 0;
+                        try {
+                            keyPos = int.Parse(keyNode.SelectSingleNode("Position").InnerText);
+                        } catch (Exception ex1) {
+                            throw new Exception("Position is invalid or missing");
+                        }
+
+                        byte[] cs = null;
+                        byte[] cs2 = null;
+
+                        // The block is built twice, once with each check-value method, so the pinpad
+                        // receives both check values; only the first block is kept.
+                        hsm.hsmSetKCVGenerationMethod(0);
+                        byte[] keyblock = hsm.hsmPinpadLoadKeyTR31(kekIndex, varIndex, ksn, out cs);
+                        Debug.WriteLine("TR31: " + Encoding.ASCII.GetString(keyblock));
+
+                        hsm.hsmSetKCVGenerationMethod(1);
+                        hsm.hsmPinpadLoadKeyTR31(kekIndex, varIndex, ksn, out cs2);
+
+                        if (forceLoad) {
+                            File.WriteAllText("TR31_" + varInfo.id + "_" + hexToString(cpuid) + ".txt", Encoding.ASCII.GetString(keyblock));
+                            Debug.WriteLine("TR31: " + Encoding.ASCII.GetString(keyblock));
+                        }
+
+                        // An existing key at the target position is deleted first, except for DUKPT
+                        // keys and when the target is the KEK's own position.
+                        if (!forceLoad && !dukpt.isDUKPTKey(varInfo) && kekPos != keyPos)
+                            pinpad.deleteKey(keyPos);
+                        if (!forceLoad)
+                            pinpad.loadKeyTR31(keyblock, kekPos, keyPos, cs, cs2);
+                    
+                    
+                        if (derivation.Equals("melnevik")) {
+                            melnevik = true;
+                            melneVikLog = melneVikLog + toString(cpuid) + "=" + toString(ksn) + "\r\n";
+                        }
+
+                        if (onKeyLoaded != null) {
+                            string key_info_str = varInfo.ToString();
+                            // The log lists the raw KSN elements and the derived serial number only
+                            // when both exist; otherwise it records whether derivation was used.
+                            if (ksn != null && keyNode.SelectSingleNode("KSN") != null) {
+                                foreach (XmlNode xn in keyNode.SelectSingleNode("KSN").ChildNodes) {
+                                    key_info_str += ", ksn" + xn.Name + ": " + xn.InnerText;
+                                }
+                                key_info_str += ", ksn: " + hexToString(ksn);
+                            } else {
+                                key_info_str = key_info_str + ", derive: " + (getDerive(keyNode, null) != null ? "true" : "false");
+                            }
+                            Log = Log + "- key loaded: " + key_info_str + ", position: " + keyPos.ToString() + "\r\n";
+                            onKeyLoaded(key_info_str + ", position: " + keyPos.ToString());
+                        }
                     }
                 }
             }
@@ -1125,8 +1139,8 @@ namespace Shared
                 byte[] certF = Utils.StringToHex(node.SelectSingleNode("certF").InnerText);
                 byte[] modulus2 = Utils.StringToHex(node.SelectSingleNode("PKFkeyMod").InnerText);
 
-                // Failures during certificate generation or loading are swallowed, and the
-                // remaining data is still loaded and logged.
+                // A failure during certificate generation or loading stops the command before the
+                // remaining data is loaded and logged.
                 try {
                     byte[] publicKey = walle.getPublicKey();
                     byte[] serialNumber = walle.getSerial(true);
@@ -1140,7 +1154,8 @@ namespace Shared
                     byte[] cert2 = hsm.hsmEncryptDataRSA(keyCertIndex, keyCertIndex2, cert);
                     walle.loadCertificate(cert2);
                 }
-                catch {
+                catch (Exception ex) {
+                    throw new Exception("Certificate loading failed: " + ex.Message, ex);
                 }
                 walle.loadAdditionalStuff(modulus, certF, modulus2);
 
@@ -1277,7 +1292,7 @@ namespace Shared
 
             l = Environment.TickCount;
 
-            if (device == DEVICE_LP5 && linea.connected == false)
+            if ((device == DEVICE_LP4 || device == DEVICE_LP5) && linea.connected == false)
             {
                 try
                 {
@@ -1508,6 +1523,8 @@ namespace Shared
                         allDisconnected = !audio.connected || !audio.isPresent();
                     if (allDisconnected)
                         allDisconnected = !walle.connected || !walle.isPresent();
+                    if (allDisconnected)
+                        allDisconnected = !printer.connected || printer.isPresent() == null;
                 }
 
                 if (allDisconnected)
@@ -1517,6 +1534,7 @@ namespace Shared
                     pinpad.Disconnect();
                     audio.disconnect();
                     walle.disconnect();
+                    printer.disconnect();
                     return;
                 }
                 Thread.Sleep(100);

@@ -224,19 +224,21 @@ namespace Shared
 		{
 			try
 			{
-				// The status and type lists are not cleared, so repeated scans append to earlier
-				// entries.
+				// The status and type lists are cleared, so each scan lists only what it finds.
 				nDevices = 0;
+				status.Clear();
+				type.Clear();
 				byte[] data;
 
 				// Slaves are probed in order until one fails to answer; the first failure ends the
 				// scan, and the scan stops after USB_MAX_DEVICES.
 				while (nDevices < USB_MAX_DEVICES)
 				{
-					data = sendCommand(nDevices, COMMANDS.CMD_PORT_CONN_INS, null);
+					// Each probe keeps the read timeout set by connect or isPresent.
+					data = sendCommand(nDevices, COMMANDS.CMD_PORT_CONN_INS, null, 0, com.ReadTimeout);
 					status.Add((int)data[0]);
 
-					data = sendCommand(nDevices, COMMANDS.CMD_PORT_TYPE_INS, null);
+					data = sendCommand(nDevices, COMMANDS.CMD_PORT_TYPE_INS, null, 0, com.ReadTimeout);
 					type.Add((int)data[0]);
 					nDevices++;
 				}
@@ -244,7 +246,9 @@ namespace Shared
 			catch (Exception e)
 			{
 				// A failure after at least one device is taken as the end of the list; only a
-				// failure on slave 0 propagates, which connect and isPresent rely on.
+				// failure on slave 0 propagates, which connect and isPresent rely on. A status
+				// read for the slave that then failed is dropped.
+				if (status.Count > nDevices) status.RemoveAt(nDevices);
 				if (nDevices == 0) throw e;
 			}
 

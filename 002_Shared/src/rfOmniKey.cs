@@ -270,7 +270,7 @@ namespace Shared
 
                         if (oldStatus) /*new card detected */
                         {
-                            RFCard card = null;
+                            RFCard card = new ISO14443Card(null);
 
                             card.channel = RF_CHANNEL.ISO1443A;
                             card.type = RF_CARD.UNKNOWN;
@@ -429,7 +429,7 @@ namespace Shared
                                     case PCSC_CARD_NAME.Melexis_Sensor_Tag_MLX90129_:
                                         break;
                                     case PCSC_CARD_NAME.MIFARE_Ultralight_EV1:
-                                        card.type = RF_CARD.MIFARE_DESFIRE;
+                                        card.type = RF_CARD.MIFARE_ULTRALIGHT;
                                         break;
                                 }
                             }
