@@ -12,30 +12,6 @@ namespace Tests
 {
     public class DriverTests
     {
-        /// <summary>A port in memory: each write is kept and answered at once by the given reply.</summary>
-        class MemoryPort : SafeSerialPort
-        {
-            public readonly List<byte[]> Written = new List<byte[]>();
-            readonly Func<byte[], byte[]> reply;
-
-            public MemoryPort(Func<byte[], byte[]> reply) : base("memory") { this.reply = reply; }
-            public override void Open() { }
-            public override void Close() { }
-
-            protected override void _Write(byte[] buffer, int offset, int count)
-            {
-                byte[] data = buffer.Skip(offset).Take(count).ToArray();
-                Written.Add(data);
-                byte[] answer = reply(data);
-                lock (rxBuf)
-                {
-                    Array.Copy(answer, 0, rxBuf, rxLen, answer.Length);
-                    rxLen += answer.Length;
-                }
-                NotifyDataReceived();
-            }
-        }
-
         /// <summary>An audio reader frame: SYN, STX, command, status, length, payload, CRC.</summary>
         static byte[] AudioReply(byte[] request, byte[] payload)
         {

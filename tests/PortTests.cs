@@ -199,55 +199,36 @@ namespace Tests
             }
         }
 
-        /// <summary>
-        /// Answers every frame with a register reply holding the given text.
-        /// </summary>
-        class RegisterPort : SafeSerialPort
+        static void Digits(List<byte> to, int value)
         {
-            readonly byte[] answer;
+            for (int shift = 12; shift >= 0; shift -= 4)
+                to.Add((byte)(((value >> shift) & 0xF) + 0x30));
+        }
 
-            public RegisterPort(string answer) : base("register")
-            {
-                this.answer = Encoding.ASCII.GetBytes(answer);
-                IsOpen = true;
-            }
-
-            public override void Open() { }
-
-            public override void Close() { }
-
-            static void Digits(List<byte> to, int value)
-            {
-                for (int shift = 12; shift >= 0; shift -= 4)
-                    to.Add((byte)(((value >> shift) & 0xF) + 0x30));
-            }
-
-            protected override void _Write(byte[] buffer, int offset, int count)
-            {
-                var body = new List<byte>();
-                Digits(body, answer.Length + 0x33);
-                body.AddRange(buffer.Skip(offset + 5).Take(5));
-                body.AddRange(answer);
-                body.Add(0x04);
-                body.AddRange(new byte[8]);
-                body.Add(0x05);
-                var frame = new List<byte> { 0x01 };
-                frame.AddRange(body);
-                Digits(frame, body.Sum(x => x));
-                frame.Add(0x03);
-                lock (rxBuf)
-                {
-                    frame.CopyTo(rxBuf, rxLen);
-                    rxLen += frame.Count;
-                }
-                NotifyDataReceived();
-            }
+        /// <summary>
+        /// A register reply to the written frame, holding the given text.
+        /// </summary>
+        static byte[] RegisterReply(byte[] written, string text)
+        {
+            byte[] answer = Encoding.ASCII.GetBytes(text);
+            var body = new List<byte>();
+            Digits(body, answer.Length + 0x33);
+            body.AddRange(written.Skip(5).Take(5));
+            body.AddRange(answer);
+            body.Add(0x04);
+            body.AddRange(new byte[8]);
+            body.Add(0x05);
+            var frame = new List<byte> { 0x01 };
+            frame.AddRange(body);
+            Digits(frame, body.Sum(x => x));
+            frame.Add(0x03);
+            return frame.ToArray();
         }
 
         [Fact]
         public void RegisterSuccessReplyWithoutDataGivesAnEmptyAnswer()
         {
-            var fiscal = new Fiscal(new RegisterPort("P"), Fiscal.PrinterPacketFormat.New, 1250);
+            var fiscal = new Fiscal(new MemoryPort(w => RegisterReply(w, "P")), Fiscal.PrinterPacketFormat.New, 1250);
             Assert.Equal("", fiscal.CustomCommand(0x4A, null));
         }
     }

@@ -68,25 +68,15 @@ namespace Tests
 
         /// <summary>A hub port whose slaves below answeringSlaves reply to both probes; slave
         /// answeringSlaves replies only to the port-connection probe, and later ones stay silent.</summary>
-        sealed class HubPort : SafeSerialPort
+        static MemoryPort HubPort(int answeringSlaves)
         {
-            readonly int answeringSlaves;
-            public HubPort(int answeringSlaves) : base("hub") { this.answeringSlaves = answeringSlaves; }
-            public override void Open() { }
-            public override void Close() { }
-            protected override void _Write(byte[] buffer, int offset, int count)
+            return new MemoryPort(w =>
             {
-                int command = buffer[offset + 1], slave = buffer[offset + 5];
+                int command = w[1], slave = w[5];
                 if (slave > answeringSlaves || (slave == answeringSlaves && command != 3))
-                    return;
-                lock (rxBuf)
-                {
-                    byte[] reply = { (byte)'<', (byte)command, 0, 0, 1, (byte)slave, 1 };
-                    Array.Copy(reply, 0, rxBuf, rxLen, reply.Length);
-                    rxLen += reply.Length;
-                }
-                NotifyDataReceived();
-            }
+                    return null;
+                return new byte[] { (byte)'<', (byte)command, 0, 0, 1, (byte)slave, 1 };
+            });
         }
 
         [Fact]
@@ -171,7 +161,7 @@ namespace Tests
         [Fact]
         public void HubScansListEachSlaveOnceAndProbeQuickly()
         {
-            var hub = new iHUB(new HubPort(2));
+            var hub = new iHUB(HubPort(2));
             var time = Stopwatch.StartNew();
             hub.connect();
             Assert.True(hub.isPresent());
