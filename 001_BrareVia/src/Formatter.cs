@@ -70,20 +70,20 @@ namespace BrareVia
             return BuildSplitString(left, FiscalMemory.GetDateElement(date).ToString("dd-MM-yyyy HH:mm"));
         }
 
-        public static string BuildLine(string str1, string str2)
+        public static string BuildLine(string left, string right)
         {
-            return BuildLine(str1, str2, LINE_LEN);
+            return BuildLine(left, right, LINE_LEN);
         }
 
-        public static string BuildLine(string str1, string str2, int len)
+        public static string BuildLine(string left, string right, int len)
         {
             var res = new StringBuilder();
 
-            res.Append(str1);
+            res.Append(left);
             // Pads to len minus the right part, then adds a line ending, unlike BuildSplitString.
-            for (int i = str1.Length; i < len - str2.Length; i++)
+            for (int i = left.Length; i < len - right.Length; i++)
                 res.Append(' ');
-            res.AppendLine(str2);
+            res.AppendLine(right);
 
             return res.ToString();
         }
