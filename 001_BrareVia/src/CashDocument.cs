@@ -15,8 +15,7 @@ namespace BrareVia
             DocData = data;
             // Only the common header is decoded here to learn the command kind; the matching full
             // struct is decoded later, on demand.
-            var tmp = CashRegister.ByteArrayToStructure<CashRegister.tagRCMType>(DocData);
-            Type = tmp.type;
+            Type = CashRegister.ByteArrayToStructure<CashRegister.tagRCMType>(DocData).type;
         }
 
         /// <summary>

@@ -952,8 +952,7 @@ namespace BrareVia
         {
             // A default instance is enough, because Marshal.SizeOf measures the type's layout, not
             // the field values.
-            T item = System.Activator.CreateInstance<T>();
-            return Marshal.SizeOf(item); 
+            return Marshal.SizeOf(System.Activator.CreateInstance<T>()); 
         }
     }
 }

@@ -41,8 +41,7 @@ namespace BrareVia
 
             for (var i = 0; i < Count; i++)
             {
-                var currentElem = ByteArrayToStructure<T>(RawData[i]);
-                recordContent.Add(currentElem);
+                recordContent.Add(ByteArrayToStructure<T>(RawData[i]));
             }
 
             return recordContent.ToArray();

@@ -55,9 +55,7 @@ namespace BrareVia
         {
             // Right-aligns the right part to a 42-character line; a longer left part is not cut,
             // so the line can exceed 42.
-            var res = left.PadRight(LINE_LEN - right.Length, ' ') + right;
-
-            return res;
+            return left.PadRight(LINE_LEN - right.Length, ' ') + right;
         }
 
         public static string BuildSplitString(string left, DateTime date)

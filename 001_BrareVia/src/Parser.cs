@@ -148,8 +148,7 @@ namespace BrareVia
                 string version = FiscalMemory.GetStringElement(firmware[0].Verrsion);
                 // Model is the text before the first space of the version string; the whole string
                 // goes on the next line. With no space the model is the full string.
-                string[] arr = version.Split(' ');
-                string model = arr[0];
+                string model = version.Split(' ')[0];
                 sb.AppendLine(BuildSplitString("TYP/MODEL", model ));    
                 sb.AppendLine(BuildSplitString("WERSJA PROGRAMU", version ));
                 sb.AppendLine(separator);
