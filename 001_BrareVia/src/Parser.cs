@@ -263,7 +263,7 @@ namespace BrareVia
                 sb.AppendLine("KLUCZ PUBLICZNY TLS");
                 sb.AppendLine("TYP KLUCZA PUBLICZNEGO");
                 sb.AppendLine("KLUCZ:");
-                string key = Utils.HexToString(pkTLS[i].Key, 0, (int)pkTLS[i].KeyLength);
+                string key = Utils.HexToString(pkTLS[i].Key, 0, pkTLS[i].KeyLength);
                 // The hex string is wrapped at 42 characters, the same width used for centered
                 // headings. Example: 300 characters give seven lines of 42 and one of 6.
                 for (int j = 0; j < key.Length; j += 42)
@@ -286,7 +286,7 @@ namespace BrareVia
                 sb.AppendLine("KLUCZ");
                 sb.AppendLine("TYP KLUCZA PUBLICZNEGO");
                 sb.AppendLine("KLUCZ:");
-                string key = Utils.HexToString(pk[i].Key, 0, (int)pk[i].KeyLength);
+                string key = Utils.HexToString(pk[i].Key, 0, pk[i].KeyLength);
                 for (int j = 0; j < key.Length; j += 42)
                 {
                     Int32 length = Math.Min(42, key.Length - j);
@@ -401,12 +401,12 @@ namespace BrareVia
 
                 data[k++] = (byte)events[i].Date.date.YYYY;
                 data[k++] = (byte)(events[i].Date.date.YYYY >> 8);
-                data[k++] = (byte)events[i].Date.date.MM;
-                data[k++] = (byte)events[i].Date.date.DD;
-                data[k++] = (byte)events[i].Date.time.HH;
-                data[k++] = (byte)events[i].Date.time.MM;
-                data[k++] = (byte)events[i].Date.time.SS;
-                data[k++] = (byte)events[i].Date.time.DST;
+                data[k++] = events[i].Date.date.MM;
+                data[k++] = events[i].Date.date.DD;
+                data[k++] = events[i].Date.time.HH;
+                data[k++] = events[i].Date.time.MM;
+                data[k++] = events[i].Date.time.SS;
+                data[k++] = events[i].Date.time.DST;
 
                 Array.Copy(events[i].Data, 0, data, k, events[i].Data.Length);
 
@@ -611,12 +611,12 @@ namespace BrareVia
 
             bin[p++] = (byte)date.date.YYYY;
             bin[p++] = (byte)(date.date.YYYY >> 8);
-            bin[p++] = (byte)date.date.MM;
-            bin[p++] = (byte)date.date.DD;
-            bin[p++] = (byte)date.time.HH;
-            bin[p++] = (byte)date.time.MM;
-            bin[p++] = (byte)date.time.SS;
-            bin[p++] = (byte)date.time.DST;
+            bin[p++] = date.date.MM;
+            bin[p++] = date.date.DD;
+            bin[p++] = date.time.HH;
+            bin[p++] = date.time.MM;
+            bin[p++] = date.time.SS;
+            bin[p++] = date.time.DST;
 
             if (data != null)
             {

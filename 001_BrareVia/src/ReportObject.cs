@@ -269,7 +269,7 @@ namespace BrareVia
             // entirely, and 20000 is printed as exempt sales.
             for(int i = 0; i <=6; i++)
                 if (_vat.Vat[i] != 10000)
-                    sb.AppendLine(Formatter.BuildTax("", i, (ulong)_vat.Vat[i], true));
+                    sb.AppendLine(Formatter.BuildTax("", i, _vat.Vat[i], true));
             sb.AppendLine(separator);
             ulong ValueOplata = 0;
             for (int i = 0; i <= 6; i++)
@@ -309,13 +309,13 @@ namespace BrareVia
             if (repIndex > 0) 
                 y = reports[repIndex-1].NumRAMClearings;
             sb.AppendLine(Formatter.BuildSplitString("SYTUACJE AWARYJNE", (ulong)(report.NumRAMClearings - y)));
-            sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE L", (ulong)report.NumProgrammingByHand));
-            sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE O", (ulong)report.NumOnlineProgramming));
-            sb.AppendLine(Formatter.BuildSplitString("ZMIANY W BAZIE", (ulong)report.NumPLUChanges));
+            sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE L", report.NumProgrammingByHand));
+            sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE O", report.NumOnlineProgramming));
+            sb.AppendLine(Formatter.BuildSplitString("ZMIANY W BAZIE", report.NumPLUChanges));
             sb.AppendLine(Formatter.BuildSplitString("PARAGONY", (report.NumFiscalInvoiceRecipts + report.NumFiscalSaleReceipts).ToString()));
-            sb.AppendLine(Formatter.BuildSplitString("PARAGONY ANULOWANE", (ulong)report.NumVoidReceipts));
+            sb.AppendLine(Formatter.BuildSplitString("PARAGONY ANULOWANE", report.NumVoidReceipts));
             sb.AppendLine(Formatter.BuildValue("WARTOŚĆ PARAGONÓW ANULOWANYCH", report.ValueVoidReceipts));
-            sb.AppendLine(Formatter.BuildSplitString("DOKUMENTY NIEFISKALNE", (ulong)(report.NumNonFiscalDocuments)));
+            sb.AppendLine(Formatter.BuildSplitString("DOKUMENTY NIEFISKALNE", report.NumNonFiscalDocuments));
             sb.AppendLine(separator);
             sb.AppendLine(Formatter.BuildSplitString("#001", FiscalMemory.GetDateElement(report.Date).ToString("dd-MM-yyyy HH:mm")));
             // Only the first 20 bytes of the signature are printed, as hex between "#" marks.
@@ -351,11 +351,11 @@ namespace BrareVia
                 {
                     case CashRegister.tagRClass.DOC_OPEN:
                         ID = (int)obj.CmdOpen.nBon;
-                        ZReportNum = (int)obj.CmdOpen.nZreport;
+                        ZReportNum = obj.CmdOpen.nZreport;
                         // The date is built straight from register fields, so an out-of-range
                         // field makes the DateTime constructor throw.
-                        Date = new DateTime((int)obj.CmdOpen.date_time.date.YYYY, (int)obj.CmdOpen.date_time.date.MM, (int)obj.CmdOpen.date_time.date.DD,
-                                            (int)obj.CmdOpen.date_time.time.hh, (int)obj.CmdOpen.date_time.time.mm, (int)obj.CmdOpen.date_time.time.ss);
+                        Date = new DateTime(obj.CmdOpen.date_time.date.YYYY, obj.CmdOpen.date_time.date.MM, obj.CmdOpen.date_time.date.DD,
+                                            obj.CmdOpen.date_time.time.hh, obj.CmdOpen.date_time.time.mm, obj.CmdOpen.date_time.time.ss);
                         break;
                     case CashRegister.tagRClass.REPORT_DATA:
                         FailedAttempts = (int)obj.CmdReportData.nUnsuccessfullSend;

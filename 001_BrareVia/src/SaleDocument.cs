@@ -131,9 +131,9 @@ namespace BrareVia
                     case CashRegister.tagRClass.DOC_OPEN:
                         ID = (int)(obj.CmdOpen.nBon);
                         SaleNum = (int)(obj.CmdOpen.nBon);
-                        ZReportNum = (int)(obj.CmdOpen.nZreport);
-                        Date = new DateTime((int)obj.CmdOpen.date_time.date.YYYY, (int)obj.CmdOpen.date_time.date.MM, (int)obj.CmdOpen.date_time.date.DD,
-                                            (int)obj.CmdOpen.date_time.time.hh, (int)obj.CmdOpen.date_time.time.mm, (int)obj.CmdOpen.date_time.time.ss);
+                        ZReportNum = obj.CmdOpen.nZreport;
+                        Date = new DateTime(obj.CmdOpen.date_time.date.YYYY, obj.CmdOpen.date_time.date.MM, obj.CmdOpen.date_time.date.DD,
+                                            obj.CmdOpen.date_time.time.hh, obj.CmdOpen.date_time.time.mm, obj.CmdOpen.date_time.time.ss);
                         TaxGroups.Clear();
                         // Tax groups are lettered from A in order, and the rate is printed from
                         // hundredths; the remainder is not zero-padded, so 805 gives "8.5%".
@@ -153,7 +153,7 @@ namespace BrareVia
                         // throws.
                         item.Group = "ABCDEFGH".Substring(obj.CmdSell.vat - 1, 1);
                         item.Price = (int)(obj.CmdSell.suma);
-                        item.Quantity = (int)(obj.CmdSell.qty);
+                        item.Quantity = obj.CmdSell.qty;
                         item.TotalPrice = (int)(obj.CmdSell.suma);
                         item.Name = CashGetString(obj.CmdSell.name);
                         // A markup or discount on the line is kept with its item.
