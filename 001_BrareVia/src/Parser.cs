@@ -129,7 +129,7 @@ namespace BrareVia
                 sb.AppendLine(separator);
                 sb.AppendLine(BuildSplitString("FISKALIZACJA", f.Date));
                 sb.AppendLine(separator);
-                sb.AppendLine(CenterString("STAWKI PTU", 42));
+                sb.AppendLine(CenterString("STAWKI PTU", LINE_LEN));
                 for (int j = 0; j < 7; j++)
                 {
                     // A rate of 10000 marks an unused slot and is left out of the fiscalization
@@ -266,9 +266,9 @@ namespace BrareVia
                 string key = Utils.HexToString(pkTLS[i].Key, 0, pkTLS[i].KeyLength);
                 // The hex string is wrapped at 42 characters, the same width used for centered
                 // headings. Example: 300 characters give seven lines of 42 and one of 6.
-                for (int j = 0; j < key.Length; j += 42)
+                for (int j = 0; j < key.Length; j += LINE_LEN)
                 {
-                    Int32 length = Math.Min(42, key.Length - j);
+                    Int32 length = Math.Min(LINE_LEN, key.Length - j);
                     sb.AppendLine(key.Substring(j, length));
                 }
 
@@ -287,9 +287,9 @@ namespace BrareVia
                 sb.AppendLine("TYP KLUCZA PUBLICZNEGO");
                 sb.AppendLine("KLUCZ:");
                 string key = Utils.HexToString(pk[i].Key, 0, pk[i].KeyLength);
-                for (int j = 0; j < key.Length; j += 42)
+                for (int j = 0; j < key.Length; j += LINE_LEN)
                 {
-                    Int32 length = Math.Min(42, key.Length - j);
+                    Int32 length = Math.Min(LINE_LEN, key.Length - j);
                     sb.AppendLine(key.Substring(j, length));
                 }
 
@@ -705,9 +705,9 @@ namespace BrareVia
 
                         // Only the first binary block of the document holds the key.
                         String key = Utils.HexToString(doc.DocBin[0]);
-                        for (int j = 0; j < key.Length; j += 42)
+                        for (int j = 0; j < key.Length; j += LINE_LEN)
                         {
-                            Int32 len = Math.Min(42, key.Length - j);
+                            Int32 len = Math.Min(LINE_LEN, key.Length - j);
                             sb.AppendLine(key.Substring(j, len));
                         }
                         Objects.Add(new GenericObject("Klucz publiczny" + (tls ? " TLS" : ""), sb.ToString(), new DateTime()));

@@ -50,9 +50,9 @@ namespace BrareVia
         public static void ParseHeader(StringBuilder sb, FMHeaderChange hdr, string nip)
         {
             if(!String.IsNullOrEmpty(CashGetString(hdr.TaxPayerName1)))
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName1), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName1), LINE_LEN));
             if (!String.IsNullOrEmpty(CashGetString(hdr.TaxPayerName2))) 
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName2), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName2), LINE_LEN));
             string x1, x2, x3;
             x1 = CashGetString(hdr.Street);
             x2 = CashGetString(hdr.House);
@@ -64,20 +64,20 @@ namespace BrareVia
             if(!String.IsNullOrEmpty(x2)) x = x + x2 + "/";
             if (!String.IsNullOrEmpty(x3)) x = x + x3 + "/";
             x = x.Substring(0, x.Length - 1);
-            sb.AppendLine(Formatter.CenterString(x, 42));
-            sb.AppendLine(Formatter.CenterString(CashGetString(hdr.Town), 42));
-            sb.AppendLine(Formatter.CenterString(CashGetString(hdr.PostalCode) + " " + CashGetString(hdr.PostalOffice), 42));
+            sb.AppendLine(Formatter.CenterString(x, LINE_LEN));
+            sb.AppendLine(Formatter.CenterString(CashGetString(hdr.Town), LINE_LEN));
+            sb.AppendLine(Formatter.CenterString(CashGetString(hdr.PostalCode) + " " + CashGetString(hdr.PostalOffice), LINE_LEN));
 
             if(!String.IsNullOrEmpty(CashGetString(hdr.ExtraHeader1)))
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader1), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader1), LINE_LEN));
             if (!String.IsNullOrEmpty(CashGetString(hdr.ExtraHeader2))) 
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader2), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader2), LINE_LEN));
             if (!String.IsNullOrEmpty(CashGetString(hdr.ExtraHeader3))) 
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader3), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader3), LINE_LEN));
             if (!String.IsNullOrEmpty(CashGetString(hdr.ExtraHeader4))) 
-                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader4), 42));
+                sb.AppendLine(Formatter.CenterString(CashGetString(hdr.ExtraHeader4), LINE_LEN));
             if (!String.IsNullOrEmpty(nip)) 
-                sb.AppendLine(Formatter.CenterString(nip, 42));
+                sb.AppendLine(Formatter.CenterString(nip, LINE_LEN));
         }
          
         /// <summary>
@@ -263,7 +263,7 @@ namespace BrareVia
             // Rates are flagged as changed when the VAT change counter differs from the previous
             // report's; the first report never gets the flag.
             if (repIndex != 0 && report.VATChanges != reports[repIndex-1].VATChanges)
-                sb.AppendLine(Formatter.CenterString("ZMIANA STAWEK PTU", 42));
+                sb.AppendLine(Formatter.CenterString("ZMIANA STAWEK PTU", LINE_LEN));
 
             // Rate values of 10000 and above are not normal rates: 10000 leaves a group out
             // entirely, and 20000 is printed as exempt sales.
