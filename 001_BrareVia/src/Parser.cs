@@ -387,7 +387,7 @@ namespace BrareVia
                 // year (two bytes, little-endian), month, day, hour, minute, second and DST flag.
                 byte[] data = new byte[events[i].Data.Length + 16];
                 int k = 0;
-                data[k++] = 0x20;
+                data[k++] = (byte)tagRClass.EVENT_REC;
                 data[k++] = events[i].Type;
                 // Only the low 16 bits of the report number fit in the frame, so a report number
                 // above 65535 wraps.
@@ -499,32 +499,32 @@ namespace BrareVia
                 byte[] data = new byte[100];
                 Array.Clear(data, 0, data.Length);
 
-                data[0] = 0;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_STREET;
                 Array.Copy(headerChange[i].Street, 0, data, 1, headerChange[i].Street.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
                 Array.Clear(data, 0, data.Length);
-                data[0] = 1;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_HOUSE_NUMBER;
                 Array.Copy(headerChange[i].House, 0, data, 1, headerChange[i].House.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
                 Array.Clear(data, 0, data.Length);
-                data[0] = 2;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_APARTMENT_NUMBER;
                 Array.Copy(headerChange[i].Apartment, 0, data, 1, headerChange[i].Apartment.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
                 Array.Clear(data, 0, data.Length);
-                data[0] = 3;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_TOWN;
                 Array.Copy(headerChange[i].Town, 0, data, 1, headerChange[i].Town.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
                 Array.Clear(data, 0, data.Length);
-                data[0] = 4;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_POSTAL_CODE;
                 Array.Copy(headerChange[i].PostalCode, 0, data, 1, headerChange[i].PostalCode.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
                 Array.Clear(data, 0, data.Length);
-                data[0] = 5;
+                data[0] = (byte)tagSubClassHeaderType.HEADER_POST_OFFICE;
                 Array.Copy(headerChange[i].PostalOffice, 0, data, 1, headerChange[i].PostalOffice.Length);
                 eventData.Add(BuildEvent(tagSubClassEvent.CHANGE_ADDRESS, headerChange[i].NumZReport, headerChange[i].Date, data));
 
@@ -599,7 +599,7 @@ namespace BrareVia
             byte[] bin = new byte[256];
             int p = 0;
 
-            bin[p++] = 0x20;
+            bin[p++] = (byte)tagRClass.EVENT_REC;
             bin[p++] = (byte)type;
             bin[p++] = (byte)numZ;
             bin[p++] = (byte)(numZ >> 8);
