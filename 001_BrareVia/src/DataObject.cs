@@ -177,7 +177,7 @@ namespace BrareVia
         /// </summary>
         public bool Parse(string[] data, string date)
         {
-            bool isFM = false;
+            bool inNonFiscal = false;
 
             foreach (var line in data)
             {
@@ -185,12 +185,12 @@ namespace BrareVia
 
                 if (line.Contains("# N I E F I S K A L N Y #"))
                 {
-                    isFM = !isFM;
+                    inNonFiscal = !inNonFiscal;
                     NonFiscalData.Add(line);
                 }
                 else
                 {
-                    if (isFM) NonFiscalData.Add(line); else Data.Add(line);
+                    if (inNonFiscal) NonFiscalData.Add(line); else Data.Add(line);
                 }
             }
 
