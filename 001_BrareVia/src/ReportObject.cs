@@ -53,18 +53,18 @@ namespace BrareVia
                 sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName1), LINE_LEN));
             if (!String.IsNullOrEmpty(CashGetString(hdr.TaxPayerName2))) 
                 sb.AppendLine(Formatter.CenterString(CashGetString(hdr.TaxPayerName2), LINE_LEN));
-            string x1, x2, x3;
-            x1 = CashGetString(hdr.Street);
-            x2 = CashGetString(hdr.House);
-            x3 = CashGetString(hdr.Apartment);
+            string street, house, apartment;
+            street = CashGetString(hdr.Street);
+            house = CashGetString(hdr.House);
+            apartment = CashGetString(hdr.Apartment);
             // Each present part is followed by "/" and the last character is then dropped, so
             // "Main" with house "5" gives "Main 5", and with no house or apartment the trailing
             // space is removed.
-            string x = x1 + " ";
-            if(!String.IsNullOrEmpty(x2)) x = x + x2 + "/";
-            if (!String.IsNullOrEmpty(x3)) x = x + x3 + "/";
-            x = x.Substring(0, x.Length - 1);
-            sb.AppendLine(Formatter.CenterString(x, LINE_LEN));
+            string address = street + " ";
+            if(!String.IsNullOrEmpty(house)) address = address + house + "/";
+            if (!String.IsNullOrEmpty(apartment)) address = address + apartment + "/";
+            address = address.Substring(0, address.Length - 1);
+            sb.AppendLine(Formatter.CenterString(address, LINE_LEN));
             sb.AppendLine(Formatter.CenterString(CashGetString(hdr.Town), LINE_LEN));
             sb.AppendLine(Formatter.CenterString(CashGetString(hdr.PostalCode) + " " + CashGetString(hdr.PostalOffice), LINE_LEN));
 
@@ -136,7 +136,7 @@ namespace BrareVia
                     }
                 }
             }
-            int otsIndex = 0;
+            int eventsIndex = 0;
             // Totals are read from where the rate block ended up to the ZDARZENIA line; only lines
             // ending in a digit count, split at their last space.
             for (int i = ratesIndex; i < Data.Count; i++)
@@ -144,7 +144,7 @@ namespace BrareVia
                 string s = Data[i];
                 if(s.Contains("ZDARZENIA"))
                 {
-                    otsIndex = i + 1;
+                    eventsIndex = i + 1;
                     break;
                 }
                 // An empty line here would throw, because the last character is indexed without a
@@ -169,9 +169,9 @@ namespace BrareVia
             string[] items = Currency.Split(' ');
             CurrencySymbol = items[items.Length - 1];
  
-            if (otsIndex > 0)
+            if (eventsIndex > 0)
             {
-                for (int i = otsIndex; i < Data.Count; i++)
+                for (int i = eventsIndex; i < Data.Count; i++)
                 {
                     string s = Data[i];
                     // The failed-transfer line is inserted before the first empty or non-letter
@@ -183,7 +183,7 @@ namespace BrareVia
                     }
                 }
 
-                for (int i = otsIndex; i < Data.Count; i++)
+                for (int i = eventsIndex; i < Data.Count; i++)
                 {
                     string s = Data[i];
                     // The event list ends at the first empty or non-letter line, which includes
@@ -303,12 +303,12 @@ namespace BrareVia
             sb.AppendLine(separator);
 
             sb.AppendLine("                ZDARZENIA");
-            int y = 0;
+            int previousRAMClearings = 0;
             // Emergency situations are printed as the RAM clearing count since the previous
             // report; the first report shows the full counter.
             if (repIndex > 0) 
-                y = reports[repIndex-1].NumRAMClearings;
-            sb.AppendLine(Formatter.BuildSplitString("SYTUACJE AWARYJNE", (ulong)(report.NumRAMClearings - y)));
+                previousRAMClearings = reports[repIndex-1].NumRAMClearings;
+            sb.AppendLine(Formatter.BuildSplitString("SYTUACJE AWARYJNE", (ulong)(report.NumRAMClearings - previousRAMClearings)));
             sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE L", report.NumProgrammingByHand));
             sb.AppendLine(Formatter.BuildSplitString("PROGRAMOWANIE O", report.NumOnlineProgramming));
             sb.AppendLine(Formatter.BuildSplitString("ZMIANY W BAZIE", report.NumPLUChanges));
