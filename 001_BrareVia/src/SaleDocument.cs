@@ -101,9 +101,9 @@ namespace BrareVia
                 resultString.AppendLine(" TRANSAKCJA ANULOWANA");
             }
             resultString.AppendLine(separator);
-            int t_num = report.ReportNumber;
-            ZReportNum = t_num;
-            resultString.AppendLine(Formatter.BuildSplitString(zindex.ToString("D5") + "/" + t_num.ToString("D4"), Date != DateTime.MinValue ? Date.ToString("dd-MM-yyyy HH:mm"): ""));
+            int reportNumber = report.ReportNumber;
+            ZReportNum = reportNumber;
+            resultString.AppendLine(Formatter.BuildSplitString(zindex.ToString("D5") + "/" + reportNumber.ToString("D4"), Date != DateTime.MinValue ? Date.ToString("dd-MM-yyyy HH:mm"): ""));
             resultString.AppendLine(separator);
             resultString.AppendLine("#" + Utils.HexToString(sale.Signature) + "#");
             RawString = resultString.ToString();
