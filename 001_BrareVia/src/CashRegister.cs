@@ -928,13 +928,13 @@ namespace BrareVia
         /// </summary>
         public static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
         {
-            T stuff;
+            T result;
             // Pinning stops the garbage collector from moving the array while its raw address is
             // in use.
             GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             try
             {
-                stuff = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                result = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
             }
             finally
             {
@@ -942,7 +942,7 @@ namespace BrareVia
                 // throws.
                 handle.Free();
             }
-            return stuff;
+            return result;
         }
         /// <summary>
         /// Returns the marshalled (unmanaged) size, including Pack = 8 padding and the ByValArray
