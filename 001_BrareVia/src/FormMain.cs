@@ -1686,8 +1686,8 @@ namespace BrareVia
 
             lblSearch.Visible = v;
             tbSearch.Visible = v;
-            // Index 5 is "Wszystkie", where name-match and VAT options do not apply.
-            if (v && cbSearchType.SelectedIndex == 5)
+            // SearchType.All is "Wszystkie", where name-match and VAT options do not apply.
+            if (v && (SearchType)cbSearchType.SelectedIndex == SearchType.All)
                 v = false;
             cbFilterFullMatch.Visible = v;
             cbFilterVAT.Visible = v;
@@ -1956,7 +1956,7 @@ namespace BrareVia
             // The info text is stored as a synthetic document: ID 1, type 100 and 1 in the fields
             // the parser reads. It is Base64 of the code page 1250 bytes, so the parser can show
             // it like a real printout.
-            sb.AppendLine(1 + "|" + 1 + "||" + 100 + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
+            sb.AppendLine(1 + "|" + 1 + "||" + (int)DocumentType.FirstShipmentSchedule + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
 
             string[] ecrNumberTab = fiscal.CustomCommandSplitError(0x7e, "2\t");
             cmd_index = 1;
@@ -1964,14 +1964,14 @@ namespace BrareVia
             sbInfo = new StringBuilder();
             hdrLines.Clear();
             sbInfo.Append(Formatter.BuildSplitString("Numer Ewidencyjny", ECRNumber));
-            sb.AppendLine(1 + "|" + 1 + "||" + 101 + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
+            sb.AppendLine(1 + "|" + 1 + "||" + (int)DocumentType.RegistrationNumber + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
             string[] ecrProtectedMemoryNumberTab = fiscal.CustomCommandSplitError(0x7e, "3\t");
             cmd_index = 1;
             string ECRProtectedMemoryNumber = ecrProtectedMemoryNumberTab[cmd_index++];
             sbInfo = new StringBuilder();
             hdrLines.Clear();
             sbInfo.Append(Formatter.BuildSplitString("Numer Pamięci Chronionej", ECRProtectedMemoryNumber));
-            sb.AppendLine(1 + "|" + 1 + "||" + 102 + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
+            sb.AppendLine(1 + "|" + 1 + "||" + (int)DocumentType.ProtectedMemoryNumber + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
 
             string[] info = fiscal.CustomCommandSplitError(0x7e, "4\t");
             int from_logo = int.Parse(info[1]);
