@@ -2318,8 +2318,8 @@ namespace BrareVia
             // Example: address 0x00001000, size 24, 3 records gives 00 00 10 00 | 00 00 00 18 | 00
             // 00 00 03.
             byte[] header = new byte[] { (byte)((int)address >> 24), (byte)((int)address >> 16), (byte)((int)address >> 8), (byte)(int)address,
-                (byte)((int)arrSize >> 24), (byte)((int)arrSize >> 16), (byte)((int)arrSize >> 8), (byte)(int)arrSize,
-                (byte)((int)i >> 24), (byte)((int)i >> 16), (byte)((int)i >> 8), (byte)(int)i };
+                (byte)(arrSize >> 24), (byte)(arrSize >> 16), (byte)(arrSize >> 8), (byte)arrSize,
+                (byte)(i >> 24), (byte)(i >> 16), (byte)(i >> 8), (byte)i };
             fm.InsertRange(0, header);
             // Counts one progress step per area. DownloadFM adds one step per enum name to pbMax
             // for this.
