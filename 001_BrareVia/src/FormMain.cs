@@ -1559,8 +1559,7 @@ namespace BrareVia
                 if (line_txt.Length > line.Length) line = line_txt;
             }
             // Measure the longest line.
-            int width = (int)(gr.MeasureString(line, body_font).Width);
-            return width;
+            return (int)(gr.MeasureString(line, body_font).Width);
         }
 
         /// <summary>
@@ -1653,8 +1652,7 @@ namespace BrareVia
                 PrintDialog printDialog = new PrintDialog();
                 printDialog.UseEXDialog = true;
                 printDialog.Document = docToPrint;
-                DialogResult result = printDialog.ShowDialog();
-                if (result == DialogResult.OK)
+                if (printDialog.ShowDialog() == DialogResult.OK)
                 {
                     docToPrint.Print();
                 }
@@ -1924,8 +1922,7 @@ namespace BrareVia
                     // range, so it is capped here.
                     if (from_doc < pbProgress.Maximum)
                         pbProgress.UISetValue(from_doc);
-                    string filtered = FiscalReadDocument(fiscal, from_doc);
-                    sb.AppendLine(filtered);
+                    sb.AppendLine(FiscalReadDocument(fiscal, from_doc));
                 }
                 catch (Shared.FiscalException ex)
                 {
@@ -2061,8 +2058,7 @@ namespace BrareVia
             string filtered = Convert.ToBase64String(doc.ToArray());
             // This line mimics a document line so the parser treats logos and keys like documents.
             // The index goes in the second field and the Base64 payload in the body position.
-            string ret = 1 + "|" + index + "||" + (int)docType + "|" + 1 + "|" + filtered + "|";
-            return ret;
+            return 1 + "|" + index + "||" + (int)docType + "|" + 1 + "|" + filtered + "|";
         }
 
         /// <summary>
@@ -2346,8 +2342,7 @@ namespace BrareVia
                 var pubkey = new System.Security.Cryptography.X509Certificates.X509Certificate2(der);
                 // Keys are kept in fiscal-memory order, because documents refer to them by a
                 // 1-based SignatureKeyID.
-                System.Security.Cryptography.RSACryptoServiceProvider pk = (System.Security.Cryptography.RSACryptoServiceProvider)pubkey.PublicKey.Key;
-                PubKeys.Add(pk);
+                PubKeys.Add((System.Security.Cryptography.RSACryptoServiceProvider)pubkey.PublicKey.Key);
             }
             pbProgress.UIInit(0, Parser.Objects.Count);
             for (int i = 0; i < Parser.Objects.Count; i++)
