@@ -127,7 +127,6 @@ namespace BrareVia
             cbReportTo.Items.Clear();
             cbMonth.Items.Clear();
             lbResult.Items.Clear();
-            var reports = new List<string>();
             foreach (DataObject o in Parser.Objects)
             {
                 if (o is ReportObject)
@@ -155,8 +154,6 @@ namespace BrareVia
                 // they are skipped.
                 if (o.Date != DateTime.MinValue && !cbMonth.Items.Contains(m))
                     cbMonth.Items.Add(m);
-
-                reports.Add(o.Date.ToString() + "/" + o.ID);
             }
             // One number past the last report is added. Sales made after the last Z report, which
             // the loop below numbers lastReport+1, can then be chosen in the range filter. For
@@ -495,7 +492,6 @@ namespace BrareVia
                 }
                 if (searchType == SearchType.NonFiscal && o is NonFiscalObject)
                 {
-                    NonFiscalObject nonf = (NonFiscalObject)o;
                     ret.Add(o);
                 }
                 if (searchType == SearchType.Reports && o is ReportObject)
@@ -681,7 +677,7 @@ namespace BrareVia
             string separator = MakeSeparator(c);
             int from = 0, to = 0;
 
-            int nZ = GetZReportInfo(objects, out from, out to);
+            GetZReportInfo(objects, out from, out to);
             DateTime initTime = DateTime.Now, lastTime = DateTime.Now;
             GetDateInfo(objects, out initTime, out lastTime, typeof(ReportObject));
 
@@ -1024,7 +1020,7 @@ namespace BrareVia
                 }
             }
             int from = 0, to = 0;
-            int nZ = GetZReportInfo(allobjects, out from, out to);
+            GetZReportInfo(allobjects, out from, out to);
             DateTime initTime = DateTime.Now, lastTime = DateTime.Now;
             GetDateInfo(allobjects, out initTime, out lastTime, typeof(ReportObject));
             sb.Append(GenerateReportsHeader(cbFilterMonth.Checked, monthlyTitle, tittle, from, to, initTime, lastTime, 42));
@@ -1935,7 +1931,6 @@ namespace BrareVia
 
             StringBuilder sbInfo = new StringBuilder();
             int cmd_index = 0;
-            List<byte> hdrLines = new List<byte>();
             string[] logo = fiscal.CustomCommandSplitError(0x7e, "1\t", new char[] { '\t' });
             cmd_index = 1;
             string displayOpHours = logo[cmd_index++];
@@ -1943,7 +1938,6 @@ namespace BrareVia
             string ShipmentType = logo[cmd_index++];
 
             sbInfo = new StringBuilder();
-            hdrLines.Clear();
             sbInfo.AppendLine("Zapis harmonogramu transmisji");
             sbInfo.AppendLine("danych w pamięci chronionej");
             sbInfo.AppendLine(" -  -  -  -  -  -  -  -  -  -  -  -  -  -");
@@ -1959,14 +1953,12 @@ namespace BrareVia
             cmd_index = 1;
             string ECRNumber = ecrNumberTab[cmd_index++];
             sbInfo = new StringBuilder();
-            hdrLines.Clear();
             sbInfo.Append(Formatter.BuildSplitString("Numer Ewidencyjny", ECRNumber));
             sb.AppendLine(1 + "|" + 1 + "||" + (int)DocumentType.RegistrationNumber + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
             string[] ecrProtectedMemoryNumberTab = fiscal.CustomCommandSplitError(0x7e, "3\t");
             cmd_index = 1;
             string ECRProtectedMemoryNumber = ecrProtectedMemoryNumberTab[cmd_index++];
             sbInfo = new StringBuilder();
-            hdrLines.Clear();
             sbInfo.Append(Formatter.BuildSplitString("Numer Pamięci Chronionej", ECRProtectedMemoryNumber));
             sb.AppendLine(1 + "|" + 1 + "||" + (int)DocumentType.ProtectedMemoryNumber + "|" + 1 + "||" + System.Convert.ToBase64String(encoding.GetBytes(sbInfo.ToString())));
 
@@ -2354,7 +2346,6 @@ namespace BrareVia
                 if (!(dobj is EventObject) && !string.IsNullOrEmpty(dobj.RawString) && dobj.Signature.Count > 0)
                 {
                     var sb = new StringBuilder();
-                    String lastString = null;
                     foreach (string l in dobj.RawData)
                     {
                         // The signed text ends before the first line that both starts and ends
@@ -2363,11 +2354,9 @@ namespace BrareVia
                         if (l.Length > 0 && l[0] == '#' && l[l.Length - 1] == '#')
                             break;
                         sb.Append(l + "\n");
-                        lastString = l;
                     }
                     SHA256Managed sha = new SHA256Managed();
                     byte[] hash = sha.ComputeHash(encoding.GetBytes(sb.ToString()));
-                    var checkSum = dobj.HashSHA256.ToArray();
 
                     // SignatureKeyID is 1-based, hence the minus 1.
                     if (!PubKeys[dobj.SignatureKeyID - 1].VerifyHash(hash, CryptoConfig.MapNameToOID("SHA256"), dobj.Signature.ToArray()))
