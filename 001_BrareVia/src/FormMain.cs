@@ -305,10 +305,10 @@ namespace BrareVia
                 }
                 if (o is ReportObject)
                 {
-                    ReportObject sale = (ReportObject)o;
-                    if (fromReport != -1 && sale.ZReportNum < fromReport)
+                    ReportObject report = (ReportObject)o;
+                    if (fromReport != -1 && report.ZReportNum < fromReport)
                         continue;
-                    if (toReport != -1 && sale.ZReportNum > toReport)
+                    if (toReport != -1 && report.ZReportNum > toReport)
                         continue;
                 }
                 if (o is EventObject)
