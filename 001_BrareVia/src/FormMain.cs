@@ -673,8 +673,8 @@ namespace BrareVia
             StringBuilder sb = new StringBuilder(10485760);
             List<DataObject> ret = new List<DataObject>();
             List<string> rates = new List<string>();
-            int c = 42;
-            string separator = MakeSeparator(c);
+            int separatorLen = 42;
+            string separator = MakeSeparator(separatorLen);
             int from = 0, to = 0;
 
             GetZReportInfo(objects, out from, out to);
@@ -696,7 +696,7 @@ namespace BrareVia
             monthlyHeader.AppendLine(DateTime.Now.ToString("dd-MM-yyyy"));
             var monthlyTitle = "RAPORT MIESIĘCZNY Z PAMIĘCI " + (IsEJ() ? "CHRONIONEJ" : "FISKALNEJ");
             var periodTitle = "RAPORT OKRESOWY Z PAMIĘCI " + (IsEJ() ? "CHRONIONEJ" : "FISKALNEJ");
-            monthlyHeader.Append(GenerateReportsHeader(monthlyTitle, periodTitle, from, to, initTime, lastTime, c));
+            monthlyHeader.Append(GenerateReportsHeader(monthlyTitle, periodTitle, from, to, initTime, lastTime, separatorLen));
             monthlyHeader.AppendLine(separator);
             sb.Append(monthlyHeader);
             string lastCurrency = "";
@@ -713,10 +713,10 @@ namespace BrareVia
                         lastCurrency = report.Currency;
                     foreach (String t in report.Prefix)
                         sb.AppendLine(t);
-                    sb.Append(GenerateReportRates(rates, report, c));
-                    ReportPrintTotals("SPRZEDAŻ", report.Totals, sb, c);
-                    ReportPrintTotals("KWOTA", report.Totals, sb, c);
-                    ReportPrintTotals("ŁĄCZNA", report.Totals, sb, c);
+                    sb.Append(GenerateReportRates(rates, report, separatorLen));
+                    ReportPrintTotals("SPRZEDAŻ", report.Totals, sb, separatorLen);
+                    ReportPrintTotals("KWOTA", report.Totals, sb, separatorLen);
+                    ReportPrintTotals("ŁĄCZNA", report.Totals, sb, separatorLen);
                     sb.AppendLine(report.Currency);
                     sb.AppendLine(separator);
                     ret.Add(objects[i]);
