@@ -924,7 +924,7 @@ namespace BrareVia
         {
             var DictCurrency = GetObjectsByCurrency(allobjects, typeof(ReportObject));
             var TotalsCurrency = new Dictionary<string, Dictionary<string, string>>();
-            Dictionary<string, string> Totals = new Dictionary<string, string>();
+            Dictionary<string, string> EventTotals = new Dictionary<string, string>();
             StringBuilder sr = new StringBuilder();
             string separator = MakeSeparator(42);
 
@@ -959,9 +959,9 @@ namespace BrareVia
                     // currency.
                     if (lastReport == null)
                     {
-                        string sx = GenerateReportRates(Rates, report, 42);
-                        sr.Append(sx);
-                        if (!string.IsNullOrEmpty(sx))
+                        string rateLines = GenerateReportRates(Rates, report, 42);
+                        sr.Append(rateLines);
+                        if (!string.IsNullOrEmpty(rateLines))
                             sr.AppendLine(separator.Replace("=", "-"));
                         lastReport = report;
                         sr.Append(reportRatesChanges.ToString());
@@ -997,8 +997,8 @@ namespace BrareVia
                     foreach (String key in report.Zdarzenia.Keys)
                     {
                         string value = "0";
-                        if (Totals.ContainsKey(key))
-                            value = Totals[key];
+                        if (EventTotals.ContainsKey(key))
+                            value = EventTotals[key];
                         if (IsInt(report.Zdarzenia[key]))
                         {
                             int v1, v2;
@@ -1015,7 +1015,7 @@ namespace BrareVia
                             v1 = v1 + v2;
                             value = (v1 / 100) + "." + (v1 % 100).ToString("D2");
                         }
-                        Totals[key] = value;
+                        EventTotals[key] = value;
                     }
                 }
             }
@@ -1026,7 +1026,7 @@ namespace BrareVia
             sb.Append(GenerateReportsHeader(cbFilterMonth.Checked, monthlyTitle, tittle, from, to, initTime, lastTime, 42));
             sb.AppendLine(separator);
             sb.Append(sr.ToString());
-            sb.Append(BuildSummaryByTotals(TotalsCurrency, Totals, 42, true));
+            sb.Append(BuildSummaryByTotals(TotalsCurrency, EventTotals, 42, true));
             string s = DateTime.Now.ToString("HH:mm");
             for (int k = 0; k < 42 - s.Length; k++)
                 sb.Append(' ');
