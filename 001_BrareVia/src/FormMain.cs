@@ -1093,11 +1093,11 @@ namespace BrareVia
 
             List<int> counter = new List<int>();
 
-            foreach (DataObject i in objects)
+            foreach (DataObject o in objects)
             {
-                if (i is SaleObject)
+                if (o is SaleObject)
                 {
-                    SaleObject sale = (SaleObject)i;
+                    SaleObject sale = (SaleObject)o;
                     if (fromReport == 0 || sale.ZReportNum < fromReport)
                         fromReport = sale.ZReportNum;
                     if (toReport == 0 || sale.ZReportNum > toReport)
@@ -1105,9 +1105,9 @@ namespace BrareVia
                     if (!counter.Contains(sale.ZReportNum))
                         counter.Add(sale.ZReportNum);
                 }
-                if (i is ReportObject)
+                if (o is ReportObject)
                 {
-                    ReportObject report = (ReportObject)i;
+                    ReportObject report = (ReportObject)o;
                     if (fromReport == 0 || report.ZReportNum < fromReport)
                         fromReport = report.ZReportNum;
                     if (toReport == 0 || report.ZReportNum > toReport)
@@ -1139,18 +1139,18 @@ namespace BrareVia
             fromDate = now;
             toDate = now;
 
-            foreach (DataObject i in objects)
+            foreach (DataObject o in objects)
             {
-                if (i.Date == DateTime.MinValue)
+                if (o.Date == DateTime.MinValue)
                 {
                     continue;
                 }
-                if (objType != null && objType != i.GetType())
+                if (objType != null && objType != o.GetType())
                     continue;
-                if (i.Date.Date < fromDate || fromDate == now)
-                    fromDate = i.Date.Date;
-                if (i.Date.Date > toDate || toDate == now)
-                    toDate = i.Date.Date;
+                if (o.Date.Date < fromDate || fromDate == now)
+                    fromDate = o.Date.Date;
+                if (o.Date.Date > toDate || toDate == now)
+                    toDate = o.Date.Date;
             }
         }
 
