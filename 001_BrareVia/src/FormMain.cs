@@ -1931,18 +1931,18 @@ namespace BrareVia
 
             StringBuilder sbInfo = new StringBuilder();
             int cmd_index = 0;
-            string[] logo = fiscal.CustomCommandSplitError(0x7e, "1\t", new char[] { '\t' });
+            string[] scheduleTab = fiscal.CustomCommandSplitError(0x7e, "1\t", new char[] { '\t' });
             cmd_index = 1;
-            string displayOpHours = logo[cmd_index++];
-            string msg2 = logo[cmd_index++];
-            string ShipmentType = logo[cmd_index++];
+            string webApiSchedule = scheduleTab[cmd_index++];
+            string eventHubSchedule = scheduleTab[cmd_index++];
+            string ShipmentType = scheduleTab[cmd_index++];
 
             sbInfo = new StringBuilder();
             sbInfo.AppendLine("Zapis harmonogramu transmisji");
             sbInfo.AppendLine("danych w pamięci chronionej");
             sbInfo.AppendLine(" -  -  -  -  -  -  -  -  -  -  -  -  -  -");
-            sbInfo.AppendLine(Formatter.BuildSplitString("Harmonogram Azure Web API:", displayOpHours));
-            sbInfo.AppendLine(Formatter.BuildSplitString("Harmonogram Azure Event Hub:", msg2));
+            sbInfo.AppendLine(Formatter.BuildSplitString("Harmonogram Azure Web API:", webApiSchedule));
+            sbInfo.AppendLine(Formatter.BuildSplitString("Harmonogram Azure Event Hub:", eventHubSchedule));
             sbInfo.AppendLine(Formatter.BuildSplitString("Typ wysyłki:", ShipmentType));
             // The info text is stored as a synthetic document: ID 1, type 100 and 1 in the fields
             // the parser reads. It is Base64 of the code page 1250 bytes, so the parser can show
