@@ -2047,10 +2047,10 @@ namespace BrareVia
                 }
             }
 
-            string filtered = Convert.ToBase64String(doc.ToArray());
+            string payload = Convert.ToBase64String(doc.ToArray());
             // This line mimics a document line so the parser treats logos and keys like documents.
             // The index goes in the second field and the Base64 payload in the body position.
-            return 1 + "|" + index + "||" + (int)docType + "|" + 1 + "|" + filtered + "|";
+            return 1 + "|" + index + "||" + (int)docType + "|" + 1 + "|" + payload + "|";
         }
 
         /// <summary>
