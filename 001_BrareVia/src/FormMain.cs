@@ -2321,7 +2321,7 @@ namespace BrareVia
         /// </summary>
         void VerifyData(FiscalMemory fmrecs)
         {
-            bool ret = true;
+            bool allValid = true;
             List<System.Security.Cryptography.RSACryptoServiceProvider> PubKeys = new List<RSACryptoServiceProvider>();
             tbInfo.Text = "Weryfikacja danych...\r\n\r\n";
             FMPublicKey[] pks = fmrecs.Records[FMRecordType.PublicKey].GetRecordsAs<FMPublicKey>();
@@ -2367,13 +2367,13 @@ namespace BrareVia
                             !(i > 0 && Parser.Objects[i - 1].RawString.Contains("AKTUALIZACJA PROGRAMU PRACY POPRAWNA")) &&
                             !(i < Parser.Objects.Count - 1 && Parser.Objects[i + 1].RawString.Contains("AKTUALIZACJA PROGRAMU PRACY POPRAWNA")))
                         {
-                            ret = false;
+                            allValid = false;
                             tbInfo.Text += "Zweryfikowany podpis jest nieprawidłowy dla dokumentu " + dobj.ID.ToString("D7") + "\r\n";
                         }
                     }
                 }
             }
-            if (ret)
+            if (allValid)
                 tbInfo.Text += "\r\nWeryfikacja poprawna";
             else
                 tbInfo.Text += "\r\nBłędna weryfikacja";
