@@ -31,12 +31,12 @@ namespace Shared
         private const int resPing = 0x02;
 
         private const int cmdCMInitInfo = 0x03;
-        private const int cmdFАInitInfo = 0x03;
-        private const int cmdFАReg = 0x10;
-        private const int resFАReg = 0x10;
-        private const int cmdFАInfo = 0x11;
-        private const int resFАInfo = 0x11;
-        private const int cmdFАChange = 0x13;
+        private const int cmdFAInitInfo = 0x03;
+        private const int cmdFAReg = 0x10;
+        private const int resFAReg = 0x10;
+        private const int cmdFAInfo = 0x11;
+        private const int resFAInfo = 0x11;
+        private const int cmdFAChange = 0x13;
         private const int resFAChange = 0x13;
         private const int cmdFADereg = 0x14;
         private const int resFADereg = 0x14;
