@@ -284,7 +284,7 @@ namespace Shared
         {
             try
             {
-                int n = this.com.ReadTimeout;
+                int timeout = this.com.ReadTimeout;
                 this.com.ReadTimeout = 300;
                 // Set before probing. On failure, disconnect clears it again.
                 connected = true;
@@ -298,7 +298,7 @@ namespace Shared
                 {
                     GetFirmwareVersion();
                 }
-                this.com.ReadTimeout = n;
+                this.com.ReadTimeout = timeout;
                 clearReceive();
                 return true;
             }
