@@ -260,8 +260,7 @@ namespace Shared
                 try
                 {
                     this.WritePacket(cmdGetFirmwareVersion, null);
-                    byte[] rec = this.ReadPacket(resGetFirmwareVersion, 1000);
-                    return rec;
+                    return this.ReadPacket(resGetFirmwareVersion, 1000);
                 }
                 catch
                 {
@@ -276,8 +275,7 @@ namespace Shared
         {
             this.WritePacket(cmdDecryptKey, rsa);
             // No retry here; the reply may take up to 10 seconds.
-            byte[] res = ReadPacket(resDecryptKey, 10000);
-            return res;
+            return ReadPacket(resDecryptKey, 10000);
         }
 
         public bool isPresent()
