@@ -315,8 +315,7 @@ namespace Shared
                 dummy[0] = 0x01;
             }
 
-            byte[] buf = hsmReadData(CMD_KEYMNG, CMD_KEYMNG_LIST_START, CMD_KEYMNG_LIST_DATA, dummy);
-            return buf;
+            return hsmReadData(CMD_KEYMNG, CMD_KEYMNG_LIST_START, CMD_KEYMNG_LIST_DATA, dummy);
         }
 
         public byte[] hsmGetRSAPublicKey(int keyIndex)
@@ -324,8 +323,7 @@ namespace Shared
             byte[] indexes = new byte[2]
                 {(byte)(keyIndex >> 8), (byte)keyIndex};
 
-            byte[] hwWriteData = hsmCommand(CMD_KEYMNG, CMD_KEYMNG_GET_PUBLIC_RSA, indexes);
-            return hwWriteData;
+            return hsmCommand(CMD_KEYMNG, CMD_KEYMNG_GET_PUBLIC_RSA, indexes);
         }
 
         public void hsmUploadData(byte[] data, int ver, int encryptionKeyIndex)
@@ -376,8 +374,7 @@ namespace Shared
             byte[] indexes = new byte[2]
                 {(byte)(keyIndex >> 8), (byte)keyIndex};
 
-            byte[] buf = hsmReadData(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_FW_START, CMD_GENERATE_HEAD_FW_DATA_REQ, indexes);
-                        return buf;
+            return hsmReadData(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_FW_START, CMD_GENERATE_HEAD_FW_DATA_REQ, indexes);
         }
 
         public void hsmCacheKeyData(String dir)
@@ -729,8 +726,7 @@ namespace Shared
             data[1] = (byte)kfaKeyIndex;
             Array.Copy(serial, 0, data, 2, serial.Length);
 
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_FW_SIGN, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_FW_SIGN, data);
         }
 
         public byte[] hsmEHUntamper(int keyIndex, byte[] serial)
@@ -740,8 +736,7 @@ namespace Shared
             data[1] = (byte)keyIndex;
             Array.Copy(serial, 0, data, 2, serial.Length);
 
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_REENABLE, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_REENABLE, data);
         }
 
         public byte[] hsmEHChangeTMK(int currentKeyIndex, int newKeyIndex, byte[] serial)
@@ -755,8 +750,7 @@ namespace Shared
             data[p++] = (byte)newKeyIndex;
             Array.Copy(serial, 0, data, p, serial.Length);
 
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_TMK_TR31, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_TMK_TR31, data);
         }
 
         public byte[] hsmEHChangeDUKPTTMK(int currentKeyIndex, int newKeyIndex, byte[] ksn, byte[] serial)
@@ -773,8 +767,7 @@ namespace Shared
             Array.Copy(ksn, 0, data, p, ksn.Length);
             p += ksn.Length;
 
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_TR31, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_TR31, data);
         }
 
         public int hsmEHKeyType2KeyPos(int keyIndex, int keyPosition)
@@ -816,8 +809,7 @@ namespace Shared
                     (byte)(keyIndex>>8), (byte)(keyIndex), // Key index in HSM
                     (byte)(keyPos), 0x00, // Key position in configurator mode - lower 7 bits -> key position in configurator mode (ex. AUTH_KEY, DATA_KEY, PAN_KEY - different areas), set 8'th bit to 1 to enable storing of the loaded key in the NVR area of the device. In this way after power cycle of the device, loaded key is preserved automatically. This is normally used for TMK, ZMK
             };
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_AES_UNENCR, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_AES_UNENCR, data);
         }
 
         public byte[] hsmEHLoadKeyEncrypted(int kekIndex, int keyIndex, int keyPos, bool derived)
@@ -830,8 +822,7 @@ namespace Shared
                     (byte)(derived ? 1 : 0), // Derived -> 1 if the AES CBC derive data is present at the end (before the ciphertext)
             };
 
-            byte[] hwWriteData = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_AES_ENCR, data);
-            return hwWriteData;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_AES_ENCR, data);
         }
 
         public byte[] hsmEHLoadDUKPTKeyPlain(int keyIndex, byte[] ksn, int keyPos)
@@ -846,8 +837,7 @@ namespace Shared
             data[p++] = 0;
             data[p++] = (byte)keyPos;
 
-            byte[] ret = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_UNECR, data);
-            return ret;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_UNECR, data);
         }
 
         public byte[] hsmEHLoadDUKPTKeyEncrypted(int kekIndex, int keyIndex, byte[] ksn, int keyPos)
@@ -864,8 +854,7 @@ namespace Shared
             data[p++] = 0;
             data[p++] = (byte)keyPos;
 
-            byte[] ret = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_ENCR, data);
-            return ret;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_ENCR, data);
         }
 
         public byte[] hsmEHLoadDUKPTKeyEncryptedTR31(int kekIndex, int keyIndex, byte[] ksn, int keyPos)
@@ -882,8 +871,7 @@ namespace Shared
             data[p++] = 0;
             data[p++] = (byte)keyPos;
 
-            byte[] ret = hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_TR31, data);
-            return ret;
+            return hsmCommand(CMD_GENERATE_HEAD, CMD_GENERATE_HEAD_DUKPT_TR31, data);
         }
 
 
@@ -901,9 +889,7 @@ namespace Shared
             data[p++] = (byte)cbc;
             Array.Copy(serial, 0, data, p, serial.Length);
             p += serial.Length;
-            byte[] hwWriteData = hsmCommand(CMD_KEYMNG, CMD_KEYMNG_DERIVE_TEMP_KEY, data);
-
-            return hwWriteData;
+            return hsmCommand(CMD_KEYMNG, CMD_KEYMNG_DERIVE_TEMP_KEY, data);
         }
 
         public byte[] hsmAddEncryptedTempKey(int tmpKeyIndex, int type, int version, int decKeyIndex, char cbc, byte[] data)
@@ -922,9 +908,7 @@ namespace Shared
             buf.Add((byte)version);
             buf.AddRange(data);
             
-            byte[] hwWriteData = hsmCommand(CMD_KEYMNG, CMD_KEYMNG_ADD_TEMP_KEY_ENCR, buf.ToArray());
-
-            return hwWriteData;
+            return hsmCommand(CMD_KEYMNG, CMD_KEYMNG_ADD_TEMP_KEY_ENCR, buf.ToArray());
         }
 
 
@@ -969,8 +953,7 @@ namespace Shared
             data[i++] = (byte)(modKeyIndex >> 8);
             data[i++] = (byte)modKeyIndex;
 
-            byte[] resp = hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_PUBLIC_RSA, data, i);
-            return resp;
+            return hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_PUBLIC_RSA, data, i);
         }
 
         public byte[] hsmPinpadGenerateSignHMK(int privKeyIndex, int modKeyIndex, int hmkKeyIndex, byte[] serial, byte[] random)
@@ -989,9 +972,7 @@ namespace Shared
             Array.Copy(random, 0, data, i, random.Length);
             i += random.Length;
 
-			byte[] resp = hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_SIGN_HMK, data, i, 60000);
-
-            return resp;
+			return hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_SIGN_HMK, data, i, 60000);
         }
 
         public void hsmPinpadLoadHMK(int privKeyIndex, int modKeyIndex, int hmkKeyIndex)
@@ -1021,18 +1002,14 @@ namespace Shared
             Array.Copy(data, 0, buf, i, data.Length);
             i += data.Length;
 
-            byte[] resp = hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_RSA_ENC_PRV, buf, i, 60000);
-
-            return resp;
+            return hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_RSA_ENC_PRV, buf, i, 60000);
         }
         public byte[] hsmPassThrough(byte[] data, int offset, int length)
         {
             byte[] buf = new byte[length];
             Array.Copy(data, offset, buf, 0, length);
 
-            byte[] resp = hsmCommand(CMD_MISC, CMD_MISC_PASS_THROUGH, buf, length, 60000);
-
-            return resp;
+            return hsmCommand(CMD_MISC, CMD_MISC_PASS_THROUGH, buf, length, 60000);
         }
 
         public String hsmGetName()
