@@ -401,7 +401,6 @@ namespace Shared
             {
                 byte[] tmpInfo = new byte[keys.Count * HEADER_KEY_SIZE];
                 int p = 0;
-                int count = allInfo.Length / HEADER_KEY_SIZE;
                 foreach (int key in keys)
                 {
                     Array.Copy(allInfo, key * HEADER_KEY_SIZE, tmpInfo, p, HEADER_KEY_SIZE);
@@ -987,7 +986,7 @@ namespace Shared
             data[i++] = (byte)(hmkKeyIndex >> 8);
             data[i++] = (byte)hmkKeyIndex;
 
-            byte[] resp = hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_INJECT_HMK, data, i, 60000);
+            hsmCommand(CMD_GENERATE_PINPAD, CMD_GENERATE_PINPAD_INJECT_HMK, data, i, 60000);
         }
 
         public byte[] hsmEncryptDataRSA(int privKeyIndex, int modKeyIndex, byte[] data)
