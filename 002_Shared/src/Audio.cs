@@ -320,8 +320,7 @@ namespace Shared
             cmd[p++] = (byte)(crcValue);
             com.Write(cmd, 0, p);
 
-            byte[] resp = readResponse(syntime, timeout);
-            return resp;
+            return readResponse(syntime, timeout);
         }
 
         private byte[] sendCommand(int command, int subCommand, byte[] data, int syntime, int timeout)
@@ -404,7 +403,7 @@ namespace Shared
                 sendCommand(CMD_SYSTEM, SYSTEM_SET_SERIAL, Encoding.ASCII.GetBytes("IZTR11-NOMERA"), 0, 2000);
             }
             catch { }
-            byte[] data = sendCommand(CMD_SYSTEM, SYSTEM_SET_SERIAL, Encoding.ASCII.GetBytes(serial), 0, 2000);
+            sendCommand(CMD_SYSTEM, SYSTEM_SET_SERIAL, Encoding.ASCII.GetBytes(serial), 0, 2000);
         }
 
         public int getVersion()
@@ -422,19 +421,17 @@ namespace Shared
         public byte[] scPowerOn()
         {
             sendCommand(CMD_SC, SC_ENABLE, null, 0, 2000);
-            byte[] data = sendCommand(CMD_SC, SC_POWER_ON, null, 0, 2000);
-            return data;
+            return sendCommand(CMD_SC, SC_POWER_ON, null, 0, 2000);
         }
 
         public byte[] scRandom()
         {
-            byte[] data = sendCommand(CMD_SYSTEM, SYSTEM_RANDOM, null, 0, 2000);
-            return data;
+            return sendCommand(CMD_SYSTEM, SYSTEM_RANDOM, null, 0, 2000);
         }
 
         public void setRSAKeyBlock(byte[] block)
         {
-            byte[] data = sendCommand(CMD_SYSTEM, SYSTEM_SET_KEY, block, 10000, 10000);
+            sendCommand(CMD_SYSTEM, SYSTEM_SET_KEY, block, 10000, 10000);
         }
 
         /// <summary>
@@ -510,14 +507,14 @@ namespace Shared
             // Two zero bytes precede the key material in the load request.
             list.Add(0); list.Add(0);
             list.AddRange(ipek);
-            byte[] resp = sendCommand(CMD_KEY_MANAGEMENT, KMNG_LOAD_DUKPT_3DES_IPEK, list.ToArray(), 10000, 10000);
+            sendCommand(CMD_KEY_MANAGEMENT, KMNG_LOAD_DUKPT_3DES_IPEK, list.ToArray(), 10000, 10000);
         }
 
         public void kmLoadKEK(byte[] kek)
         {
             List<byte> list = new List<byte>();
             list.AddRange(kek);
-            byte[] resp = sendCommand(CMD_KEY_MANAGEMENT, KMNG_LOAD_3DES_KEK, list.ToArray(), 10000, 10000);
+            sendCommand(CMD_KEY_MANAGEMENT, KMNG_LOAD_3DES_KEK, list.ToArray(), 10000, 10000);
         }
 
         public int kmGetKEKVersion()
