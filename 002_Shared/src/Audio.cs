@@ -244,11 +244,11 @@ namespace Shared
                     Debug.WriteLine("Data");
                     for (int i = 2; i < header.Length; i++)
                         header[i] = (byte)com.ReadByte();
-                    int status = (int)header[3];
+                    int status = header[3];
                     // Frame layout: SYN, STX, command, status, 16-bit big-endian length, payload,
                     // 16-bit big-endian CRC. For example, length bytes 0x01 0x02 give 258 payload
                     // bytes.
-                    int length = ((int)header[4] << 8) + header[5];
+                    int length = (header[4] << 8) + header[5];
                     byte[] data = new byte[6 + length + 2];
                     Array.Copy(header, 0, data, 0, header.Length);
                     for (int i = 6; i < data.Length; i++)
@@ -439,7 +439,7 @@ namespace Shared
         /// </summary>
         private int get32(byte[] buf, int index)
         {
-            return (int)((buf[index + 3] << 24) | (buf[index + 2] << 16) | (buf[index + 1] << 8) | buf[index]);
+            return (buf[index + 3] << 24) | (buf[index + 2] << 16) | (buf[index + 1] << 8) | buf[index];
         }
 
         /// <summary>
@@ -456,10 +456,10 @@ namespace Shared
             int newidentType = get32(data, ptr);
             ptr += 4;
 
-            int newversion = (int)(data[ptr + 3] * 1000 +
+            int newversion = data[ptr + 3] * 1000 +
                 data[ptr + 2] * 100 +
                 data[ptr + 1] * 10 +
-                data[ptr + 0] * 1);
+                data[ptr + 0] * 1;
             ptr += 4;
 
             int newident = ptr;
@@ -565,7 +565,7 @@ namespace Shared
             // big-endian length, with the data from byte 4. Lengths over 512 are rejected.
             byte[] data = sendCommand(CMD_SC, SC_EMSR, inData, 0, inLength, 3000, 10000);
             log.AppendLine("ER: " + toString(data));
-            int length = ((int)data[2] << 8) + data[3];
+            int length = (data[2] << 8) + data[3];
             if ((length > 512) || (length < 0))
             {
                 throw new DeviceException(Errors.getErrorDescription(-7), -7);
