@@ -261,7 +261,7 @@ namespace Shared
                     log.AppendLine("<< " + toString(data, 0, 6 + length));
                     if (crc1 != crc2)
                     {
-                        throw new AudioException(Errors.getErrorDescription(-11), -11);
+                        throw new AudioException(Errors.getErrorDescription(Errors.DT_ECRC), Errors.DT_ECRC);
                     }
                     // Flips the sequence bit after each accepted frame, even when the status is an
                     // error, so the next command carries the other toggle value.
@@ -272,7 +272,7 @@ namespace Shared
 
                     if (status != 0)
                     {
-                        throw new AudioException(Errors.getErrorDescription(-20) + ": " + status.ToString(), -20);
+                        throw new AudioException(Errors.getErrorDescription(Errors.DT_EFAILED) + ": " + status.ToString(), Errors.DT_EFAILED);
                     }
 
                     // A successful reply with zero length returns null, so callers that index the
@@ -568,10 +568,10 @@ namespace Shared
             int length = (data[2] << 8) + data[3];
             if ((length > 512) || (length < 0))
             {
-                throw new DeviceException(Errors.getErrorDescription(-7), -7);
+                throw new DeviceException(Errors.getErrorDescription(Errors.DT_ENOSUPPORTED), Errors.DT_ENOSUPPORTED);
             }
             if (data[1] != 0)
-                throw new EMSRException(Errors.getErrorDescription(-11000 - (data[1] & 0xFF)), -11000 - (data[1] & 0xFF));
+                throw new EMSRException(Errors.getErrorDescription(Errors.DT_EMSR_EBASE - (data[1] & 0xFF)), Errors.DT_EMSR_EBASE - (data[1] & 0xFF));
             byte[] resp = new byte[length];
             Array.Copy(data, 4, resp, 0, length);
             return resp;

@@ -9,9 +9,9 @@ namespace Shared
         /// TorverixException maps them, and the message comes from that mapped value.
         /// </summary>
         public PinpadException(int nativeCode)
-            : base(Errors.getErrorDescription(-16500 - nativeCode))
+            : base(Errors.getErrorDescription(Errors.DT_PPAD_EBASE - nativeCode))
         {
-            this.errorCode = -16500 - nativeCode;
+            this.errorCode = Errors.DT_PPAD_EBASE - nativeCode;
             this.nativeCode = nativeCode;
         }
         public int errorCode { get; private set; }

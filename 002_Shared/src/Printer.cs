@@ -642,7 +642,7 @@ namespace Shared
             if (rlen > 512 || rlen < 0)
             {
                 log.Append("ER: " + toString(resp) + "\n");
-                throw new PrinterException(Errors.getErrorDescription(-7), -7);
+                throw new PrinterException(Errors.getErrorDescription(Errors.DT_ENOSUPPORTED), Errors.DT_ENOSUPPORTED);
             }
             byte[] data = prnRead(CHAN_EMSR, rlen, 1000);
 
@@ -652,7 +652,7 @@ namespace Shared
             // A nonzero status maps to code -11000 minus the status. For example, status 3 becomes
             // -11003.
             if (resp[1] != 0)
-                throw new EMSRException(Errors.getErrorDescription(-11000 - (resp[1] & 0xFF)), -11000 - (resp[1] & 0xFF));
+                throw new EMSRException(Errors.getErrorDescription(Errors.DT_EMSR_EBASE - (resp[1] & 0xFF)), Errors.DT_EMSR_EBASE - (resp[1] & 0xFF));
 
 
             return data;

@@ -9,9 +9,9 @@ namespace Shared
         /// becomes -16503, and the message comes from that mapped value.
         /// </summary>
         public TorverixException(int nativeCode)
-            : base(Errors.getErrorDescription(-16500-nativeCode))
+            : base(Errors.getErrorDescription(Errors.DT_PPAD_EBASE-nativeCode))
         {
-            this.errorCode = -16500-nativeCode;
+            this.errorCode = Errors.DT_PPAD_EBASE-nativeCode;
             this.nativeCode = nativeCode;
         }
         public TorverixException(String message, int code, int nativecode)
