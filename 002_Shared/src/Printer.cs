@@ -361,8 +361,7 @@ namespace Shared
             //ESC-Serial
             prnWrite(new byte[] { 27, 78 });
             byte[] data = prnRead(CHAN_PRN, 1000, 0, timeout);
-            string serialnr = Encoding.ASCII.GetString(data, 0, data.Length - 1);
-            return serialnr;
+            return Encoding.ASCII.GetString(data, 0, data.Length - 1);
         }
 
         public string GetSerial()
@@ -393,7 +392,7 @@ namespace Shared
                     com.ReadTimeout = 200;
                     for (int i = 0; i < 4; i++)
                     {
-                        var b = com.ReadByte();
+                        com.ReadByte();
                     }
                     packetMode = true;
                 }
@@ -665,8 +664,7 @@ namespace Shared
             // Fields are separated by spaces: year offset from 2000, month, day, day of week,
             // hour, minute, second. Index 3 (day of week) is skipped.
             string[] time = prnReadString(CHAN_PRN, 0).Split(' ');
-            DateTime clock = new DateTime(int.Parse(time[0]) + 2000, int.Parse(time[1]), int.Parse(time[2]), int.Parse(time[4]), int.Parse(time[5]), int.Parse(time[6]));
-            return clock;
+            return new DateTime(int.Parse(time[0]) + 2000, int.Parse(time[1]), int.Parse(time[2]), int.Parse(time[4]), int.Parse(time[5]), int.Parse(time[6]));
         }
         public void rtcSynchronizeClock()
         {
