@@ -104,9 +104,7 @@ namespace Shared
             bufferPos += inLength;
 
             // Process command and read response.
-            byte[] outData = device.emsrWrite(activeHead, buffer, bufferPos);
-
-            return outData;
+            return device.emsrWrite(activeHead, buffer, bufferPos);
         }
 
         /// <summary>
@@ -501,8 +499,7 @@ namespace Shared
             // The second byte sent is 167.
             commandData[commandDataPos++] = EMSR_KEY_DATA + 166;
 
-            byte[] response = emsrCommand(EMSR_EMSR, commandData);
-            return response;
+            return emsrCommand(EMSR_EMSR, commandData);
         }
 
         // Get read tracks if EMSR is enabled. Used to check if card swiped.
