@@ -155,11 +155,11 @@ namespace Shared
         {
             emsrThreadShouldClose = true;
             // Waits at most TIMEOUT_EMSR (1000 ms) for the poll loop to notice the flag, sleeping
-            // in steps of KEY_AES128_LOADING (10 ms).
+            // in steps of 10 ms.
             int endTime = Environment.TickCount + TIMEOUT_EMSR;
             while (Environment.TickCount - endTime < 0 && emsrThreadActive)
             {
-                Thread.Sleep(KEY_AES128_LOADING);
+                Thread.Sleep(10);
             }
 
             // emsrThreadH is never assigned in this class, so this only has an effect if it is set
@@ -252,9 +252,9 @@ namespace Shared
             // The model string is at most 16 bytes and stops at the first zero byte.
             for (i = 0; i < 16; i++) { if (response[i] == 0) break; }
             info.ident = Encoding.ASCII.GetString(response, 0, i).Trim();
-            // EMSR_SUB_GET_INFO_OLD equals 0x11, so this reads byte 17 as the minor part. Example:
+            // Byte 16 is the major part and byte 17 the minor part. Example:
             // bytes 1 and 7 give 107, shown as "1.07".
-            info.firmwareVersion = response[16] * 100 + response[EMSR_SUB_GET_INFO_OLD];
+            info.firmwareVersion = response[16] * 100 + response[17];
             info.firmwareVersionString = (info.firmwareVersion / 100).ToString() + "." +
                 (info.firmwareVersion % 100).ToString("D2");
             info.serial = emsrGetSerialNumber();
@@ -314,8 +314,8 @@ namespace Shared
         {
             byte[] commandData = new byte[] { EMSR_DUKPT_GET_SERIAL };
             byte[] response = emsrCommand(EMSR_EMSR, commandData);
-            // KEY_AES128_LOADING is 10, so this copies the first 10 bytes of the response.
-            byte[] serialOut = new byte[KEY_AES128_LOADING];
+            // This copies the first 10 bytes of the response.
+            byte[] serialOut = new byte[10];
             Array.Copy(response, serialOut, serialOut.Length);
             return serialOut;
         }
@@ -338,7 +338,7 @@ namespace Shared
         public int emsrGetFWVersion()
         {
             byte[] response = emsrCommand(EMSR_INFO, null);
-            return response[16] * 100 + response[EMSR_SUB_GET_INFO_OLD];
+            return response[16] * 100 + response[17];
         }
 
         // Get EMSR serial number in 16 ASCII char form.
@@ -368,7 +368,7 @@ namespace Shared
         // Fast version of emsrGetFWVersion that reads from firmware array instead of actual device firmware.
         public int emsrGetFirmwareVersion(byte[] firmware)
         {
-            return firmware[16] * 100 + firmware[EMSR_SUB_GET_INFO_OLD];
+            return firmware[16] * 100 + firmware[17];
         }
 
         // Update EMSR firmware using provided firmware data. Optionally report progress through callback.
