@@ -238,7 +238,7 @@ namespace Shared
             torverixResponse resp = readPacket(timeout);
             // An ACK is a packet with mid 128 and cid 1; anything else counts as invalid data and
             // triggers a retry.
-            if (resp.mid != STATE_INVALID || resp.cid != 1)
+            if (resp.mid != 0x80 || resp.cid != 1)
                 throw new InvalidDataException("ACK not received");
         }
 
