@@ -10,7 +10,7 @@ namespace Shared
     public abstract class DTDevice
     {
         /// <summary>
-        /// Public so callers can read it. The shown code never changes it.
+        /// Public so callers can read it; the drivers set it when they connect and disconnect.
         /// </summary>
         public bool connected = false;
         /// <summary>
@@ -19,7 +19,7 @@ namespace Shared
         /// </summary>
         protected bool internalCom = false;
         /// <summary>
-        /// Lock object for device commands. The shown code never uses it.
+        /// Lock object for device commands; sendCommand holds it for each command and its reply.
         /// </summary>
         protected object cmdLock = new object();
 

@@ -32,7 +32,7 @@ namespace Shared
         private static ComboBox DeviceCB = null;
         private static ComboBox ModelCB = null;
         /// <summary>
-        /// Never assigned in the shown code, so GetDevicesByType always returns AllDevices and
+        /// Never assigned, so GetDevicesByType always returns AllDevices and
         /// combo box indexes line up with AllDevices.
         /// </summary>
         private static DeviceType Type = DeviceType.All;
