@@ -293,7 +293,7 @@ namespace Shared
                         // C1 holds the UI message code as a big-endian 16-bit value, built from
                         // data[0] and data[1]. For example, bytes 0x00 0x15 give 0x0015, which is
                         // CL_UI_PRESENT_CARD. The C1 tag is assumed to be present.
-                        int c1 = ((tag.data[0] & CL_UI_NA) << 8) | (tag.data[1] & CL_UI_NA);
+                        int c1 = ((tag.data[0] & 0xFF) << 8) | (tag.data[1] & 0xFF);
                         // outcome makes sure an empty F1 marker is recorded only once per prompt
                         // to present the card. It is cleared here and set again when outcome data
                         // arrives, so F1 and F0 records alternate in alltags.
@@ -311,8 +311,8 @@ namespace Shared
                             // From C2, byte 2 becomes the status and bytes 5 to 6 become a
                             // big-endian hold time. The tag must hold at least 7 bytes. When C2 is
                             // absent, both values are -1.
-                            c2 = (tag.data[2] & CL_UI_NA);
-                            c3 = ((tag.data[5] & CL_UI_NA) << 8) | (tag.data[6] & CL_UI_NA);
+                            c2 = (tag.data[2] & 0xFF);
+                            c3 = ((tag.data[5] & 0xFF) << 8) | (tag.data[6] & 0xFF);
                         }
 
                         byte[] c4 = null;
