@@ -297,7 +297,7 @@ namespace Shared
                         // outcome makes sure an empty F1 marker is recorded only once per prompt
                         // to present the card. It is cleared here and set again when outcome data
                         // arrives, so F1 and F0 records alternate in alltags.
-                        if((c1 == CL_UI_PRESENT_CARD || c1 == 0x21) && outcome) {
+                        if((c1 == CL_UI_PRESENT_CARD || c1 == CL_UI_PRESENT_CARD_AGAIN) && outcome) {
                             TLV otag = TLV.tlvWithHexString(0xF1, "");
                             addTagsAdd(TLV.encodeTag(otag), false);
                             outcome = false;
