@@ -293,37 +293,37 @@ namespace Shared
                         // C1 holds the UI message code as a big-endian 16-bit value, built from
                         // data[0] and data[1]. For example, bytes 0x00 0x15 give 0x0015, which is
                         // CL_UI_PRESENT_CARD. The C1 tag is assumed to be present.
-                        int c1 = ((tag.data[0] & 0xFF) << 8) | (tag.data[1] & 0xFF);
+                        int code = ((tag.data[0] & 0xFF) << 8) | (tag.data[1] & 0xFF);
                         // outcome makes sure an empty F1 marker is recorded only once per prompt
                         // to present the card. It is cleared here and set again when outcome data
                         // arrives, so F1 and F0 records alternate in alltags.
-                        if((c1 == CL_UI_PRESENT_CARD || c1 == CL_UI_PRESENT_CARD_AGAIN) && outcome) {
+                        if((code == CL_UI_PRESENT_CARD || code == CL_UI_PRESENT_CARD_AGAIN) && outcome) {
                             TLV otag = TLV.tlvWithHexString(0xF1, "");
                             addTagsAdd(TLV.encodeTag(otag), false);
                             outcome = false;
                         }
 
-                        int c2 = -1;
-                        int c3 = -1;
+                        int uiStatus = -1;
+                        int holdTime = -1;
                         tag = TLV.findLastTag(0xC2, tags);
                         if (tag != null)
                         {
                             // From C2, byte 2 becomes the status and bytes 5 to 6 become a
                             // big-endian hold time. The tag must hold at least 7 bytes. When C2 is
                             // absent, both values are -1.
-                            c2 = (tag.data[2] & 0xFF);
-                            c3 = ((tag.data[5] & 0xFF) << 8) | (tag.data[6] & 0xFF);
+                            uiStatus = (tag.data[2] & 0xFF);
+                            holdTime = ((tag.data[5] & 0xFF) << 8) | (tag.data[6] & 0xFF);
                         }
 
-                        byte[] c4 = null;
+                        byte[] tagDF8116 = null;
                         tag = TLV.findLastTag(0xDF8116, tags);
                         if (tag != null)
                         {
                             addTagsAdd(TLV.encodeTag(tag), false);
-                            c4 = tag.data;
+                            tagDF8116 = tag.data;
                         }
                         if (onUserInterfaceUpdated != null)
-                            onUserInterfaceUpdated(c1, c2, c3, c4);
+                            onUserInterfaceUpdated(code, uiStatus, holdTime, tagDF8116);
                     }
                 }
             }
@@ -488,11 +488,11 @@ namespace Shared
             {
                 emvCommand(inData.ToArray(), inData.Count);
             }
-            catch (PinpadException ex2)
+            catch (PinpadException ex)
             {
                 // Native code 44 is absorbed: the queued work item is empty, so the call returns
                 // normally. Every other PinpadException is rethrown.
-                if (ex2.nativeCode == 44)
+                if (ex.nativeCode == 44)
                 {
                     ThreadPool.QueueUserWorkItem(delegate (object a)
                     {
@@ -637,8 +637,8 @@ namespace Shared
                 index += len;
             }
 
-            byte[] i4 = new byte[] { emv_load_end, 0x00 };
-            emvCommand(i4, i4.Length);
+            byte[] endFrame = new byte[] { emv_load_end, 0x00 };
+            emvCommand(endFrame, endFrame.Length);
         }
 
         private void _emvLoadConfiguration(int type, byte[] configuration)
@@ -681,9 +681,9 @@ namespace Shared
 		{
 			if (PaymentEngine)
 			{
-				byte[] header2 = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CONTACTLESS };
+				byte[] header = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CONTACTLESS };
 
-				emvLoadData(header2, configuration);
+				emvLoadData(header, configuration);
             }
             else
             {
@@ -697,9 +697,9 @@ namespace Shared
 		{
             if (PaymentEngine)
 			{
-				byte[] header2 = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CHIP };
+				byte[] header = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CHIP };
 
-				emvLoadData(header2, configuration);
+				emvLoadData(header, configuration);
             }
             else
             {
@@ -712,16 +712,16 @@ namespace Shared
 		{
             if (PaymentEngine)
             {
-				byte[] header2 = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CHIP_CA_KEYS };
+				byte[] header = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CHIP_CA_KEYS };
 
-				emvLoadData(header2, data);
+				emvLoadData(header, data);
 			}
 			else
 			{
 				// Without the payment engine, the header has no key-set byte, so contact and
 				// contactless keys load the same way.
-				byte[] header2 = new byte[] { emv_load_start, 0x00 };
-				emvLoadData(header2, data);
+				byte[] header = new byte[] { emv_load_start, 0x00 };
+				emvLoadData(header, data);
 			}
 		}
 
@@ -729,14 +729,14 @@ namespace Shared
 		{
             if (PaymentEngine)
             {
-				byte[] header2 = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CL_CA_KEYS };
+				byte[] header = new byte[] { emv_load_start, 0x00, PAY_CONFIG_CL_CA_KEYS };
 
-				emvLoadData(header2, data);
+				emvLoadData(header, data);
 			}
             else
             {
-				byte[] header2 = new byte[] { emv_load_start, 0x00 };
-				emvLoadData(header2, data);
+				byte[] header = new byte[] { emv_load_start, 0x00 };
+				emvLoadData(header, data);
             }
 		}
         public byte[] emvGetKernelChecksum()
