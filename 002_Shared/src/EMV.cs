@@ -535,7 +535,7 @@ namespace Shared
             if (data != null)
                 inData.AddRange(data);
 
-            byte[] result = emvCommand(inData.ToArray(), inData.Count);
+            emvCommand(inData.ToArray(), inData.Count);
         }
 
         private object dbglock = new object();
@@ -672,8 +672,7 @@ namespace Shared
                 {
                     if (PETable.ContainsKey(tag.tag)) tag.tag = PETable[tag.tag];
                 }
-                byte[] b = TLV.encodeTag(tag);
-                inData.AddRange(b);
+                inData.AddRange(TLV.encodeTag(tag));
             }
             return inData.ToArray();
         }
