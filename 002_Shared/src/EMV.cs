@@ -548,7 +548,7 @@ namespace Shared
                 debugEnabled = on;
                 List<byte> inData = new List<byte>();
                 inData.Add((byte)(on ? emv_debug_on : emv_debug_off));
-                inData.Add((byte)0x00);
+                inData.Add(0x00);
                 emvCommand(inData.ToArray(), inData.Count);
             }
         }
