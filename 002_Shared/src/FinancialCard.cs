@@ -51,8 +51,8 @@ namespace Shared
 			// The year is stored as two digits counted from 2000. For example, a year of 2025 is
 			// written as 0x25.
 			date_bytes[0] = encodeToBCD(date.Year - 2000);
-			date_bytes[1] = encodeToBCD((int)date.Month);
-			date_bytes[2] = encodeToBCD((int)date.Day);
+			date_bytes[1] = encodeToBCD(date.Month);
+			date_bytes[2] = encodeToBCD(date.Day);
 
 			return date_bytes;
 		}
@@ -61,9 +61,9 @@ namespace Shared
 		{
 			byte[] time_bytes = new byte[3];
 
-			time_bytes[0] = encodeToBCD((int)date.Hour);
-			time_bytes[1] = encodeToBCD((int)date.Minute);
-			time_bytes[2] = encodeToBCD((int)date.Second);
+			time_bytes[0] = encodeToBCD(date.Hour);
+			time_bytes[1] = encodeToBCD(date.Minute);
+			time_bytes[2] = encodeToBCD(date.Second);
 
 			return time_bytes;
 		}
@@ -203,8 +203,8 @@ namespace Shared
 			StringBuilder result = new StringBuilder();
 			for (int i = 0; i < length; i++)
 			{
-				result.Append((char)hexDigits[(value[i + offset] & 0xf0) >> 4]);
-				result.Append((char)hexDigits[value[i + offset] & 0x0f]);
+				result.Append(hexDigits[(value[i + offset] & 0xf0) >> 4]);
+				result.Append(hexDigits[value[i + offset] & 0x0f]);
 			}
 
 			return result.ToString();
