@@ -84,9 +84,7 @@ namespace Shared
 		public static byte[] encodeAmount(int amount)
 		{
 			// The amount is written big-endian in 4 bytes. For example, 1000 gives 00 00 03 E8.
-			byte[] result = new byte[] { (byte)(amount >> 24), (byte)(amount >> 16), (byte)(amount >> 8), (byte)amount };
-
-			return result;
+			return new byte[] { (byte)(amount >> 24), (byte)(amount >> 16), (byte)(amount >> 8), (byte)amount };
 		}
 
 		public static byte[] encodeASCII(string value, int fixlen)
