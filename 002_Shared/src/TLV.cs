@@ -118,8 +118,7 @@ namespace Shared {
         }
 
         public static TLV tlvWithHexString ( uint _tag, string value ) {
-            byte[ ] tmp = stringToHex ( value );
-            return tlvWithData ( _tag, tmp );
+            return tlvWithData ( _tag, stringToHex ( value ) );
         }
 
         public static TLV tlvWithString ( uint _tag, string value ) {
@@ -346,8 +345,7 @@ namespace Shared {
                 if ( tag == null )
                     continue;
 
-                byte[] t = encodeTag ( tag );
-                b.AddRange ( t );
+                b.AddRange ( encodeTag ( tag ) );
             }
 
             return b.ToArray ();
