@@ -171,8 +171,7 @@ namespace Shared {
                 if (index1 == -1 || index2 == -1) break;
                 pem = pem.Remove(index1, index2 - index1 + 1);
             }
-            byte[] data = Convert.FromBase64String(pem);
-			return data;
+            return Convert.FromBase64String(pem);
 		}
 
 		/// <summary>
