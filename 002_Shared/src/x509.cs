@@ -417,8 +417,8 @@ namespace Shared {
 			}
 		}
 		public static byte[] MakePKCS1v15_SHA256(byte[] data) {
-			using (SHA256Managed shau = new SHA256Managed()) {
-				var hash = shau.ComputeHash(data);
+			using (SHA256Managed sha = new SHA256Managed()) {
+				var hash = sha.ComputeHash(data);
 				return MakePKCS1v15(hash, x509.IDENT_SHA256);
 			}
 		}
