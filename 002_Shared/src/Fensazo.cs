@@ -58,8 +58,7 @@ namespace Shared
         private int getMaxMTU()
         {
             byte[] config = fensazoInetCommand(0x03, null);
-            int size = config[0] << 8 | config[1];
-            return size;
+            return config[0] << 8 | config[1];
         }
 
         private void SocketDisconnect()
@@ -223,14 +222,12 @@ namespace Shared
 
         protected byte[] fensazoCommand(int command, byte[] data)
         {
-            byte[] response = sendCommand(FENSAZO_COMMAND, command, data, data != null ? data.Length : 0, 10000);
-            return response;
+            return sendCommand(FENSAZO_COMMAND, command, data, data != null ? data.Length : 0, 10000);
         }
 
         protected byte[] fensazoInetCommand(int command, byte[] data)
         {
-            byte[] response = sendCommand(FENSAZO_INET_COMMAND, command, data, data != null ? data.Length : 0, 10000);
-            return response;
+            return sendCommand(FENSAZO_INET_COMMAND, command, data, data != null ? data.Length : 0, 10000);
         }
 
         /// <summary>
@@ -423,7 +420,7 @@ namespace Shared
             cmdData.Add(hpass[2]);
             cmdData.Add(hpass[3]);
             cmdData.AddRange(TLV.encodeTags(config));
-            byte[] ret = fensazoCommand(0x15, cmdData.ToArray());
+            fensazoCommand(0x15, cmdData.ToArray());
         }
 
 
@@ -491,7 +488,7 @@ namespace Shared
             command[offset++] = 0x00;
             Array.Copy(tr31, 0, command, offset, tr31.Length);
             System.Diagnostics.Debug.WriteLine("TR31: " + tr31.Length + " bytes");
-            byte[] resp = fensazoCommand(0x17, command);
+            fensazoCommand(0x17, command);
         }
 
         public TLV GetTag(UInt64 tag)
@@ -507,8 +504,7 @@ namespace Shared
         }
         public byte[] GetFensazoInfo()
         {
-            byte[] info = fensazoCommand(0x06, null);
-            return info;
+            return fensazoCommand(0x06, null);
         }
 
         /// <summary>
