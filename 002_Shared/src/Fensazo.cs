@@ -21,7 +21,7 @@ namespace Shared
         /// </summary>
         public static String FAKE_ADDRESS = "203.0.113.46";
         public static int FAKE_PORT = 20206;
-        public static int FAKE_TYPE = 3;
+        public static int FAKE_TYPE = SOCKET_TYPE_TCP_SSL;
 
         public static int FENSAZO_COMMAND = 0x3D;
         public static int FENSAZO_INET_COMMAND = 0x40;
@@ -104,7 +104,7 @@ namespace Shared
                     type = FAKE_TYPE;
                 }
                 // Type 3 uses TLS; every other type gets a plain socket.
-                if (type == 3)
+                if (type == SOCKET_TYPE_TCP_SSL)
                 {
                     sslsocket = new SecureSocket();
                     sslsocket.OnSocketData += Socket_OnSocketData;
