@@ -280,8 +280,8 @@ namespace Shared
 
         public TLV[] GetReceiptTags(TLV[] tags)
         {
-            byte[] command = fensazoCommand(0x02, TLV.makeTagList(tags));
-            return TLV.decodeTags(command);
+            byte[] response = fensazoCommand(0x02, TLV.makeTagList(tags));
+            return TLV.decodeTags(response);
         }
 
         public TLV[] GetReceiptTags()
