@@ -147,107 +147,107 @@ namespace Shared
                 str.AppendLine(Separator('*'));
                 str.AppendFormat("{0}\r\n", decodeHexString(errorInd.data));
                 str.AppendLine();
-                string str2 = "OK";
+                string description = "OK";
                 switch (errorInd.data[i])
                 {
                     default:
-                        str2 = "UNKNOWN";
+                        description = "UNKNOWN";
                         break;
 
                     case 0x00:
-                        str2 = "OK";
+                        description = "OK";
                         break;
                     case 0x01:
-                        str2 = "TIME OUT ERROR";
+                        description = "TIME OUT ERROR";
                         break;
                     case 0x02:
-                        str2 = "TRANSMISSION ERROR";
+                        description = "TRANSMISSION ERROR";
                         break;
                     case 0x03:
-                        str2 = "PROTOCOL ERROR";
+                        description = "PROTOCOL ERROR";
                         break;
                 }
-                str.AppendFormat("{0} - Level 1 - {1}\r\n", errorInd.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Level 1 - {1}\r\n", errorInd.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 switch (errorInd.data[i])
                 {
                     default:
-                        str2 = "UNKNOWN";
+                        description = "UNKNOWN";
                         break;
 
                     case 0x00:
-                        str2 = "OK";
+                        description = "OK";
                         break;
                     case 0x01:
-                        str2 = "CARD DATA MISSING";
+                        description = "CARD DATA MISSING";
                         break;
                     case 0x02:
-                        str2 = "CAM FAILED";
+                        description = "CAM FAILED";
                         break;
                     case 0x03:
-                        str2 = "STATUS BYTES";
+                        description = "STATUS BYTES";
                         break;
                     case 0x04:
-                        str2 = "PARSING ERROR";
+                        description = "PARSING ERROR";
                         break;
                     case 0x05:
-                        str2 = "MAX LIMIT EXCEEDED";
+                        description = "MAX LIMIT EXCEEDED";
                         break;
                     case 0x06:
-                        str2 = "CARD DATA ERROR";
+                        description = "CARD DATA ERROR";
                         break;
                     case 0x07:
-                        str2 = "MAGSTRIPE NOT SUPPORTED";
+                        description = "MAGSTRIPE NOT SUPPORTED";
                         break;
                     case 0x08:
-                        str2 = "NO PPSE";
+                        description = "NO PPSE";
                         break;
                     case 0x09:
-                        str2 = "PPSE FAULT";
+                        description = "PPSE FAULT";
                         break;
                     case 0x0A:
-                        str2 = "EMPTY CANDIDATE LIST";
+                        description = "EMPTY CANDIDATE LIST";
                         break;
                     case 0x0B:
-                        str2 = "IDS READ ERROR";
+                        description = "IDS READ ERROR";
                         break;
                     case 0x0C:
-                        str2 = "IDS WRITE ERROR";
+                        description = "IDS WRITE ERROR";
                         break;
                     case 0x0D:
-                        str2 = "IDS DATA ERROR";
+                        description = "IDS DATA ERROR";
                         break;
                     case 0x0E:
-                        str2 = "IDS NO MATCHING AC";
+                        description = "IDS NO MATCHING AC";
                         break;
                     case 0x0F:
-                        str2 = "TERMINAL DATA ERROR";
+                        description = "TERMINAL DATA ERROR";
                         break;
                 }
-                str.AppendFormat("{0} - Level 2 - {1}\r\n", errorInd.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Level 2 - {1}\r\n", errorInd.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 switch (errorInd.data[i])
                 {
                     default:
-                        str2 = "UNKNOWN";
+                        description = "UNKNOWN";
                         break;
 
                     case 0x00:
-                        str2 = "OK";
+                        description = "OK";
                         break;
                     case 0x01:
-                        str2 = "TIME OUT";
+                        description = "TIME OUT";
                         break;
                     case 0x02:
-                        str2 = "STOP";
+                        description = "STOP";
                         break;
                     case 0x03:
-                        str2 = "AMOUNT NOT PRESENT";
+                        description = "AMOUNT NOT PRESENT";
                         break;
                 }
-                str.AppendFormat("{0} - Level 3 - {1}\r\n", errorInd.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Level 3 - {1}\r\n", errorInd.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 int status = (errorInd.data[i] << 8) | (errorInd.data[i + 1]);
@@ -258,43 +258,43 @@ namespace Shared
                 switch(errorInd.data[i])
                 {
                     default:
-                        str2 = "UNKNOWN";
+                        description = "UNKNOWN";
                         break;
                     case 0xFF:
-                        str2 = "N/A";
+                        description = "N/A";
                         break;
                     case 0x17:
-                        str2 = "CARD READ OK";
+                        description = "CARD READ OK";
                         break;
                     case 0x21:
-                        str2 = "TRY AGAIN";
+                        description = "TRY AGAIN";
                         break;
                     case 0x03:
-                        str2 = "APPROVED";
+                        description = "APPROVED";
                         break;
                     case 0x1A:
-                        str2 = "APPROVED - SIGN";
+                        description = "APPROVED - SIGN";
                         break;
                     case 0x07:
-                        str2 = "NOT AUTHORIZED";
+                        description = "NOT AUTHORIZED";
                         break;
                     case 0x1C:
-                        str2 = "ERROR - OTHER CARD";
+                        description = "ERROR - OTHER CARD";
                         break;
                     case 0x1D:
-                        str2 = "INSERT CARD";
+                        description = "INSERT CARD";
                         break;
                     case 0x20:
-                        str2 = "SEE PHONE";
+                        description = "SEE PHONE";
                         break;
                     case 0x1B:
-                        str2 = "AUTHORISING – PLEASE WAIT";
+                        description = "AUTHORISING – PLEASE WAIT";
                         break;
                     case 0x1E:
-                        str2 = "CLEAR DISPLAY";
+                        description = "CLEAR DISPLAY";
                         break;
                 }
-                str.AppendFormat("{0} - Message On Error - {1}\r\n", errorInd.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Message On Error - {1}\r\n", errorInd.data[i].ToString("X2"), description);
                 i = i + 1;
             }
             return str.ToString();
@@ -431,55 +431,55 @@ namespace Shared
                 str.AppendLine(Separator('*'));
                 str.AppendFormat("{0}\r\n", decodeHexString(outcome.data));
                 str.AppendLine();
-                string str2 = "OK";
+                string description = "OK";
                 switch (outcome.data[i] >> 4)
                 {
-                    default: str2 = "UNKNOWN"; break;
-                    case 0x0F: str2 = "N/A"; break;
-                    case 0x01: str2 = "APPROVED"; break;
-                    case 0x02: str2 = "DECLINED"; break;
-                    case 0x03: str2 = "ONLINE REQUEST"; break;
-                    case 0x04: str2 = "END APPLICATION"; break;
-                    case 0x05: str2 = "SELECT NEXT"; break;
-                    case 0x06: str2 = "TRY ANOTHER INTERFACE"; break;
-                    case 0x07: str2 = "TRY AGAIN"; break;
-                    case 0x08: str2 = "END APPLICATION - COMMUNICATION ERROR"; break;
-                    case 0x09: str2 = "END APPLICATION - ON-DEVICE CVM"; break;
-                    case 0x0A: str2 = "END APPLICATION - CANDIDATE LIST"; krypka = true;  break;
+                    default: description = "UNKNOWN"; break;
+                    case 0x0F: description = "N/A"; break;
+                    case 0x01: description = "APPROVED"; break;
+                    case 0x02: description = "DECLINED"; break;
+                    case 0x03: description = "ONLINE REQUEST"; break;
+                    case 0x04: description = "END APPLICATION"; break;
+                    case 0x05: description = "SELECT NEXT"; break;
+                    case 0x06: description = "TRY ANOTHER INTERFACE"; break;
+                    case 0x07: description = "TRY AGAIN"; break;
+                    case 0x08: description = "END APPLICATION - COMMUNICATION ERROR"; break;
+                    case 0x09: description = "END APPLICATION - ON-DEVICE CVM"; break;
+                    case 0x0A: description = "END APPLICATION - CANDIDATE LIST"; krypka = true;  break;
                 }
-                str.AppendFormat("{0} - Txn Status - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Txn Status - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 switch (outcome.data[i] >> 4)
                 {
-                    default: str2 =  "UNKNOWN"; break;
-                    case 0x0f: str2 = "N/A"; break;
-                    case 0x00: str2 = "A"; break;
-                    case 0x01: str2 = "B"; break;
-                    case 0x02: str2 = "C"; break;
-                    case 0x03: str2 = "D"; break;
+                    default: description =  "UNKNOWN"; break;
+                    case 0x0f: description = "N/A"; break;
+                    case 0x00: description = "A"; break;
+                    case 0x01: description = "B"; break;
+                    case 0x02: description = "C"; break;
+                    case 0x03: description = "D"; break;
                 }
-                str.AppendFormat("{0} - Start Type - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Start Type - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 switch(outcome.data[i] >> 4)
                 {
-                    default: str2 = "UNKNOWN"; break;
-                    case 0x0F: str2 = "N/A"; break;
+                    default: description = "UNKNOWN"; break;
+                    case 0x0F: description = "N/A"; break;
                 }
-                str.AppendFormat("{0} - Online Response - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Online Response - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 switch (outcome.data[i] >> 4)
                 {
-                    default: str2 = "UNKNOWN"; break;
-                    case 0x0F: str2 = "N/A"; break;
-                    case 0x00: str2 = "NO CVM"; break;
-                    case 0x01: str2 = "OBTAIN SIGNATURE"; break;
-                    case 0x02: str2 = "ONLINE PIN"; break;
-                    case 0x03: str2 = "CONFIRMATION CODE VERIFIED "; break;
+                    default: description = "UNKNOWN"; break;
+                    case 0x0F: description = "N/A"; break;
+                    case 0x00: description = "NO CVM"; break;
+                    case 0x01: description = "OBTAIN SIGNATURE"; break;
+                    case 0x02: description = "ONLINE PIN"; break;
+                    case 0x03: description = "CONFIRMATION CODE VERIFIED "; break;
                 }
-                str.AppendFormat("{0} - CV Method Performed - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - CV Method Performed - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 str.AppendFormat("{0} - OPS Bitmap\r\n", outcome.data[i].ToString("X2"));
@@ -516,31 +516,31 @@ namespace Shared
 
                 switch (outcome.data[i] >> 4)
                 {
-                    default: str2 = "CHIP CARD"; break;
-                    case 0x0f: str2 = "N/A"; break;
+                    default: description = "CHIP CARD"; break;
+                    case 0x0f: description = "N/A"; break;
                 }
-                str.AppendFormat("{0} - Alternate Interface Preference - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Alternate Interface Preference - {1}\r\n", outcome.data[i].ToString("X2"), description);
 
                 switch (outcome.data[i] & 0x0f)
                 {
-                    case 0x00: str2 = "Legacy Card"; break;
-                    case 0x01: str2 = "EMV Card"; break;
-                    case 0x02: str2 = "MSR Card"; break;
-                    case 0x03: str2 = "Undefined"; break;
-                    default: str2 =  "N/A"; break;
+                    case 0x00: description = "Legacy Card"; break;
+                    case 0x01: description = "EMV Card"; break;
+                    case 0x02: description = "MSR Card"; break;
+                    case 0x03: description = "Undefined"; break;
+                    default: description =  "N/A"; break;
                 }
-                str.AppendFormat("{0} - Transaction Mode - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Transaction Mode - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 if (outcome.data[i] == 0xff) 
                 { 
-                    str2 = "N/A"; 
+                    description = "N/A"; 
                 }
                 else
                 {
-                    str2 = (outcome.data[i] * 100).ToString() + "ms";
+                    description = (outcome.data[i] * 100).ToString() + "ms";
                 }
-                str.AppendFormat("{0} - Field Off Detection - {1}\r\n", outcome.data[i].ToString("X2"), str2);
+                str.AppendFormat("{0} - Field Off Detection - {1}\r\n", outcome.data[i].ToString("X2"), description);
                 i = i + 1;
 
                 str.AppendFormat("{0} - Removal Timeout\r\n", outcome.data[i].ToString("X2"));
@@ -564,41 +564,41 @@ namespace Shared
             str.AppendLine(Separator('*'));
             str.AppendFormat("{0}\r\n", decodeHexString(ui.data));
             str.AppendLine();
-            string str2 = "OK";
+            string description = "OK";
             int i = 0;
 
             switch (ui.data[i])
             {
-                default: str2 = "UNKNOWN"; break;
-                case 0xFF: str2 = "N/A"; break;
-                case 0x17: str2 = "CARD READ OK"; break;
-                case 0x21: str2 = "PRESENT CARD AGAIN"; break;
-                case 0x03: str2 = "APPROVED"; break;
-                case 0x1A: str2 = "APPROVED - SIGN"; break;
-                case 0x07: str2 = "NOT AUTHORIZED"; break;
-                case 0x1C: str2 = "INSERT, SWIPE, OR TRY ANOTHER CARD"; break;
-                case 0x1D: str2 = "INSERT CARD"; break;
-                case 0x20: str2 = "SEE PHONE"; break;
-                case 0x1B: str2 = "AUTHORISING, PLEASE WAIT"; break;
-                case 0x1E: str2 = "CLEAR DISPLAY"; break;
-                case 0x09: str2 = "PLEASE ENTER YOUR PIN"; break;
+                default: description = "UNKNOWN"; break;
+                case 0xFF: description = "N/A"; break;
+                case 0x17: description = "CARD READ OK"; break;
+                case 0x21: description = "PRESENT CARD AGAIN"; break;
+                case 0x03: description = "APPROVED"; break;
+                case 0x1A: description = "APPROVED - SIGN"; break;
+                case 0x07: description = "NOT AUTHORIZED"; break;
+                case 0x1C: description = "INSERT, SWIPE, OR TRY ANOTHER CARD"; break;
+                case 0x1D: description = "INSERT CARD"; break;
+                case 0x20: description = "SEE PHONE"; break;
+                case 0x1B: description = "AUTHORISING, PLEASE WAIT"; break;
+                case 0x1E: description = "CLEAR DISPLAY"; break;
+                case 0x09: description = "PLEASE ENTER YOUR PIN"; break;
             }
-            str.AppendFormat("{0} - UI Request on Outcome Message Identifier - {1}\r\n", ui.data[i].ToString("X2"), str2);
+            str.AppendFormat("{0} - UI Request on Outcome Message Identifier - {1}\r\n", ui.data[i].ToString("X2"), description);
             i = i + 1;
             if (krypka) ui.data[i] = 0x02;
             switch (ui.data[i])
             {
-                default: str2 = "UNKNOWN"; break;
-                case 0x00: str2 = "NOT READY"; break;
-                case 0x01: str2 = "IDLE"; break;
-                case 0x02: str2 = "READY TO READ"; break;
-                case 0x03: str2 = "PROCESSING"; break;
-                case 0x04: str2 = "CARD READ SUCCESSFULLY"; break;
-                case 0x05: str2 = "PROCESSING ERROR"; break;
-                case 0x07: str2 = "COMMUNICATION ERROR"; break;
-                case 0xff: str2 = "N/A"; break;
+                default: description = "UNKNOWN"; break;
+                case 0x00: description = "NOT READY"; break;
+                case 0x01: description = "IDLE"; break;
+                case 0x02: description = "READY TO READ"; break;
+                case 0x03: description = "PROCESSING"; break;
+                case 0x04: description = "CARD READ SUCCESSFULLY"; break;
+                case 0x05: description = "PROCESSING ERROR"; break;
+                case 0x07: description = "COMMUNICATION ERROR"; break;
+                case 0xff: description = "N/A"; break;
             }
-            str.AppendFormat("{0} - UI Request on Outcome Status - {1}\r\n", ui.data[i].ToString("X2"), str2);
+            str.AppendFormat("{0} - UI Request on Outcome Status - {1}\r\n", ui.data[i].ToString("X2"), description);
             i = i + 1;
 
             string s = decodeHexString(ui.data, i, 3);
@@ -617,12 +617,12 @@ namespace Shared
 
             switch (ui.data[i] >> 4)
             {
-                default: str2 = "UNKNOWN"; break;
-                case 0x00: str2 = "NONE"; break;
-                case 0x01: str2 = "AMOUNT"; break;
-                case 0x02: str2 = "BALANCE"; break;
+                default: description = "UNKNOWN"; break;
+                case 0x00: description = "NONE"; break;
+                case 0x01: description = "AMOUNT"; break;
+                case 0x02: description = "BALANCE"; break;
             }
-            str.AppendFormat("{0} - Value Qualifier - {1}\r\n", ui.data[i].ToString("X2"), str2);
+            str.AppendFormat("{0} - Value Qualifier - {1}\r\n", ui.data[i].ToString("X2"), description);
             i = i + 1;
 
             str.AppendFormat("{0} - Value\r\n", decodeHexString(ui.data, i, 6));
