@@ -84,11 +84,11 @@ namespace Shared
                 str.AppendLine("Service Record");
                 str.AppendLine(Separator('*'));
 
-                TLV[] array = TLV.decodeTags(rec.data);
-                if (array[0].tag == 0x000000EB)
+                TLV[] tags = TLV.decodeTags(rec.data);
+                if (tags[0].tag == 0x000000EB)
                 {
-                    str.AppendLine("Record Data: " + decodeHexString(array[0].data));
-                    array = TLV.decodeTags(array[0].data);
+                    str.AppendLine("Record Data: " + decodeHexString(tags[0].data));
+                    tags = TLV.decodeTags(tags[0].data);
                 }
                 else
                 {
@@ -96,7 +96,7 @@ namespace Shared
                 }
 
                 str.AppendLine(Separator('-'));
-                foreach (TLV t in array)
+                foreach (TLV t in tags)
                 {
                     if (t.tag == 0x00DFC911)
                     {
@@ -380,9 +380,9 @@ namespace Shared
             str.AppendLine("Discretionary Data (FF8106)");
             str.AppendLine(Separator('*'));
 
-            TLV[] array = TLV.decodeTags(discretionary.data);
+            TLV[] tags = TLV.decodeTags(discretionary.data);
 
-            foreach (TLV t in array)
+            foreach (TLV t in tags)
             {
                 if (t.tag == 0x00FF8101)
                 {
@@ -398,7 +398,7 @@ namespace Shared
                 }
             }
 
-            foreach(TLV t in array)
+            foreach(TLV t in tags)
             {   
                 if (t.tag == 0x00DF8115)
                 {
@@ -407,7 +407,7 @@ namespace Shared
                 }
             }
 
-            foreach(TLV t in array)
+            foreach(TLV t in tags)
             {
                 if (t.tag != 0x00FF8101 && t.tag != 0x00DF8115)
                 {
@@ -670,10 +670,10 @@ namespace Shared
             str.AppendLine(Center("APPLE VAS", '='));
             str.AppendLine(Separator('='));
 
-            TLV[] array = TLV.decodeTags(data);
+            TLV[] tags = TLV.decodeTags(data);
 
             int ident = 0;
-            foreach (TLV t in array)
+            foreach (TLV t in tags)
             {
                 ToStringTagTree(str, t, ref ident);
             }
@@ -690,10 +690,10 @@ namespace Shared
             str.AppendLine(Center("OUT SIGNAL", '='));
             str.AppendLine(Separator('='));
 
-            TLV[] array = TLV.decodeTags(data);
+            TLV[] tags = TLV.decodeTags(data);
 
             TLV appid = null;
-            foreach (TLV a in array)
+            foreach (TLV a in tags)
             {
                 if (a.tag == 0x00009F06 || a.tag == 0x84)
                 {
@@ -702,41 +702,41 @@ namespace Shared
                 }
             }
 
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < tags.Length; i++)
             {
-                if (array[i].tag == 0x00DF8129)
+                if (tags[i].tag == 0x00DF8129)
                 {
-                    str.Append(toStringDF8129(array[i]));
+                    str.Append(toStringDF8129(tags[i]));
                     str.AppendLine();
                 }
-                if (array[i].tag == 0x00DF8115)
+                if (tags[i].tag == 0x00DF8115)
                 {
-                    str.Append(toStringDF8115(array[i], appid));
+                    str.Append(toStringDF8115(tags[i], appid));
                     str.AppendLine();
                 }
-                if (array[i].tag == 0x00FF8105)
+                if (tags[i].tag == 0x00FF8105)
                 {
-                    str.Append(toStringFF8105(array[i]));
+                    str.Append(toStringFF8105(tags[i]));
                     str.AppendLine();
                 }
-                if (array[i].tag >= 0xFF810A && array[i].tag <= 0xFF810F)
+                if (tags[i].tag >= 0xFF810A && tags[i].tag <= 0xFF810F)
                 {
-                    str.Append(toStringDataRecordContact(array[i]));
+                    str.Append(toStringDataRecordContact(tags[i]));
                     str.AppendLine();
                 }
-                if (array[i].tag == 0x00FF8106)
+                if (tags[i].tag == 0x00FF8106)
                 {
-                    str.Append(toStringFF8106(array[i], appid));
+                    str.Append(toStringFF8106(tags[i], appid));
                     str.AppendLine();
                 }
-                if (array[i].tag == 0x00DF8116)
+                if (tags[i].tag == 0x00DF8116)
                 {
-                    str.Append(toStringDF8116(array[i], false));
+                    str.Append(toStringDF8116(tags[i], false));
                     str.AppendLine();
                 }
             }
 
-            foreach (TLV t in array)
+            foreach (TLV t in tags)
             {
                 if (t.tag != 0x00DF8129 && t.tag != 0x00DF8115 && 
                     t.tag != 0x00FF8105 && t.tag != 0x00FF8106 && 
