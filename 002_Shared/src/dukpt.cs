@@ -369,7 +369,7 @@ namespace Shared
             ksn.AddRange(Utils.StringToHex(id));
             // The counter sits just above the 21-bit transaction counter. For example counter 1
             // gives bytes 00 00 20.
-            counter = (int)(counter << 5);
+            counter = counter << 5;
             ksn.Add((byte)(counter >> 16));
             ksn.Add((byte)(counter >> 8));
             ksn.Add((byte)counter);
@@ -395,7 +395,7 @@ namespace Shared
 
             // Only the low 19 bits of terminalID stay, shifted above the 5 high bits of the
             // transaction counter. Bytes 8 and 9 stay zero.
-            terminalID = (int)(terminalID << 5);
+            terminalID = terminalID << 5;
             ksn[position++] = (byte)(terminalID >> 16);
             ksn[position++] = (byte)(terminalID >> 8);
             ksn[position++] = (byte)terminalID;
