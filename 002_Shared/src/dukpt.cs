@@ -410,21 +410,21 @@ namespace Shared
         /// </summary>
         public static byte[] ksnSolrivex(uint serial, int bdkIndex)
         {
-            byte[] ksn2 = new byte[10];
+            byte[] ksn = new byte[10];
 
             // Device serial number
-            ksn2[0] = (byte)(serial >> 27);
-            ksn2[1] = (byte)(serial >> 19);
-            ksn2[2] = (byte)(bdkIndex >> 16);
-            ksn2[3] = (byte)(bdkIndex >> 8);
-            ksn2[4] = (byte)(bdkIndex);
-            ksn2[5] = (byte)(serial >> 11);
-            ksn2[6] = (byte)(serial >> 3);
-            ksn2[7] = (byte)(serial << 5);
-            ksn2[8] = 0;
-            ksn2[9] = 0;
+            ksn[0] = (byte)(serial >> 27);
+            ksn[1] = (byte)(serial >> 19);
+            ksn[2] = (byte)(bdkIndex >> 16);
+            ksn[3] = (byte)(bdkIndex >> 8);
+            ksn[4] = (byte)(bdkIndex);
+            ksn[5] = (byte)(serial >> 11);
+            ksn[6] = (byte)(serial >> 3);
+            ksn[7] = (byte)(serial << 5);
+            ksn[8] = 0;
+            ksn[9] = 0;
 
-            return ksn2;
+            return ksn;
         }
 
         /// <summary>
