@@ -453,16 +453,16 @@ namespace Shared
             byte[] ksn = new byte[10];
 
             // BDK
-            byte[] data = stringToHex(bdk);
+            byte[] bdkData = stringToHex(bdk);
             // bdk and customID must each give exactly 2 bytes, which means 4 hex digits.
-            if (data.Length != 2) throw new ArgumentException("BDK invalid");
-            byte[] data2 = stringToHex(customID);
-            if (data2.Length != 2) throw new ArgumentException("CustomID invalid");
+            if (bdkData.Length != 2) throw new ArgumentException("BDK invalid");
+            byte[] customIDData = stringToHex(customID);
+            if (customIDData.Length != 2) throw new ArgumentException("CustomID invalid");
 
-            ksn[0] = data[0];
-            ksn[1] = data[1];
-            ksn[2] = data2[0];
-            ksn[3] = data2[1];
+            ksn[0] = bdkData[0];
+            ksn[1] = bdkData[1];
+            ksn[2] = customIDData[0];
+            ksn[3] = customIDData[1];
             // Bytes 4 to 7 take the counter shifted left 5 bits, above the 21-bit transaction
             // counter, so the counter is limited to 27 bits.
             ksn[4] = (byte)(counter >> 19);
@@ -514,27 +514,27 @@ namespace Shared
             int position = 0;
 
             // Initial Identifier Number
-            byte[] data = stringToHex(iin);
+            byte[] iinData = stringToHex(iin);
             // IIN must be 3 bytes, and CID and GID 1 byte each. ulong.Parse throws on a
             // non-numeric deviceID.
-            if (data.Length != 3) throw new ArgumentException("IIN invalid");
+            if (iinData.Length != 3) throw new ArgumentException("IIN invalid");
 
             // Client Identifier
-            byte[] data2 = stringToHex(cid);
-            if (data2.Length != 1) throw new ArgumentException("CID invalid");
+            byte[] cidData = stringToHex(cid);
+            if (cidData.Length != 1) throw new ArgumentException("CID invalid");
 
             // Group Identifier
-            byte[] data3 = stringToHex(gid);
-            if (data3.Length != 1) throw new ArgumentException("GID invalid");
+            byte[] gidData = stringToHex(gid);
+            if (gidData.Length != 1) throw new ArgumentException("GID invalid");
 
             // Device id
             ulong id = ulong.Parse(deviceID);
 
-            ksn[position++] = data[0];
-            ksn[position++] = data[1];
-            ksn[position++] = data[2];
-            ksn[position++] = data2[0];
-            ksn[position++] = data3[0];
+            ksn[position++] = iinData[0];
+            ksn[position++] = iinData[1];
+            ksn[position++] = iinData[2];
+            ksn[position++] = cidData[0];
+            ksn[position++] = gidData[0];
 
             // Keep lowest 19 bits and shift 5 bits
             id &= 0x7FFFF;
@@ -558,25 +558,25 @@ namespace Shared
             int position = 0;
 
             // Initial Identifier Number
-            byte[] data = stringToHex(iin);
-            if (data.Length != 3) throw new ArgumentException("IIN invalid");
+            byte[] iinData = stringToHex(iin);
+            if (iinData.Length != 3) throw new ArgumentException("IIN invalid");
 
             // Client Identifier
-            byte[] data2 = stringToHex(cid);
-            if (data2.Length != 1) throw new ArgumentException("CID invalid");
+            byte[] cidData = stringToHex(cid);
+            if (cidData.Length != 1) throw new ArgumentException("CID invalid");
 
             // Group Identifier
-            byte[] data3 = stringToHex(gid);
-            if (data3.Length != 1) throw new ArgumentException("GID invalid");
+            byte[] gidData = stringToHex(gid);
+            if (gidData.Length != 1) throw new ArgumentException("GID invalid");
 
             // Device id
             ulong id = ulong.Parse(deviceID);
 
-            ksn[position++] = data[0];
-            ksn[position++] = data[1];
-            ksn[position++] = data[2];
-            ksn[position++] = data2[0];
-            ksn[position++] = data3[0];
+            ksn[position++] = iinData[0];
+            ksn[position++] = iinData[1];
+            ksn[position++] = iinData[2];
+            ksn[position++] = cidData[0];
+            ksn[position++] = gidData[0];
 
             //Set DID
             ksn[position++] = (byte)((id >> 16) & 0xFF);
@@ -590,18 +590,18 @@ namespace Shared
         {
             byte[] ksn = new byte[10];
             int position = 0;
-            byte[] data2 = stringToHex(ksid);
+            byte[] ksidData = stringToHex(ksid);
             // The KSID gives at least 2 bytes. More than 10 makes Array.Copy throw, and more than
             // 8 leaves no room for the hash bytes.
-            if (data2.Length < 2) throw new ArgumentException("KSID invalid");
-            System.Array.Copy(data2, ksn, data2.Length);
-            position += data2.Length;
+            if (ksidData.Length < 2) throw new ArgumentException("KSID invalid");
+            System.Array.Copy(ksidData, ksn, ksidData.Length);
+            position += ksidData.Length;
 
             using (SHA256 Sha256 = new SHA256Managed())
             {
                 byte[] val = Sha256.ComputeHash(data);
                 // SHA-256 bytes fill the space up to byte 8, so bytes 8 and 9 stay zero.
-                for (int i = 0; i < 8 - data2.Length; i++)
+                for (int i = 0; i < 8 - ksidData.Length; i++)
                 {
                     ksn[position++] = val[i];
                 }
