@@ -203,8 +203,8 @@ namespace Shared
             if (hashed)
             {
                 string hash = GeneratePassHash(System.IO.File.ReadAllBytes(fileName));
-                string fileName2 = directory + "/" + uid + "_" + hash + ".xml";
-                System.IO.File.Move(fileName, fileName2);
+                string hashedFileName = directory + "/" + uid + "_" + hash + ".xml";
+                System.IO.File.Move(fileName, hashedFileName);
             }
         }
 
@@ -489,10 +489,10 @@ namespace Shared
                     bool hadNewExe = false;
                     foreach (string file in files)
                     {
-                        string fileName1 = System.IO.Path.GetFileName(file);
+                        string fileName = System.IO.Path.GetFileName(file);
                         string ext = System.IO.Path.GetExtension(file).ToLower();
-                        string oldFile = dir + fileName1;
-                        if (!hadNewExe && fileName1.ToLower().StartsWith(programName.ToLower()) && ext.Equals(".exe"))
+                        string oldFile = dir + fileName;
+                        if (!hadNewExe && fileName.ToLower().StartsWith(programName.ToLower()) && ext.Equals(".exe"))
                         {
                             if (!Utils.CompareFiles(entryAssembly.Location, file))
                             {
