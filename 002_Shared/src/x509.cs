@@ -43,7 +43,7 @@ namespace Shared {
 		/// This holds the same OID string as IDENT_RSA2048_KEY.
 		/// </summary>
 		public static string IDENT_SHA256_RSA2048_2 = "1.2.840.113549.1.1.1";
-		public static string IDENT_SHA128_RSA2048 = "1.2.840.113549.1.1.5";
+		public static string IDENT_SHA1_RSA2048 = "1.2.840.113549.1.1.5";
 		public static string IDENT_COMMON_NAME = "2.5.4.3";
 
 		private class _x509Tag {
@@ -302,7 +302,7 @@ namespace Shared {
                
 				if (tag.TagClass == CLASS_UNIVERSAL &&
 					tag.TagType == TYPE_BIT_STRING &&
-					(object_identifier.Equals(IDENT_SHA128_RSA2048) || object_identifier.Equals(IDENT_SHA256_RSA2048) ) 
+					(object_identifier.Equals(IDENT_SHA1_RSA2048) || object_identifier.Equals(IDENT_SHA256_RSA2048) ) 
 					) {
 				    // signature was found
 					if (tag.Payload.Length == 257) {
