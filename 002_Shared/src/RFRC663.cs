@@ -113,7 +113,7 @@ namespace Shared
             }
             // A timed transceive on a card channel puts the 2-byte big-endian timeout in front of
             // the payload, and the length field counts those 2 bytes.
-            if (channel != RF_CHANNEL.MAIN && command == (int)RC663_COMMAND_TRANSCEIVE_TIMEOUT)
+            if (channel != RF_CHANNEL.MAIN && command == RC663_COMMAND_TRANSCEIVE_TIMEOUT)
             {
                 extraLength = 2;
             }
@@ -123,7 +123,7 @@ namespace Shared
             packet[offs++] = (byte)command;
             packet[offs++] = (byte)((length + extraLength) >> 8);
             packet[offs++] = (byte)(length + extraLength);
-            if (channel != RF_CHANNEL.MAIN && command == (int)RC663_COMMAND_TRANSCEIVE_TIMEOUT)
+            if (channel != RF_CHANNEL.MAIN && command == RC663_COMMAND_TRANSCEIVE_TIMEOUT)
             {
                 packet[offs++] = (byte)(timeout >> 8);
                 packet[offs++] = (byte)timeout;
@@ -169,7 +169,7 @@ namespace Shared
                         else
                         {
                             response = new byte[responseLength];
-                            Array.Copy(rxBuf, 4, response, 0, response.Length);
+                            Array.Copy(rxBuf, HDR_LEN, response, 0, response.Length);
                         }
                     }
                     ConsumePacket();
@@ -313,8 +313,8 @@ namespace Shared
                 if (packetLength > 0 && (rxBuf[0] & RC663_EVENT_CARD_DETECTED) != 0 && !resumeInProgess)
                 {
                     channel = (RF_CHANNEL)rxBuf[1];
-                    data2 = new byte[packetLength - 4];
-                    Array.Copy(rxBuf, 4, data2, 0, data2.Length);
+                    data2 = new byte[packetLength - HDR_LEN];
+                    Array.Copy(rxBuf, HDR_LEN, data2, 0, data2.Length);
                     ConsumePacket();
                 }
             }
