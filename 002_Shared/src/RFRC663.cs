@@ -294,7 +294,7 @@ namespace Shared
         private void device_onRFData(byte[] data)
         {
             RF_CHANNEL channel = RF_CHANNEL.MAIN;
-            byte[] data2 = null;
+            byte[] eventData = null;
             lock (rfLock)
             {
                 // On overflow the buffered bytes are discarded. A chunk larger than the whole
@@ -313,15 +313,15 @@ namespace Shared
                 if (packetLength > 0 && (rxBuf[0] & RC663_EVENT_CARD_DETECTED) != 0 && !resumeInProgess)
                 {
                     channel = (RF_CHANNEL)rxBuf[1];
-                    data2 = new byte[packetLength - HDR_LEN];
-                    Array.Copy(rxBuf, HDR_LEN, data2, 0, data2.Length);
+                    eventData = new byte[packetLength - HDR_LEN];
+                    Array.Copy(rxBuf, HDR_LEN, eventData, 0, eventData.Length);
                     ConsumePacket();
                 }
             }
-            if (data2 != null)
+            if (eventData != null)
             {
                 Console.Out.WriteLine("RF card detected");
-                RFCard card = InitCard(channel, data2);
+                RFCard card = InitCard(channel, eventData);
                 if (card != null)
                 { /* a card is detected */
                     Console.Out.WriteLine("RF card initialized");
@@ -354,9 +354,9 @@ namespace Shared
             }
         }
 
-        public void FieldOn(RF_CHANNEL card)
+        public void FieldOn(RF_CHANNEL channel)
         {
-            byte[] data = { (byte)card };
+            byte[] data = { (byte)channel };
             sendCommand(RF_CHANNEL.MAIN, 0x08, data, 0, data.Length, 1000);
         }
 
