@@ -177,7 +177,7 @@ namespace Shared
 
 			// Command header
 			a[ptr++] = (byte)'>';
-			a[ptr++] = (byte)(int)command;
+			a[ptr++] = (byte)command;
 			a[ptr++] = (byte)0;
 			a[ptr++] = (byte)(length >> 8);
 			a[ptr++] = (byte)(length);
@@ -200,7 +200,7 @@ namespace Shared
 					rxHdr[i] = (byte)com.ReadByte();
 
 				// Example: header bytes 3 and 4 of 0x01 0x02 mean a payload of 258 bytes.
-				total = (((int)rxHdr[3]) & 0xff) << 8 | (((int)rxHdr[4]) & 0xff);
+				total = (rxHdr[3] & 0xff) << 8 | (rxHdr[4] & 0xff);
 
 				byte[] rxData = new byte[total];
 				for ( int i = 0; i < rxData.Length; i++)
@@ -214,7 +214,7 @@ namespace Shared
 				// positioned at the next frame.
 				if ( rxHdr[2] != 0 ) 
                 {
-					throw new PinpadException((int) (rxHdr[2] & 0xFF));
+					throw new PinpadException(rxHdr[2] & 0xFF);
                 }
 				return rxData;
 			}
@@ -236,10 +236,10 @@ namespace Shared
 				{
 					// Each probe keeps the read timeout set by connect or isPresent.
 					data = sendCommand(nDevices, COMMANDS.CMD_PORT_CONN_INS, null, 0, com.ReadTimeout);
-					status.Add((int)data[0]);
+					status.Add(data[0]);
 
 					data = sendCommand(nDevices, COMMANDS.CMD_PORT_TYPE_INS, null, 0, com.ReadTimeout);
-					type.Add((int)data[0]);
+					type.Add(data[0]);
 					nDevices++;
 				}
 			}
