@@ -196,7 +196,7 @@ namespace Shared
 
 			// Infinite retry
 			while ( true ) {
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < HDR_SIZE_IHUB; i++)
 					rxHdr[i] = (byte)com.ReadByte();
 
 				// Example: header bytes 3 and 4 of 0x01 0x02 mean a payload of 258 bytes.
