@@ -172,23 +172,23 @@ namespace Shared
             int length,
 			int timeout)
         {
-			byte[] a = new byte[HDR_SIZE_IHUB + length];
+			byte[] packet = new byte[HDR_SIZE_IHUB + length];
 			int ptr = 0, total = length;
 
 			// Command header
-			a[ptr++] = (byte)'>';
-			a[ptr++] = (byte)command;
-			a[ptr++] = (byte)0;
-			a[ptr++] = (byte)(length >> 8);
-			a[ptr++] = (byte)(length);
-			a[ptr++] = (byte)slave;
+			packet[ptr++] = (byte)'>';
+			packet[ptr++] = (byte)command;
+			packet[ptr++] = (byte)0;
+			packet[ptr++] = (byte)(length >> 8);
+			packet[ptr++] = (byte)(length);
+			packet[ptr++] = (byte)slave;
 
 			if (length > 0) {
-				Array.Copy(data, 0, a, ptr, length);
+				Array.Copy(data, 0, packet, ptr, length);
 				ptr += length;
 			}
 
-			com.Write(a, 0, ptr);
+			com.Write(packet, 0, ptr);
 
 			// Receiver header
 			byte[] rxHdr = new byte[HDR_SIZE_IHUB];
