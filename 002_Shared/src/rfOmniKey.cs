@@ -187,28 +187,28 @@ namespace Shared
             {
                 packet.AddRange(data);
             }
-            byte[] arr = device._omniKeyWrite(packet.ToArray());
-            CCID ra;
-            ra = new CCID();
+            byte[] reply = device._omniKeyWrite(packet.ToArray());
+            CCID result;
+            result = new CCID();
             // The reply must hold at least a full header and be a DataBlock. Any other reply type
             // throws.
-            if (arr.Length < 10)
-                throw new Exception("Omnikey return data length invalid: " + arr.Length.ToString());
-            if (arr[0] != RDR_to_PC_DataBlock)
-                throw new Exception("Omnikey return data invalid: " + arr[0].ToString());
+            if (reply.Length < 10)
+                throw new Exception("Omnikey return data length invalid: " + reply.Length.ToString());
+            if (reply[0] != RDR_to_PC_DataBlock)
+                throw new Exception("Omnikey return data invalid: " + reply[0].ToString());
 
-            ra.status = arr[7];
-            ra.error = arr[8];
-            ra.level = arr[9];
+            result.status = reply[7];
+            result.error = reply[8];
+            result.level = reply[9];
 
             // The length is little-endian. Example: 02 00 00 00 is 2 bytes of data, and the reply
             // must then be at least 12 bytes long.
-            int length = arr[1] | arr[2] << 8 | arr[3] << 16 | arr[4] << 24;
-            if (arr.Length < length + 10) throw new Exception("Omnikey return data length invalid: " + arr.Length.ToString());
-            ra.length = length;
-            ra.data = new byte[length];
-            Array.Copy(arr, 10, ra.data, 0, length);
-            return ra;
+            int length = reply[1] | reply[2] << 8 | reply[3] << 16 | reply[4] << 24;
+            if (reply.Length < length + 10) throw new Exception("Omnikey return data length invalid: " + reply.Length.ToString());
+            result.length = length;
+            result.data = new byte[length];
+            Array.Copy(reply, 10, result.data, 0, length);
+            return result;
         }
 
         /// <summary>
@@ -219,12 +219,12 @@ namespace Shared
         private byte[] iClassAPDU(int slot, byte[] apdu, out short status)
         {
             status = 0x00;
-            CCID ret = ccidWriteToDevice(PC_to_RDR_XfrBlock, slot, apdu);
-            int dataLength = ret.length - 2;
-            byte[] ret2 = new byte[dataLength];
-            Array.Copy(ret.data, ret2, dataLength);
-            status = (short)(ret.data[dataLength] << 8 | ret.data[dataLength + 1]);
-            return ret2;
+            CCID reply = ccidWriteToDevice(PC_to_RDR_XfrBlock, slot, apdu);
+            int dataLength = reply.length - 2;
+            byte[] response = new byte[dataLength];
+            Array.Copy(reply.data, response, dataLength);
+            status = (short)(reply.data[dataLength] << 8 | reply.data[dataLength + 1]);
+            return response;
         }
 
         /*************************************************************/
