@@ -246,29 +246,29 @@ namespace Shared
             if ((length == 2 || length == 3) && (buffer[0] == 0x50))
             {
                 int x = 0;
-                int status = 1;
+                int i = 1;
                 // Builds the bitmap big-endian from the bytes after the tag. Example: 50 03 gives
                 // x = 3.
-                for (; status < length; status++)
+                for (; i < length; i++)
                 {
                     x <<= 8;
-                    x |= buffer[status];
+                    x |= buffer[i];
                 }
 
-                // Each slot uses two adjacent bits. The lower bit (oldStatus) is presence and the
-                // higher bit (newStatus) is "changed". Example: x = 3 means slot 0 changed and now
+                // Each slot uses two adjacent bits. The lower bit (present) is presence and the
+                // higher bit (changed) is "changed". Example: x = 3 means slot 0 changed and now
                 // holds a card.
                 int slot = 0;
                 while (slot < 32)
                 {
                     int card_slot = slot / 2;
-                    bool oldStatus = (x & (1 << slot++)) != 0;
-                    bool newStatus = (x & (1 << slot++)) != 0;
+                    bool present = (x & (1 << slot++)) != 0;
+                    bool changed = (x & (1 << slot++)) != 0;
 
-                    if (newStatus) /* changed */
+                    if (changed) /* changed */
                     {
 
-                        if (oldStatus) /*new card detected */
+                        if (present) /*new card detected */
                         {
                             RFCard card = new ISO14443Card(null);
 
