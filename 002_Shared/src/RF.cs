@@ -185,8 +185,7 @@ namespace Shared
             // The count is sent minus one, so asking for 8 blocks sends 7.
             list.Add((byte)(nBlocks - 1));
 
-            byte[] response = rf.CardCommand(channel, list.ToArray(), 0);
-            return response;
+            return rf.CardCommand(channel, list.ToArray(), 0);
         }
 
         public byte[] Read(int startBlock, int nBlocks)
