@@ -625,17 +625,17 @@ namespace Shared
 
             if (iso14Protocol)
             {
-                byte[] data1 = new byte[2 + data.Length];
-                data1[i++] = 0;
+                byte[] frame = new byte[2 + data.Length];
+                frame[i++] = 0;
                 // The low bit alternates with each frame, so consecutive frames carry 0x02 and
                 // 0x03.
-                data1[i++] = (byte)(0x02 | (blockChain & 1)); // High rate transieve
-                Array.Copy(data, 0, data1, i, data.Length);
+                frame[i++] = (byte)(0x02 | (blockChain & 1)); // High rate transieve
+                Array.Copy(data, 0, frame, i, data.Length);
                 i += data.Length;
 
                 blockChain++;
 
-                byte[] resp = rf.CardCommand(channel, data1, 0);
+                byte[] resp = rf.CardCommand(channel, frame, 0);
                 // The response is framed with 2 leading and 2 trailing bytes; byte 1 is the status
                 // and the middle is the payload.
                 if (resp.Length < 4) throw new TimeoutException("Card timeout");
@@ -647,12 +647,12 @@ namespace Shared
 
             else
             {
-                byte[] data1 = new byte[1 + data.Length];
-                data1[i++] = 0;
-                Array.Copy(data, 0, data1, i, data.Length);
+                byte[] frame = new byte[1 + data.Length];
+                frame[i++] = 0;
+                Array.Copy(data, 0, frame, i, data.Length);
                 i += data.Length;
 
-                byte[] resp = rf.CardCommand(channel, data1, 0);
+                byte[] resp = rf.CardCommand(channel, frame, 0);
                 if (resp.Length < 1) throw new TimeoutException("Card timeout");
                 i = 0;
                 if(getStatus)
@@ -672,8 +672,8 @@ namespace Shared
         public byte[] iso14GetATS()
         {
             blockChain = 0;
-            byte[] data1 = new byte[] { 0x00, 0xE0, 0x80 };
-            byte[] resp = rf.CardCommand(channel, data1, 0);
+            byte[] frame = new byte[] { 0x00, 0xE0, 0x80 };
+            byte[] resp = rf.CardCommand(channel, frame, 0);
             if (resp.Length < 1) throw new TimeoutException("Card timeout");
 
             // After ATS succeeds, all further exchanges use the block framing with the alternating
