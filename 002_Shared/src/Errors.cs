@@ -126,8 +126,7 @@ namespace Shared
         {
             switch (code)
             {
-                // Matches DT_ENONE by its literal value.
-                case 0:
+                case DT_ENONE:
                     return "Operation successful";
                 case DT_EGENERAL:
                     return "General error / Unknown error";
