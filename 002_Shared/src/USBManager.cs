@@ -34,13 +34,11 @@ namespace Shared
 
             collection.Dispose();
 
-            var myDevices = rawDevices
+            return rawDevices
                 .Where(d => d.DeviceId.Contains("VID_") && d.DeviceId.Contains("PID_"))
                 .Where(d => VID == -1 || (VID != -1 && d.VID == VID))
                 .Where(d => PID == -1 || (PID != -1 && d.PID == PID))
                 .ToList();
-
-            return myDevices;
         }
 
 
