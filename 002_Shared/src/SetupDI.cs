@@ -167,19 +167,19 @@ namespace Shared
     {
         public static String ToStrAuto(this byte[] bytes)
         {
-            string data1 = "";
+            string result = "";
             IntPtr ptr = Marshal.AllocHGlobal(bytes.Length);
             try
             {
                 Marshal.Copy(bytes, 0, ptr, bytes.Length);
-                data1 = Marshal.PtrToStringAuto(ptr);
+                result = Marshal.PtrToStringAuto(ptr);
             }
             finally
             {
                 Marshal.FreeHGlobal(ptr);
             }
 
-            return data1;
+            return result;
         }
     }
 }
