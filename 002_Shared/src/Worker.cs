@@ -103,7 +103,7 @@ namespace Shared
                 return "";
             string scArrHexChar = "0123456789ABCDEF";
             StringBuilder str = new StringBuilder();
-            for (int index = (int)0; index < length; index++)
+            for (int index = 0; index < length; index++)
             {
                 str.Append(scArrHexChar[(value[index + offset] & 0xff) >> 4]);
                 str.Append(scArrHexChar[(value[index + offset] & 0x0f)]);
@@ -1256,7 +1256,7 @@ namespace Shared
         {
             string scArrHexChar = "0123456789ABCDEF";
             StringBuilder str = new StringBuilder();
-            for (int index = (int)0; index < length; index++)
+            for (int index = 0; index < length; index++)
             {
                 str.Append(scArrHexChar[data[offset + index] >> 4 & 0x0f]);
                 str.Append(scArrHexChar[data[offset + index] & 0x0f]);
@@ -1273,7 +1273,7 @@ namespace Shared
         {
             string scArrHexChar = "0123456789ABCDEF";
             StringBuilder str = new StringBuilder();
-            for (int index = (int)0; index < length; index++)
+            for (int index = 0; index < length; index++)
             {
                 str.Append(",0x");
                 str.Append(scArrHexChar[data[offset + index] >> 4 & 0x0f]);
