@@ -333,8 +333,7 @@ namespace Shared
                 throw new Exception("Device has no serial number set or in wrong format: " + sn);
             // Takes six characters starting at offset 3, so "ABC123456XYZ" yields "123456";
             // anything shorter than 9 characters is rejected first.
-            string id = sn.Substring(3, 6);
-            return id;
+            return sn.Substring(3, 6);
         }
 
         /// <summary>
