@@ -426,14 +426,14 @@ namespace Shared
                     // A random temporary key is generated in slot 0xFFFF and exported in plain form;
                     // bytes 7 to 38 of that block are reused as the 32-byte key for the reader.
                     hsm.hsmGenerateTempKey(0xFFFF, 7);
-                    byte[] pinpad = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
+                    byte[] keyBlock = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
                     emsr.activeHead = EMSR.HEAD_REAL;
-                    emsr.emsrLoadKeyRaw(pinpad);
+                    emsr.emsrLoadKeyRaw(keyBlock);
 
                     byte[] bpk = new byte[32];
                     // The 32 bytes are copied from offset 7, so the exported block must be at least 39
                     // bytes long or Array.Copy throws.
-                    Array.Copy(pinpad, 7, bpk, 0, bpk.Length);
+                    Array.Copy(keyBlock, 7, bpk, 0, bpk.Length);
                     linea.firstDataSetKey(bpk);
                 }
             }
