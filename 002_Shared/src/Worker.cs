@@ -559,8 +559,8 @@ namespace Shared
                             // temporary slot 0xFFFF, which replaces keyIndex for the load below.
                             if (getDerive(keyNode, null) != null)
                             {
-                                SHA256Managed ssl = new SHA256Managed();
-                                byte[] hash = ssl.ComputeHash(emsr.emsrGetSerialNumber());
+                                SHA256Managed sha256 = new SHA256Managed();
+                                byte[] hash = sha256.ComputeHash(emsr.emsrGetSerialNumber());
                                 hsm.hsmDeriveTempKey(hash, keyIndex, 0xFFFF, 'c');
                                 keyIndex = 0xFFFF;
                             }
@@ -780,8 +780,8 @@ namespace Shared
                         // 32-byte KEKs are derived from the SHA-256 of the CPU id, so the derivation
                         // data always has 32 bytes; shorter KEKs use the raw CPU id.
                         if (kekInfo.keyLen == 32) {
-                            SHA256Managed ssl = new SHA256Managed();
-                            hsm.hsmDeriveTempKey(ssl.ComputeHash(cpuid), kekIndex, 0xFFFF, ch);
+                            SHA256Managed sha256 = new SHA256Managed();
+                            hsm.hsmDeriveTempKey(sha256.ComputeHash(cpuid), kekIndex, 0xFFFF, ch);
                         }
                         else {
                             hsm.hsmDeriveTempKey(cpuid, kekIndex, 0xFFFF, ch);
@@ -878,8 +878,8 @@ namespace Shared
                                 // shorter than 16 bytes throws.
                                 byte[] derivationVariant = new byte[16];
                                 if (varInfo.keyLen == 32) {
-                                    SHA256Managed ssl = new SHA256Managed();
-                                    derivationVariant = ssl.ComputeHash(cpuid);
+                                    SHA256Managed sha256 = new SHA256Managed();
+                                    derivationVariant = sha256.ComputeHash(cpuid);
                                 }
                                 else {
                                     Array.Copy(cpuid, derivationVariant, derivationVariant.Length);
