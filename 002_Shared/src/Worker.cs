@@ -425,8 +425,8 @@ namespace Shared
                 lock (workerLock) {
                     // A random temporary key is generated in slot 0xFFFF and exported in plain form;
                     // bytes 7 to 38 of that block are reused as the 32-byte key for the reader.
-                    hsm.hsmGenerateTempKey(0xFFFF, 7);
-                    byte[] keyBlock = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
+                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, 7);
+                    byte[] keyBlock = hsm.hsmEHLoadKeyPlain(HSM.HSM_KEY_INDEX_TMP1, 1);
                     emsr.activeHead = EMSR.HEAD_REAL;
                     emsr.emsrLoadKeyRaw(keyBlock);
 
@@ -441,8 +441,8 @@ namespace Shared
             if (command.Equals("VOLTAGE_UNTAMPER"))
             {
                 lock (workerLock) {
-                    hsm.hsmGenerateTempKey(0xFFFF, 7);
-                    byte[] voltageKeyBlock = hsm.hsmEHLoadKeyPlain(0xFFFF, 1);
+                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, 7);
+                    byte[] voltageKeyBlock = hsm.hsmEHLoadKeyPlain(HSM.HSM_KEY_INDEX_TMP1, 1);
                     emsr.emsrLoadKeyRaw(voltageKeyBlock);
                     byte[] bpk = new byte[32];
                     Array.Copy(voltageKeyBlock, 7, bpk, 0, bpk.Length);
@@ -561,8 +561,8 @@ namespace Shared
                             {
                                 SHA256Managed sha256 = new SHA256Managed();
                                 byte[] hash = sha256.ComputeHash(emsr.emsrGetSerialNumber());
-                                hsm.hsmDeriveTempKey(hash, keyIndex, 0xFFFF, 'c');
-                                keyIndex = 0xFFFF;
+                                hsm.hsmDeriveTempKey(hash, keyIndex, HSM.HSM_KEY_INDEX_TMP1, 'c');
+                                keyIndex = HSM.HSM_KEY_INDEX_TMP1;
                             }
                             if (tr31)
                             {
@@ -674,7 +674,7 @@ namespace Shared
                     hsmKeyInfo infoEPP = getKeyInfo(node, "KEY", 130);
                     int keyIndex = hsm.hsmFindKey(info);
                     int keyIndexEPP = hsm.hsmFindKey(infoEPP);
-                    const int BDKIndex = 0xFFFF;
+                    const int BDKIndex = HSM.HSM_KEY_INDEX_TMP1;
                     hsm.hsmGenerateTempKey(BDKIndex, 10);
                     byte[] bdkRSACipher = hsm.hsmAudioRSAEncryptKey(keyIndex, keyIndexEPP, BDKIndex);
                     Debug.WriteLine(toCString(bdkRSACipher));
@@ -781,14 +781,14 @@ namespace Shared
                         // data always has 32 bytes; shorter KEKs use the raw CPU id.
                         if (kekInfo.keyLen == 32) {
                             SHA256Managed sha256 = new SHA256Managed();
-                            hsm.hsmDeriveTempKey(sha256.ComputeHash(cpuid), kekIndex, 0xFFFF, ch);
+                            hsm.hsmDeriveTempKey(sha256.ComputeHash(cpuid), kekIndex, HSM.HSM_KEY_INDEX_TMP1, ch);
                         }
                         else {
-                            hsm.hsmDeriveTempKey(cpuid, kekIndex, 0xFFFF, ch);
+                            hsm.hsmDeriveTempKey(cpuid, kekIndex, HSM.HSM_KEY_INDEX_TMP1, ch);
                         }
                         // From here the KEK is the derived key in temporary slot 0xFFFF, shared by
                         // every KEY below.
-                        kekIndex = 0xFFFF;
+                        kekIndex = HSM.HSM_KEY_INDEX_TMP1;
                     }
 
                     // A missing or invalid KEK/Position leaves 0.
@@ -858,8 +858,8 @@ namespace Shared
                                 throw new ArgumentException("Derive method invalid");
                             // The DUKPT key is derived with the serial into temporary slot 0xFFFE,
                             // kept apart from the derived KEK in 0xFFFF.
-                            hsm.hsmDeriveTempKey(ksn, varIndex, 0xFFFE, 'c');
-                            varIndex = 0xFFFE;
+                            hsm.hsmDeriveTempKey(ksn, varIndex, HSM.HSM_KEY_INDEX_TMP2, 'c');
+                            varIndex = HSM.HSM_KEY_INDEX_TMP2;
                         }
                         else {
                             // For non-DUKPT keys, KeyID is passed through the ksn argument as the
@@ -894,9 +894,9 @@ namespace Shared
                                             ch = derive[0];
                                     }
                                 }
-                                hsm.hsmDeriveTempKey(derivationVariant, varIndex, 0xFFFE, ch);
+                                hsm.hsmDeriveTempKey(derivationVariant, varIndex, HSM.HSM_KEY_INDEX_TMP2, ch);
 
-                                varIndex = 0xFFFE;
+                                varIndex = HSM.HSM_KEY_INDEX_TMP2;
                             }
                         }
 
