@@ -256,7 +256,7 @@ namespace Shared
         hsmKeyInfo getTMKInfo(uint version)
         {
             hsmKeyInfo ki = new hsmKeyInfo();
-            ki.type = 4;
+            ki.type = HSM.HSM_KEY_TYPE_TMK_TDES_HEAD;
             ki.version = version;
             if (version == 1) ki.id = "Calvira";
             if (version == 2) ki.id = "Sybedor";
@@ -425,7 +425,7 @@ namespace Shared
                 lock (workerLock) {
                     // A random temporary key is generated in slot 0xFFFF and exported in plain form;
                     // bytes 7 to 38 of that block are reused as the 32-byte key for the reader.
-                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, 7);
+                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, HSM.HSM_KEY_TYPE_AES256_DATA);
                     byte[] keyBlock = hsm.hsmEHLoadKeyPlain(HSM.HSM_KEY_INDEX_TMP1, 1);
                     emsr.activeHead = EMSR.HEAD_REAL;
                     emsr.emsrLoadKeyRaw(keyBlock);
@@ -441,7 +441,7 @@ namespace Shared
             if (command.Equals("VOLTAGE_UNTAMPER"))
             {
                 lock (workerLock) {
-                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, 7);
+                    hsm.hsmGenerateTempKey(HSM.HSM_KEY_INDEX_TMP1, HSM.HSM_KEY_TYPE_AES256_DATA);
                     byte[] voltageKeyBlock = hsm.hsmEHLoadKeyPlain(HSM.HSM_KEY_INDEX_TMP1, 1);
                     emsr.emsrLoadKeyRaw(voltageKeyBlock);
                     byte[] bpk = new byte[32];
@@ -479,8 +479,8 @@ namespace Shared
             if (command.Equals("EH_UNTAMPER"))
             {
                 selectHeadType(node);
-                hsmKeyInfo tmkInfo = getKeyInfo(node, "KEY", 4);
-                tmkInfo.type = 4;
+                hsmKeyInfo tmkInfo = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_TMK_TDES_HEAD);
+                tmkInfo.type = HSM.HSM_KEY_TYPE_TMK_TDES_HEAD;
                 bool tampered = emsr.emsrIsTampered();
                 uint keyVersion = (uint)emsr.emsrGetKeyVersion(16);
 
@@ -539,7 +539,7 @@ namespace Shared
                             // only when one is present in the node.
                             if (tr31) // EH_LOAD_KEY_TR31 { KEK }
                             {
-                                keyBlock = hsm.hsmEHChangeDUKPTTMK(getKeyIndex(node, "KEK", 4), keyIndex, ksn, emsr.emsrGetSerialNumber());
+                                keyBlock = hsm.hsmEHChangeDUKPTTMK(getKeyIndex(node, "KEK", HSM.HSM_KEY_TYPE_TMK_TDES_HEAD), keyIndex, ksn, emsr.emsrGetSerialNumber());
                             }
                             else // EH_LOAD_KEY
                             {
@@ -593,7 +593,7 @@ namespace Shared
                 // pinpad alone skips this command silently.
                 if (linea.connected || printer.connected || audio.connected) {
                     byte[] fw = File.ReadAllBytes("eh\\" + node.SelectSingleNode("File").InnerText);
-                    int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(2, "Sybedor", 1, null));
+                    int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_FWENC_HEAD, "Sybedor", 1, null));
                     hsm.hsmUploadData(fw, 0, keyfwIndex);
 
                     int fwVersion = emsr.emsrGetFWVersion();
@@ -603,7 +603,7 @@ namespace Shared
                     // the task does not reflash.
                     if (requestedVersion != fwVersion)
                     {
-                        int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(3, "Sybedor", 1, null));
+                        int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_AES_KFA_HEAD, "Sybedor", 1, null));
                         byte[] sig = hsm.hsmEHGenerateFwSignature(keySignIndex, emsr.emsrGetSerialNumber());
                         emsr.emsrUpdateFirmware(sig, fw, null);
                     }
@@ -618,7 +618,7 @@ namespace Shared
                 // replacing any earlier file.
                 hsm.hsmUploadData(fw, 0, -1);
 
-                int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(2, "Sybedor", 1, null));
+                int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_FWENC_HEAD, "Sybedor", 1, null));
                 byte[] encrypted = hsm.hsmDownloadEncryptedData(keyfwIndex);
 
                 string newName = Path.GetFileNameWithoutExtension(fileName) + "_encrypted" + Path.GetExtension(fileName);
@@ -647,9 +647,9 @@ namespace Shared
                 Directory.CreateDirectory(outputFolder);
 
                 byte[] fw = File.ReadAllBytes("eh\\" + node.SelectSingleNode("File").InnerText);
-                int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(2, "Sybedor", 1, null));
+                int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_FWENC_HEAD, "Sybedor", 1, null));
                 hsm.hsmUploadData(fw, 0, keyfwIndex);
-                int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(3, "Sybedor", 1, null));
+                int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_AES_KFA_HEAD, "Sybedor", 1, null));
 
                 foreach (String s in serials) {
                     // stringToHex skips separators, so "01 02-03" and "010203" give the same
@@ -670,12 +670,12 @@ namespace Shared
             if (command.Equals("AUDIO_LOAD_RSA_AES128_BLOCK"))
             {
                 lock (workerLock) {
-                    hsmKeyInfo info = getKeyInfo(node, "KEY", 128);
-                    hsmKeyInfo infoEPP = getKeyInfo(node, "KEY", 130);
+                    hsmKeyInfo info = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_PUBLIC_BE);
+                    hsmKeyInfo infoEPP = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_MODULE_BE);
                     int keyIndex = hsm.hsmFindKey(info);
                     int keyIndexEPP = hsm.hsmFindKey(infoEPP);
                     const int BDKIndex = HSM.HSM_KEY_INDEX_TMP1;
-                    hsm.hsmGenerateTempKey(BDKIndex, 10);
+                    hsm.hsmGenerateTempKey(BDKIndex, HSM.HSM_KEY_TYPE_AES128_DATA);
                     byte[] bdkRSACipher = hsm.hsmAudioRSAEncryptKey(keyIndex, keyIndexEPP, BDKIndex);
                     Debug.WriteLine(toCString(bdkRSACipher));
                     byte[] bdk = hsm.hsmEHLoadKeyPlain(BDKIndex, 1);
@@ -772,7 +772,7 @@ namespace Shared
                         char ch = 'c';
                         // Key type 13 defaults to 'e' derivation instead of 'c'; the Derive text can
                         // override this with c, e, cbc or ecb, and only its first letter is passed.
-                        if (kekInfo.type == 13)
+                        if (kekInfo.type == HSM.HSM_KEY_TYPE_PPAD_HMK)
                             ch = 'e';
                         if (derive == "c" || derive == "e" || derive == "cbc" || derive == "ecb")
                             ch = derive[0];
@@ -872,7 +872,7 @@ namespace Shared
                                 derive = derive.ToLower();
                                 char ch = 'c';
                                 // Key types 48 to 50 use derivation mode value 1 instead of a letter.
-                                if (varInfo.type == 48 || varInfo.type == 49 || varInfo.type == 50)
+                                if (varInfo.type == HSM.HSM_KEY_TYPE_HMAC_SHA256_BOTH || varInfo.type == HSM.HSM_KEY_TYPE_HMAC_SHA256_GEN || varInfo.type == HSM.HSM_KEY_TYPE_HMAC_SHA256_VER)
                                     ch = (char)1;
                                 // Non-32-byte keys use the first 16 bytes of the CPU id, so a CPU id
                                 // shorter than 16 bytes throws.
@@ -961,8 +961,8 @@ namespace Shared
                     throw new TimeoutException("No PinPad attached!");
 
                 int keyKEKIndex = getKeyIndex(node, "KEK");
-                hsmKeyInfo keyInfo = getKeyInfo(node, "KEY", 128);
-                hsmKeyInfo keyInfo1 = getKeyInfo(node, "KEY", 130);
+                hsmKeyInfo keyInfo = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_PUBLIC_BE);
+                hsmKeyInfo keyInfo1 = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_MODULE_BE);
                 int keyIndex = hsm.hsmFindKey(keyInfo);
                 int keyIndex1 = hsm.hsmFindKey(keyInfo1);
 
@@ -982,12 +982,12 @@ namespace Shared
             if (command.Equals("PPAD_LOAD_HMK")) {
                 ppadWait(Pinpad.FirmwareType.Firmware, Pinpad.FirmwareType.None);
 
-                int keyHMKIndex = getKeyIndex(node, "KEY", 13);
+                int keyHMKIndex = getKeyIndex(node, "KEY", HSM.HSM_KEY_TYPE_PPAD_HMK);
 
                 // The signing and encryption key pair is chosen by the RSA key version the pinpad
                 // reports.
-                hsmKeyInfo signInfo = new hsmKeyInfo(129, "DTPINPAD", pinpad.rsaKeyKeyVersion, null);
-                hsmKeyInfo encInfo = new hsmKeyInfo(130, "DTPINPAD", pinpad.rsaKeyKeyVersion, null);
+                hsmKeyInfo signInfo = new hsmKeyInfo(HSM.HSM_KEY_TYPE_RSA_PRIVATE_BE, "DTPINPAD", pinpad.rsaKeyKeyVersion, null);
+                hsmKeyInfo encInfo = new hsmKeyInfo(HSM.HSM_KEY_TYPE_RSA_MODULE_BE, "DTPINPAD", pinpad.rsaKeyKeyVersion, null);
                 int signKeyIndex = hsm.hsmFindKey(signInfo);
                 int encKeyIndex = hsm.hsmFindKey(encInfo);
                 byte[] random = pinpad.generateRandom();
@@ -1129,8 +1129,8 @@ namespace Shared
                 if (!walle.connected)
                     throw new TimeoutException("No WallE attached!");
 
-                hsmKeyInfo keyCertInfo = getKeyInfo(node, "KEY", 129);
-                hsmKeyInfo keyCertInfo2 = getKeyInfo(node, "KEY", 130);
+                hsmKeyInfo keyCertInfo = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_PRIVATE_BE);
+                hsmKeyInfo keyCertInfo2 = getKeyInfo(node, "KEY", HSM.HSM_KEY_TYPE_RSA_MODULE_BE);
                 int keyCertIndex = hsm.hsmFindKey(keyCertInfo);
                 int keyCertIndex2 = hsm.hsmFindKey(keyCertInfo2);
 
@@ -1196,9 +1196,9 @@ namespace Shared
                 if (ehVersion != fwVersion)
                 {
                     byte[] fw = File.ReadAllBytes("eh\\" + ehFile);
-                    int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(2, "Sybedor", 1, null));
+                    int keyfwIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_FWENC_HEAD, "Sybedor", 1, null));
                     hsm.hsmUploadData(fw, 0, keyfwIndex);
-                    int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(3, "Sybedor", 1, null));
+                    int keySignIndex = hsm.hsmFindKey(new hsmKeyInfo(HSM.HSM_KEY_TYPE_AES_KFA_HEAD, "Sybedor", 1, null));
                     byte[] sig = hsm.hsmEHGenerateFwSignature(keySignIndex, emsr.emsrGetSerialNumber());
                     emsr.emsrUpdateFirmware(sig, fw, null);
                 }
