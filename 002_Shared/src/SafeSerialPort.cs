@@ -192,8 +192,7 @@ namespace Shared
 
     public static string GetPortName(String portName)
     {
-      string port = SetupDI.FindSerialPortByLocation(portName);
-      return port;
+      return SetupDI.FindSerialPortByLocation(portName);
     }
 
     public static string[] GetPortNames()
@@ -299,8 +298,7 @@ namespace Shared
 
     public static string GetPortIfExist(String portName, string containsText)
     {
-      string result = SetupDI.FindSerialPortByLocation(portName, containsText);
-      return result;
+      return SetupDI.FindSerialPortByLocation(portName, containsText);
     }
 
     public static Boolean DoesPortExist(String portName, string containsText)
