@@ -461,11 +461,10 @@ namespace Shared
         com.Close();
       }
 
-      // start holds the deadline, not the start time.
-      int start = Environment.TickCount + timeout; 
+      int deadline = Environment.TickCount + timeout; 
       while (shouldStop == null || !shouldStop())
       {
-        if (timeout != 0 && Environment.TickCount > start)
+        if (timeout != 0 && Environment.TickCount > deadline)
           throw new TimeoutException("Timeout waiting for port");
 
         String realName = GetPortIfExist(portName, containsText);
@@ -491,7 +490,7 @@ namespace Shared
           catch
           {
           }
-          if ( (timeout != 0 && Environment.TickCount > start))
+          if ( (timeout != 0 && Environment.TickCount > deadline))
             throw;
           Thread.Sleep(50);
         }
