@@ -668,12 +668,12 @@ namespace Shared
     }
 
     /// <summary>
-    /// Any nonzero x sets ReadTimeout to 100000 ms for this read and every later one. Returns the
-    /// ASCII text before the first NewLine and removes both the line and the terminator.
+    /// Any nonzero longTimeout sets ReadTimeout to 100000 ms for this read and every later one.
+    /// Returns the ASCII text before the first NewLine and removes both the line and the terminator.
     /// </summary>
-    public String ReadLine(int x)
+    public String ReadLine(int longTimeout)
     { 
-      if(x != 0)
+      if(longTimeout != 0)
         this.ReadTimeout = 100000;
 
       // wait for data to arrive
@@ -695,12 +695,12 @@ namespace Shared
             int p = 0;
             while (true)
             {
-              int x1 = IndexOf(NewLine, p);
-              if (x1 == -1)
+              int lineEnd = IndexOf(NewLine, p);
+              if (lineEnd == -1)
                 break;
 
-              String str = Encoding.ASCII.GetString(rxBuf, 0, x1);
-              ConsumeBytes(x1 + NewLine.Length);
+              String str = Encoding.ASCII.GetString(rxBuf, 0, lineEnd);
+              ConsumeBytes(lineEnd + NewLine.Length);
               return str;
             }
           }
