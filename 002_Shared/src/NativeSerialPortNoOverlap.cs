@@ -65,7 +65,7 @@ namespace Shared
                 case Handshake.None:
                     dcb.DtrControl = (int)DTR.DTR_CONTROL_DISABLE;
                     dcb.DsrSensitivity = false;
-                    dcb.RtsControl = (int)(int)RTS.RTS_CONTROL_DISABLE;
+                    dcb.RtsControl = (int)RTS.RTS_CONTROL_DISABLE;
                     dcb.OutxCtsFlow = false;
                     dcb.OutxDsrFlow = false;
                     dcb.InX = false;
