@@ -58,8 +58,6 @@ namespace Shared {
                         this.io.ReadTimeout = 120000;
                         this.io.WriteTimeout = 30000;
 
-                        string endpoint = tcpclnt.Client.RemoteEndPoint.ToString ( );
-                        
                         Utils.Log ( "TCPServer RxServerThreadFunc Received Connection from " + tcpclnt.Client.RemoteEndPoint );
 
                         Console.WriteLine ( "Control socket: Received Connection from {0}", tcpclnt.Client.RemoteEndPoint );
