@@ -80,12 +80,10 @@ namespace Shared
       try            
       {
         // The server name must match the name on the server certificate. 
-        System.Security.Authentication.SslProtocols SslProtocols  = System.Security.Authentication.SslProtocols.Tls12;          
-
         // TLS 1.2 only, with serverName (or address when none is given) as the expected certificate
         // name and no revocation check. On failure both objects are closed and nulled before
         // rethrowing, so a later Close does nothing.
-        sslStream.AuthenticateAsClient(String.IsNullOrEmpty(serverName) ? address : serverName, null, SslProtocols, false);
+        sslStream.AuthenticateAsClient(String.IsNullOrEmpty(serverName) ? address : serverName, null, SslProtocols.Tls12, false);
 
         Thread t = new Thread(ReadThreadFunc);
         t.IsBackground = true;
