@@ -82,7 +82,7 @@ namespace Shared
             if (!isPresent())
             {
                 disconnect();
-                throw new TimeoutException(FiscalErrors.GetErrorDesciption(-100001));
+                throw new TimeoutException(FiscalErrors.GetErrorDesciption(FiscalErrors.ERR_IO));
             }
 
             connected = true;
