@@ -37,7 +37,7 @@ namespace Shared
                 for (var i = frames.Length - 1; i >= 0; i--)
                 {
                     var method = frames[i].GetMethod();
-                    if (entryMethod == (MethodBase)method)
+                    if (entryMethod == method)
                     {
                         return true;
                     }
