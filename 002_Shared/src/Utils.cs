@@ -412,8 +412,7 @@ namespace Shared
                     {
                         sw.Write(data, 0, data.Length);
                     }
-                    var ret = ms.ToArray();
-                    return ret;
+                    return ms.ToArray();
                 }
             }
         }
@@ -441,8 +440,7 @@ namespace Shared
                     {
                         sw.Write(data, 0, data.Length);
                     }
-                    var ret = ms.ToArray();
-                    return ret;
+                    return ms.ToArray();
                 }
             }
         }
