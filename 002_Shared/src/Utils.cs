@@ -397,13 +397,13 @@ namespace Shared
 
         public static byte[] AESEncrypt(byte[] data, byte[] key, byte[] iv)
         {
-            AesManaged tdes = new AesManaged();
-            tdes.IV = iv;
-            tdes.Key = key;
-            tdes.Mode = CipherMode.CBC;
-            tdes.Padding = PaddingMode.Zeros;
+            AesManaged aes = new AesManaged();
+            aes.IV = iv;
+            aes.Key = key;
+            aes.Mode = CipherMode.CBC;
+            aes.Padding = PaddingMode.Zeros;
 
-            ICryptoTransform crypt = tdes.CreateEncryptor(tdes.Key, tdes.IV);
+            ICryptoTransform crypt = aes.CreateEncryptor(aes.Key, aes.IV);
             using (var ms = new MemoryStream())
             {
                 using (CryptoStream cs = new CryptoStream(ms, crypt, CryptoStreamMode.Write))
@@ -425,13 +425,13 @@ namespace Shared
 
         public static byte[] AESDecrypt(byte[] data, byte[] key, byte[] iv)
         {
-            AesManaged tdes = new AesManaged();
-            tdes.IV = iv;
-            tdes.Key = key;
-            tdes.Padding = PaddingMode.Zeros;
-            tdes.Mode = CipherMode.CBC;
+            AesManaged aes = new AesManaged();
+            aes.IV = iv;
+            aes.Key = key;
+            aes.Padding = PaddingMode.Zeros;
+            aes.Mode = CipherMode.CBC;
 
-            ICryptoTransform crypt = tdes.CreateDecryptor(tdes.Key, tdes.IV);
+            ICryptoTransform crypt = aes.CreateDecryptor(aes.Key, aes.IV);
             using (var ms = new MemoryStream())
             {
                 using (CryptoStream cs = new CryptoStream(ms, crypt, CryptoStreamMode.Write))
