@@ -663,9 +663,8 @@ namespace Shared
                     {
                         send = false;
                         index++;
-                        string[] ss = str.Substring(1).Trim().Split(',');
-                        byte[] sss = new byte[int.Parse(ss[1])];
-                        return sss;
+                        string[] fields = str.Substring(1).Trim().Split(',');
+                        return new byte[int.Parse(fields[1])];
                     }
                     else if (str.Contains("Write Request ("))
                     {
