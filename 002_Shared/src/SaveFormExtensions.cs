@@ -211,24 +211,24 @@ namespace Shared
           {
             try
             {
-              String name = node.InnerText;
+              String value = node.InnerText;
 
               if (control is TextBox)
               {
-                ((TextBox)control).Text = name;
+                ((TextBox)control).Text = value;
               }
 
               if (control is ComboBox)
               {
                 ComboBox cb = ((ComboBox)control);
-                if(!String.IsNullOrEmpty(name))
+                if(!String.IsNullOrEmpty(value))
                 {
-                  cb.SelectedIndex = cb.Items.IndexOf(name);
-                  if (cb.SelectedIndex == -1 && name.StartsWith("+COM"))
-                    cb.SelectedIndex = cb.Items.IndexOf(name.Substring(1));
+                  cb.SelectedIndex = cb.Items.IndexOf(value);
+                  if (cb.SelectedIndex == -1 && value.StartsWith("+COM"))
+                    cb.SelectedIndex = cb.Items.IndexOf(value.Substring(1));
 
-                  if (cb.SelectedIndex == -1 && name.StartsWith("COM"))
-                    cb.SelectedIndex = cb.Items.IndexOf("+" + name);
+                  if (cb.SelectedIndex == -1 && value.StartsWith("COM"))
+                    cb.SelectedIndex = cb.Items.IndexOf("+" + value);
                 }
                 else
                 {
@@ -240,19 +240,19 @@ namespace Shared
 
               if (control is CheckBox)
               {
-                ((CheckBox)control).Checked = name.Equals("1");
+                ((CheckBox)control).Checked = value.Equals("1");
               }
 
               if (control is RadioButton)
               {
-                ((RadioButton)control).Checked = name.Equals("1");
+                ((RadioButton)control).Checked = value.Equals("1");
               }
 
               if (control is CheckedListBox)
               {
                 for (int i = 0; i < ((CheckedListBox)control).Items.Count; i++)
                 {
-                  ((CheckedListBox)control).SetItemChecked(i, i < name.Length && name[i] == '1');
+                  ((CheckedListBox)control).SetItemChecked(i, i < value.Length && value[i] == '1');
                 }
               }
 
@@ -260,17 +260,17 @@ namespace Shared
               {
                 for (int i = 0; i < ((ListView)control).Items.Count; i++)
                 {
-                  ((ListView)control).Items[i].Checked = (i < name.Length && name[i] == '1');
+                  ((ListView)control).Items[i].Checked = (i < value.Length && value[i] == '1');
                 }
               }
 
               if (control is NumericUpDown)
               {
-                ((NumericUpDown)control).Value = decimal.Parse(name);
+                ((NumericUpDown)control).Value = decimal.Parse(value);
               }
               if (control is TrackBar)
               {
-                ((TrackBar)control).Value = int.Parse(name);
+                ((TrackBar)control).Value = int.Parse(value);
               }
             }
             catch
