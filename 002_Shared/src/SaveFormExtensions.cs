@@ -113,11 +113,11 @@ namespace Shared
     {
       // Uses the entry assembly name up to its first underscore, e.g. "Tool_x64" becomes
       // "Tool.xml". The path is relative unless tempDir is set.
-      string str = Assembly.GetEntryAssembly().GetName().Name.Split('_')[0] + ".xml";
+      string fileName = Assembly.GetEntryAssembly().GetName().Name.Split('_')[0] + ".xml";
       if (tempDir)
-        str = Path.GetTempPath() + str;
+        fileName = Path.GetTempPath() + fileName;
 
-      SaveForm(form, str, ignored);
+      SaveForm(form, fileName, ignored);
     }
 
     public static void SaveForm(this Form form, string fileName, Control[] ignored)
@@ -288,11 +288,11 @@ namespace Shared
 
     public static Boolean LoadForm(this Form form, Boolean tempDir, Control[] allowedControls)
     {
-      string str = Assembly.GetEntryAssembly().GetName().Name.Split('_')[0] + ".xml";
+      string fileName = Assembly.GetEntryAssembly().GetName().Name.Split('_')[0] + ".xml";
       if (tempDir)
-        str = Path.GetTempPath() + str;
+        fileName = Path.GetTempPath() + fileName;
 
-      return LoadForm(form, str, allowedControls);
+      return LoadForm(form, fileName, allowedControls);
     }
 
     /// <summary>
