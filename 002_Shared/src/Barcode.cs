@@ -36,12 +36,12 @@ namespace Shared
         public byte[] barRead(int len, int timeout)
         {
             // prepare timeout counter
-            int curtime = Environment.TickCount + timeout;
+            int deadline = Environment.TickCount + timeout;
 
             // loop to wait data
             while (true)
             {
-                if (Environment.TickCount - curtime > 0)
+                if (Environment.TickCount - deadline > 0)
                     throw new System.TimeoutException();
 
                 // docking data into single block
